@@ -1,0 +1,423 @@
+using UnityEngine;
+
+namespace IXNOTOR
+{
+	public enum Language
+	{
+		fr = 0,
+		en = 1,
+		nl = 2,
+		fi = 3
+	}
+
+	public enum UserType
+	{
+		Pro,
+		Part
+	}
+
+	public enum PlayListType
+	{
+		youtube,
+		vimeo
+	}
+
+	public enum LabelID
+	{
+		Mute,
+
+		Unmute,
+
+		// MAIN CHANNEL
+		//--------
+		PublicChannel,
+
+		PublicChannelInfo,
+
+		PrivateChannel,
+
+		PrivateChannelInfo,
+
+		//--------
+
+		// EDITION MENU
+		//--------
+		PARAMETERS,
+
+		NewSound,
+
+		SELECTASOUND,
+
+		NEWFILERECORDED,
+
+		SOUNDTYPE_BALISE,
+		SOUNDTYPE_DIRECTIONNEL,
+		SOUNDTYPE_STEREO,
+		SOUNDTYPE_AMBIENT,
+		SOUNDTYPE_ZONE,
+		SOUNDTYPE_MESSAGE,
+		SOUNDTYPE_BINAURAL,
+		SOUNDTYPE_OTHER,
+		SOUNDTYPE,
+
+		BALISE,
+		DIRECTIONNEL,
+		STEREO,
+
+		LATITUDETITLE,
+
+		LONGITUDETITLE,
+
+		CLOSE,
+		CANCEL,
+		QUIT,
+		BACK,
+		VALIDATE,
+		OK,
+		SAVE,
+
+		// DESCRIPTIVE PANEL
+		 //--------
+		AUTHOR,
+
+		CURATOR,
+
+		CREATIONDATE,
+
+		PUBLISHEDDATE,
+
+		VIEWS,
+
+		COORDINATES,
+
+		RADIUS,
+
+		SOURCE,
+
+		DESCRIPTION,
+
+		TITLE,
+
+		FILE,
+
+		TYPE,
+
+		// USER PANEL
+		//--------
+		HISTORY,
+
+		CLEAR,
+
+		LOGIN,
+
+		IDENT,
+
+		PASSWORD,
+
+		LOSTPASSWORD,
+
+		EMAIL,
+
+		FIRSTNAME,
+
+		LASTNAME,
+
+		CHANNEL,
+
+		GOCHANNELBUTTON,
+
+		SIGNIN,
+
+		LOGOUT,
+
+		PROFILE,
+
+		PUBLISHED,
+
+		BOUNDARY,
+
+		INSITU,
+
+		SOUNDTITLE,
+
+		SOUNDSTITLE,
+
+		SHAREDWITHME,
+
+		URL,
+
+		SEARCHFOR,
+
+		NEW,
+
+		SHAREASOUND,
+
+		SHARE,
+
+		SELECTCONTACTS,
+
+		EXISTINGCONTACTS,
+
+		EMAILSCONTACTS,
+
+		SEND,
+
+		// LOGIN PANEL
+		//--------
+		LOGIN_PANELTITLE,
+
+		CREATEACCOUNT_BUTTON,
+
+		LOGIN_BUTTON,
+
+		LOSTPASSWORD_BUTTON,
+
+		IDENT_TITLE,
+
+		PASSWORD_TITLE,
+
+		LOSTPASSWORD_PANELTITLE,
+
+		MYINFORMATION,
+
+		MYLOGININFORMATION,
+
+		CONFNEWPASSWORDTITLE,
+
+		NEWPASSWORDTITLE,
+
+		SUBSCRIBE,
+
+		BASICINFOS,
+
+		BASICBUTTON,
+
+		PREMIUMINFOS,
+
+		PREMIUMBUTTON,
+
+		CONFEMAILTITLE,
+
+		CONFPASSWORDTITLE,
+
+		// FILREGISTERED
+		//--------
+		CREATEGEOSOUND,
+
+		// SOUND LIBRARY PANEL
+		//--------
+		LIBRARYPANELTITLE,
+
+		FAVORITES,
+
+		//USER FAVORITES PANEL
+		//--------
+		FAVORITESTITLE,
+
+		// PICTURELIBRARY
+		//--------
+		SELECTAPICTURE,
+
+		// USER CONTACTS PANEL
+		//--------
+		CONTACTS,
+
+		USERCONTACTSTITLE,
+
+		COMPANYTITLE,
+
+		// AGREEMENT PANEL
+		//--------
+		AGREEMENT_MENUTITLE,
+
+		AGREEMENT_PANELTITLE,
+
+		AGREEMENT_CONTENT0,
+
+		AGREEMENT_CONTENT1,
+
+		ACCEPT,
+
+		DECLINE,
+
+		//// HRTF PANEL
+		////--------
+
+		HRTF_MENUTITLE,
+
+		HRTF_PANELTITLE,
+
+		HRTF_TITLE,
+
+		HRTF_CONTENT,
+
+		ABOUT_MENUTITLE,
+
+		ABOUT_PANELTITLE,
+
+		ABOUT_CONTENT,
+
+		HELP_MENUTITLE,
+
+		HELP_PANELTITLE,
+
+		HELP_CONTENT,
+
+		LEGAL_MENUTITLE,
+
+		LEGAL_PANELTITLE,
+
+		LEGAL_CONTENT,
+
+		WELCOME_PANELTITLE,
+
+		WELCOME_CONTENT,
+
+		WELCOME_BUTTON,
+
+		WELCOME_BUTTONV2,
+
+		INTRO_PANELTITLE,
+
+		INTRO_CONTENT_FROMHOME,
+
+		INTRO_CONTENT_INSITU,
+
+		CONFIRMATIONTITLE,
+
+		INFORMATIONSTITLE,
+
+		ERRORTITLE,
+
+		SOUNDCOURSEEDITTITLE,
+
+		// RESOURCES
+		//--------
+
+		RESOURCESTITLE,
+
+		CHANNELS,
+
+		CHANNELSTITLE,
+
+		NOCHANNEL,
+
+		GEOSOUNDS,
+
+		SOUNDCOURSES,
+
+		PENDINGSHARED,
+
+		USERACCOUNTTITLE,
+
+		ABOUTMETITLE,
+
+		// GLOBAL MAP PANEL
+		//--------
+
+		RECORD,
+
+		STOPRECORDING,
+
+		RECORDINGINPROGRESS,
+
+		LISTENRECORD,
+
+		AUDIORECORDERTITLE,
+
+		ALLCATEGORIES_TITLE,
+
+		DOCU_TITLE,
+
+		STORIES_TITLE,
+
+		MUSIC_TITLE,
+
+		DURATION_LABEL,
+
+		maxSoundDuration,
+
+		totalSoundDuration,
+
+		maxContact,
+
+		totalContact,
+
+		maxChannel,
+
+		totalChannel,
+
+		HISTORYONOFF,
+
+		LOCATIONONOFF,
+
+		BUTTON_INSITU,
+
+		BUTTON_FROMHOME,
+
+		HEADER_APPLICATION,
+
+		MENU_APPLICATION,
+
+		Unknown,
+
+	}
+
+	public enum Settings
+	{
+		// Attributs
+		[SettingsInfo("DebugMode", "True")]
+		DEBUG,
+
+		[SettingsInfo("WebService_BaseUrl", "http://webservice.example")]
+		WEBSERVICE_BASEURL,
+
+		[SettingsInfo("Doi", "YOUR_APP_ID")]
+		DOI,
+
+		[SettingsInfo("wlDoi", "YOUR_APP_ID")]
+		WL_DOI,
+
+		[SettingsInfo("Map_OsmBaseUrl", "https://api.tiles.mapbox.com/v4/YOUR_MAP_ID/")]
+		MAP_OSM_BASEURL,
+
+		[SettingsInfo("Map_TileImageExtension", "@2x.png")]
+		MAP_TILEIMAGEEXTENSION,
+
+		[SettingsInfo("Map_OsmToken", "?access_token=YOUR_MAPBOX_ACCESS_TOKEN")]
+		MAP_OSM_TOKEN,
+
+		[SettingsInfo("Map_MaxZoom", "19")]
+		MAP_MAXZOOM,
+
+		[SettingsInfo("Map_TileScale", "0.6770996")]
+		MAP_TILE_SCALE,
+
+		[SettingsInfo("Map_CurrentZoom", "16.0")]
+		MAP_CURRENTZOOM,
+
+		[SettingsInfo("Map_StartLat", "48.8873776")]
+		MAP_STARTLAT,
+
+		[SettingsInfo("Map_StartLong", "2.3855842")]
+		MAP_STARTLONG,
+
+		[SettingsInfo("Map_MarkerRefreshPeriod", "10.0")]
+		MAP_MARKER_REFRESHPERIOD,
+
+		[SettingsInfo("Map_MarkerHoldDelay", "0.6")]
+		MAP_MARKER_HOLDDELAY,
+
+		[SettingsInfo("Map_MarkerSoundLoadingDistance", "150.0")]
+		MAP_MARKER_SOUNDLOADINGDISTANCE,
+
+		[SettingsInfo("InputSwipeTimeMax", "0.250000")]
+		INPUT_SWIPE_TIME_MAX,
+
+		[SettingsInfo("InputSwipeDistMin", "0.20")]
+		INPUT_SWIPE_DIST_MIN,
+
+		[SettingsInfo("InputDoubleTimeMax", "0.250000")]
+		INPUT_DOUBLE_TIME_MAX,
+	}
+}
