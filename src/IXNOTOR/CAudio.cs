@@ -323,6 +323,9 @@ namespace IXNOTOR
 		}
 		
 		public static void SetHrtfModel(GameObject go, int hrtfIndex) {
+			foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))
+				if (source.spatialize)
+					source.SetSpatializerFloat(0, hrtfIndex);
 		}
 		
 
@@ -343,6 +346,7 @@ namespace IXNOTOR
 		public static void SetMainHrtfModel(int hrtfIndex) {
 
 			
+			SetHrtfModel(mainAudioListener.gameObject, IxnoTor.Instance.hrtfIndex = hrtfIndex);
 		}
 		private static AudioListener mainAudioListener = null;
 		#endregion

@@ -142,7 +142,7 @@ namespace IXNOTOR
 				marker.AddMarkerStatus(MarkerStatusFlag.Borne);
 			}
 
-			if(geoSound.usertype == GeoSoundUserType.Public)
+			if(geoSound.usertype == UserType.Pro)
 			{
 				marker.AddMarkerStatus(MarkerStatusFlag.Public);
 			}
@@ -209,7 +209,7 @@ namespace IXNOTOR
 				// update marker status
 				marker.MarkerSoundReady = marker.MarkerReady = false;
 				CDataMonoGeoSound dataGeoSound = marker.GetComponent<CDataMonoGeoSound>();
-				dataGeoSound.Init(geoSound);
+				dataGeoSound.Init<CDataGeoSound, CDataMonoGeoSound>(geoSound);
 				marker.CoordinatesWGS84 = new double[] { geoSound.longitude, geoSound.latitude };
 
 				InitMarkerStatus(ref marker, ref geoSound);
@@ -232,7 +232,7 @@ namespace IXNOTOR
 			marker.MarkerReady = false;
 			
 			CDataMonoGeoSound data = marker.gameObject.AddComponent<CDataMonoGeoSound>();
-			data.Init(geoSound);
+			data.Init<CDataGeoSound, CDataMonoGeoSound>(geoSound);
 
 			InitMarkerStatus(ref marker, ref geoSound);
 
@@ -307,7 +307,7 @@ namespace IXNOTOR
 				// The sphere is kept but hidden; the trigger is made by the collider instead.
 				sphere.localScale = Vector3.zero;
 
-				if(geoSound.geoSoundShapeType == GeoSoundShapeType.Circle)
+				if(geoSound.geoSoundShapeType == GeoSoundShapeType.circle)
 				{
 					marker.RadiusInMeters = geoSound.radius;	
 					marker.HeightInMeters = marker.WidthInMeters = 2.0 * geoSound.radius;

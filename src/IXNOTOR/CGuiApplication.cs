@@ -166,7 +166,7 @@ namespace IXNOTOR
 
                 // icon background
                 dfWebSprite background = newPanel.Find<dfWebSprite>("IconBackground");
-                background.Opacity = application.iconbackground_opacity;
+                background.Opacity = (float)application.iconbackground_opacity;
                 background.Width = itemSize;
                 string urlBackground = WebController.GetApplicationIconBackgroundURL(application.doi, (int)background.Width, (int)background.Height);
                 background.URL = urlBackground;

@@ -74,7 +74,7 @@ namespace IXNOTOR
 		}
 
 		public void SelectChannel() {
-			IXNOTOR.EVENTS.CEvents.instance.Raise(new EVENTS.GameEvent(IXNOTOR.EVENTS.GameEventType.Close, "CLayoutHeader"));
+			EVENTS.CEvents.instance.Raise(new EVENTS.GameEvent(EVENTS.GameEventType.Close, "CLayoutHeader"));
 			CloseChannelPanel();
 			// The second argument false sets the channel as current without editing it.
 			CChannel.Instance.SetCurrentChannel(currentChannel, false); //editChannel=false

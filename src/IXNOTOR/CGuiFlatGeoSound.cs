@@ -349,7 +349,7 @@ namespace IXNOTOR
 						timeSlider.MinValue = 0;
 						// Duration from the data is only a first guess; Update resets MaxValue to
 						// the clip length once it loads.
-						timeSlider.MaxValue = currentGeoSound.duration;
+						timeSlider.MaxValue = (float)currentGeoSound.duration;
 						timeSlider.Value = 0;
 						UpdatePlayStopButton(false);
 						currentTime.Text = "0:00";

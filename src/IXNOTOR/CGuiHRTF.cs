@@ -73,6 +73,10 @@ namespace IXNOTOR
 
 		public void selectHrtfButton(dfControl control, bool value)
 		{
+			if (!lockEvent && value) {
+				updateButtons(selectedButton = System.Array.IndexOf(HrtfButtons, control));
+				CAudio.SetHrtfModel(panel.Find<dfSprite>("Head").gameObject, selectedButton);
+			}
 		}
 		
 		/// <summary>

@@ -46,10 +46,13 @@ namespace IXNOTOR {
 		/// InitMenu.
 		/// </summary>
 		private Dictionary<string,CDataMenuItem> menu = new Dictionary<string, CDataMenuItem>(){
+			{ "LOGIN",     new CDataMenuItem(){ label = LabelID.LOGIN,              target = "CGuiUser", onlynotconnected = true } },
 			{ "INFO",      new CDataMenuItem(){ label = LabelID.Unknown,              menuItemPanel = null } },
+			{ "APPLICATIONS", new CDataMenuItem(){ label = LabelID.MENU_APPLICATION, target = "CGuiApplication" } },
 			{ "HELP",      new CDataMenuItem(){ label = LabelID.HELP_MENUTITLE,     target = "CGuiHelp" } },
 			{ "ABOUT",     new CDataMenuItem(){ label = LabelID.ABOUT_MENUTITLE,    target = "CGuiAbout" } },
 			{ "SPACER1",   null },
+			{ "HRTF",      new CDataMenuItem(){ label = LabelID.HRTF_MENUTITLE,     target = "CGuiHRTF" } },
 			{ "LEGAL",     new CDataMenuItem(){ label = LabelID.LEGAL_MENUTITLE,    target = "CGuiLegalInfo" } },
 			{ "AGREEMENT", new CDataMenuItem(){ label = LabelID.AGREEMENT_MENUTITLE,target = "CGuiAgreement" } }
 		};
@@ -138,6 +141,7 @@ namespace IXNOTOR {
 
 		public void OpenTestCodePanel(dfControl control, dfMouseEventArgs mouseEvent)
 		{
+			EVENTS.CEvents.instance.Raise(new EVENTS.GameEvent(EVENTS.GameEventType.Open, "CGuiTestCode"));
 		}
 
 		private string currentApplicationDoi = string.Empty;

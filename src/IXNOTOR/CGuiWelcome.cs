@@ -70,6 +70,7 @@ namespace IXNOTOR
 
 		public void OpenTestCodePanel(dfControl control, dfMouseEventArgs mouseEvent)
 		{
+			CEvents.instance.Raise(new GameEvent(GameEventType.Open, "CGuiTestCode"));
 		}
 
 		public void OnSelectedIndexChanged(dfControl control, int value){

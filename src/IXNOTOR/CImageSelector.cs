@@ -59,8 +59,9 @@ namespace IXNOTOR
             // nothing to do
         }
             
-        public void OpenImageSelector()
+        public void OpenImageSelector(SelectImageDelegate selectImage = null)
         {
+            selectImageDelegate = selectImage;
             using(AndroidJavaClass intentCls = new AndroidJavaClass("android.content.Intent"))
             using (AndroidJavaObject intentObj = new AndroidJavaObject("android.content.Intent"))
             {
@@ -81,8 +82,9 @@ namespace IXNOTOR
             }
         }
 
-        public void OpenSoundSelector()
+        public void OpenSoundSelector(SelectImageDelegate selectImage = null)
         {
+            selectImageDelegate = selectImage;
             using (AndroidJavaClass intentCls = new AndroidJavaClass("android.content.Intent"))
             using (AndroidJavaObject intentObj = new AndroidJavaObject("android.content.Intent"))
             {
@@ -108,6 +110,8 @@ namespace IXNOTOR
         public void onActivityResult(int requestCode, int resultCode, AndroidJavaObject data)
         {
             IxnoTor.Instance.GetComponent<CGuiInformationMessage>().OpenInformationMessagePanel("Request code : " + requestCode);
+            if (selectImageDelegate != null && data != null)
+                selectImageDelegate(data.Call<string>("getDataString"));
         }
     }
 }

@@ -337,7 +337,7 @@ namespace IXNOTOR
             if (!guiError.CheckAndDisplayError(action) && geoSounds != null && geoSounds.Count > 0)
             {
                 geoSoundPlayList = geoSounds;
-                IXNOTOR.Instance.PlayListMode = true;
+                IxnoTor.Instance.PlayListMode = true;
                 currentPlayListItem = 0;
                 
                 CGui.loc.JumpToPosition(geoSoundPlayList[0].longitude, geoSoundPlayList[0].latitude);
@@ -355,7 +355,7 @@ namespace IXNOTOR
                 if (currentPlayListItem >= geoSoundPlayList.Count)
                 {
                     currentPlayListItem = 0;
-                    IXNOTOR.Instance.PlayListMode = false;
+                    IxnoTor.Instance.PlayListMode = false;
                 }
                 else
                 {
@@ -574,12 +574,12 @@ namespace IXNOTOR
                         break;
 
                     case EVENTS.GameEventType.StopPlayList:
-                        IXNOTOR.Instance.PlayListMode = false;
+                        IxnoTor.Instance.PlayListMode = false;
                         break;
 
                     case EVENTS.GameEventType.PlayListNextGeoSound:
                         // Next-sound requests are ignored outside playlist mode.
-                        if (IXNOTOR.Instance.PlayListMode)
+                        if (IxnoTor.Instance.PlayListMode)
                         {
                             Debug.Log("PlayNextGeoSound");
                             playListNextGeoSound();
@@ -753,7 +753,7 @@ namespace IXNOTOR
                     // Info minipanel 
                     if (CGeoSound.Instance.CurrentPlayingMarker.CheckMarkerStatus(UnitySlippyMap.MarkerStatusFlag.Information))
                     {
-                        if (IXNOTOR.Instance.AlwaysShowMinipanel || CGeoSound.Instance.CurrentPlayingMarker.CheckMarkerStatus(UnitySlippyMap.MarkerStatusFlag.Information_minipanel))
+                        if (IxnoTor.Instance.AlwaysShowMinipanel || CGeoSound.Instance.CurrentPlayingMarker.CheckMarkerStatus(UnitySlippyMap.MarkerStatusFlag.Information_minipanel))
                         {
                             CGuiGeoSoundInfoMarker.Instance.LinkMarker(CGeoSound.Instance.CurrentPlayingMarker);
                         }
@@ -782,7 +782,7 @@ namespace IXNOTOR
                     var remainTime = CGeoSound.Instance.CurrentPlayingGeosound.duration / CGeoSound.Instance.CurrentPlayingGeosound.playbackrate;
                     if (geoSoundRemainingTime != null && !CGeoSound.Instance.CurrentPlayingGeosound.streamlive && remainTime > 0)
 					{						
-						float d = (remainTime - CGeoSound.Instance.CurrentPlayingMarker.AudioManager.time);
+						float d = (float)(remainTime - CGeoSound.Instance.CurrentPlayingMarker.AudioManager.time);
                         geoSoundRemainingTime.Text = String.Format("{0}:{1:00}", (int)(d / 60), (int)(d % 60));
                     }
                     else if (geoSoundRemainingTime != null)

@@ -83,4 +83,40 @@ namespace IXNOTOR
 		Dictionary<string, object> j );
 
 	public delegate void SelectImageDelegate( string pathToFile );
+
+	public delegate void CallBackSetCode( string code );
+
+	public delegate void ChannelActionDelegate(
+		Dictionary<string, object> j );
+
+	public delegate void ChannelResultDelegate( List<CDataChannel> channels );
+
+	public delegate void ChannelSelectDelegate( CDataMonoChannel channel );
+
+	public delegate void ChannelCloseDelegate( );
+
+	public delegate void DictionaryResultDelegate( List<CDataDictionary> entries );
+
+	public delegate void GeoSoundActionDelegate(
+		string action,
+		Dictionary<string, object> j );
+
+	public delegate void GeoSoundResultDelegate(
+		string action,
+		List<CDataGeoSound> geoSounds,
+		CNavigControlInfo controlInfo );
+
+	public delegate void GeoSoundGroupResultDelegate( );
+
+	public delegate void GeoSoundSelectDelegate( CDataMonoGeoSound geoSound );
+
+	public delegate void GeoSoundCloseDelegate( );
+
+	public delegate void GroupResultDelegate(
+		string action,
+		Dictionary<string, CDataGroup> groups );
+
+	public delegate void GeoSoundPictureResultDelegate(
+		string action,
+		List<CDataGeoSoundPicture> pictures );
 }

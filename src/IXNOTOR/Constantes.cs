@@ -13,7 +13,8 @@ namespace IXNOTOR
 	public enum UserType
 	{
 		Pro,
-		Part
+		Part,
+		free
 	}
 
 	public enum PlayListType

@@ -1,11 +1,15 @@
 using System;
 
+namespace IXNOTOR
+{
 public enum GeoSoundClass {
 	fixe = 0,
 	/// <summary>
 	/// Takes value 1, following fixe.
 	/// </summary>
-	mobile
+	mobile,
+	pro,
+	amateur
 };
 public enum GeoSoundType {
 	balise = 0,
@@ -14,13 +18,16 @@ public enum GeoSoundType {
 	binaural,
 	ambient,
 	zone,
-	message
+	message,
+	soundsinitial,
+	None
 };
 
 public enum GeoSoundShapeType {
 	circle = 0,
 	rectangle
 };
+}
 
 public enum UserType {
 	free = 0,
@@ -58,6 +65,7 @@ namespace IXNOTOR
 				public string soundfilesource;
 				public double duration;
 				public double volume;
+				public float playbackrate = 1f;
 				public bool streamlive;
 				/// <summary>
 				/// Starts empty so hasSound can call Contains on it before any stream URL is set.

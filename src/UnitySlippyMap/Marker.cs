@@ -208,7 +208,7 @@ namespace UnitySlippyMap
             get { return orientationInDegree; }
             set { orientationInDegree = value; }
         }
-        private IXNOTOR.GeoSoundShapeType shapeType = IXNOTOR.GeoSoundShapeType.CIRCLE;
+        private IXNOTOR.GeoSoundShapeType shapeType = IXNOTOR.GeoSoundShapeType.circle;
         public IXNOTOR.GeoSoundShapeType ShapeType {
             get { return shapeType; }
             set { shapeType = value; }
@@ -475,7 +475,7 @@ namespace UnitySlippyMap
             // Circles use the sphere radius. Other shapes use half the x-z diagonal of the box: a
             // 6 by 8 box gives 10 / 2 = 5. Collider radius and size are local values, not
             // multiplied by the transform scale.
-            if (ShapeType == GeoSoundShapeType.CIRCLE) {
+            if (ShapeType == GeoSoundShapeType.circle) {
                 sphere = GetComponent<SphereCollider>();
                 return sphere.radius;
             } else {
@@ -500,7 +500,7 @@ namespace UnitySlippyMap
                     endAudioTriggered = true;
                     // Fires at the remaining play time. For example, duration 120 with time 30
                     // schedules it in 90 s.
-                    Invoke("onEndAudioTriggered", DataMonoGeoSound.duration - AudioManager.time);
+                    Invoke("onEndAudioTriggered", (float)(DataMonoGeoSound.duration - AudioManager.time));
                 }
 
                 if(geoSoundType == GeoSoundType.message) {

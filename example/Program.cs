@@ -1,0 +1,32 @@
+// The host's part: the root objects the app finds by name, IxnoTor on "IxnoTor", the device's location, and the frames.
+// Usage: dotnet run --project example -- <latitude> <longitude> <seconds> [<latitude> <longitude> <seconds> ...]
+// (the device stays at each place for its seconds, in order).
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args) {
+		if (args.Length == 0 || args.Length % 3 != 0) {
+			Console.WriteLine("usage: Example <latitude> <longitude> <seconds> [<latitude> <longitude> <seconds> ...]");
+			return 1;
+		}
+		EngineHost.SetDeviceLocation(Arg(args, 0), Arg(args, 1));
+		new GameObject("UI Root").AddComponent<dfGUIManager>();
+		GameObject uiCamera = new GameObject("UI Camera");
+		uiCamera.tag = "UICamera";
+		uiCamera.AddComponent<Camera>();
+		new GameObject("IxnoTor").AddComponent<IXNOTOR.IxnoTor>();
+		for (int i = 0; i < args.Length; i += 3) {
+			EngineHost.SetDeviceLocation(Arg(args, i), Arg(args, i + 1));
+			Console.WriteLine("[host] device at " + args[i] + ", " + args[i + 1] + " for " + args[i + 2] + " s");
+			EngineHost.Run(Arg(args, i + 2));
+		}
+		return 0;
+	}
+
+	static float Arg(string[] args, int i) {
+		return float.Parse(args[i], CultureInfo.InvariantCulture);
+	}
+}

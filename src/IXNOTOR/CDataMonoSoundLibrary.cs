@@ -1,0 +1,8 @@
+namespace IXNOTOR
+{
+	public class CDataMonoSoundLibrary : CDataMono
+	{
+		public string doi;
+		public string title = string.Empty;
+	}
+}

@@ -1,0 +1,7 @@
+namespace IXNOTOR
+{
+	public class CDataRemoteLocation : CData
+	{
+		public string doi;
+	}
+}

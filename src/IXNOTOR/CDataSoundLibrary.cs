@@ -1,0 +1,8 @@
+namespace IXNOTOR
+{
+	public class CDataSoundLibrary : CData
+	{
+		public string doi;
+		public string title = string.Empty;
+	}
+}

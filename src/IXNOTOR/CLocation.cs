@@ -1,0 +1,50 @@
+using UnityEngine;
+using UnitySlippyMap;
+
+namespace IXNOTOR
+{
+	public class CLocation : MonoBehaviour
+	{
+		// false: the listener follows the device (GPS, in situ); true: it is moved on the map (from home).
+		public bool Manual = false;
+
+		private LocationMarker _locationMarker;
+		private LocationMarker locationMarker {
+			get {
+				if (_locationMarker == null)
+					_locationMarker = GameObject.Find("[location marker]").GetComponent<LocationMarker>();
+				return _locationMarker;
+			}
+		}
+
+		void Update() {
+			if (!Manual) {
+				LocationInfo device = Input.location.lastData;
+				if (device.latitude != 0 || device.longitude != 0)
+					MoveTo(device.longitude, device.latitude);
+			}
+		}
+
+		public void JumpToPosition(double longitude, double latitude) {
+			Debug.Log("CLocation: jump to " + latitude + ", " + longitude + (Manual ? " (map)" : " (GPS)"));
+			MoveTo(longitude, latitude);
+		}
+
+		public void MoveUserManually() {
+			Manual = true;
+		}
+
+		public void ToggleGPS() {
+			Manual = !Manual;
+			Debug.Log("CLocation: " + (Manual ? "map mode" : "GPS mode"));
+		}
+
+		private void MoveTo(double longitude, double latitude) {
+			double[] position = locationMarker.CoordinatesWGS84;
+			if (position[0] == longitude && position[1] == latitude)
+				return;
+			Map.Instance.CenterWGS84 = new double[] { longitude, latitude };
+			locationMarker.CoordinatesWGS84 = new double[] { longitude, latitude };
+		}
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in of the UnityThreading library: ActionThread, only named as the type of an unused field (CGeoSound).
+namespace UnityThreading
+{
+	public class ActionThread
+	{
+	}
+}
