@@ -37,6 +37,7 @@ public class StartTests
 	public void InsideAZoneItsSoundPlaysWithTheCurveVolumeAndStopsOutside() {
 		// The blackbird (GS001) triggers group GRP001, which shows the fountain (GS002, stereo, radius 40 m).
 		Marker fountain = Map.Instance.GeoMarkers["GS002"];
+		Assert.True(EngineHost.RunUntil(() => Map.Instance.GeoMarkers["GS001"].CheckMarkerStatus(MarkerStatusFlag.Trigger), 30f));
 		EngineHost.SetDeviceLocation(48.8880f, 2.3850f);
 		Assert.True(EngineHost.RunUntil(() => !fountain.CheckMarkerStatus(MarkerStatusFlag.Hidden), 30f));
 		EngineHost.SetDeviceLocation(48.8868f + 10 * metre, 2.3862f);

@@ -106,11 +106,14 @@ namespace IXNOTOR
 			Debug.Log("CGuiGeoSound: " + groups.Count + " groups in channel");
 		}
 
-		// Any public field of the listed data that differs from the marker's.
+		// Fields that change with views and plays, not with the geosound.
+		private static readonly string[] counters = { "nbviews", "historyDoi", "history_creationdate" };
+
+		// Any other public field of the listed data that differs from the marker's.
 		private static bool Changed(CDataMonoGeoSound mono, CDataGeoSound geo) {
 			foreach (FieldInfo field in typeof(CDataGeoSound).GetFields()) {
 				FieldInfo monoField = typeof(CDataMonoGeoSound).GetField(field.Name);
-				if (monoField != null && !object.Equals(monoField.GetValue(mono), field.GetValue(geo)))
+				if (monoField != null && Array.IndexOf(counters, field.Name) < 0 && !object.Equals(monoField.GetValue(mono), field.GetValue(geo)))
 					return true;
 			}
 			return false;

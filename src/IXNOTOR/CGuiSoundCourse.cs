@@ -6,16 +6,11 @@ namespace IXNOTOR
 	public class CGuiSoundCourse : CGuiDialog
 	{
 		private CDataSoundCourse currentMonoSoundCourse;
-		private bool editing;
 
 		// The course being made or edited; null when none.
 		public CDataSoundCourse CurrentMonoSoundCourse {
 			get { return currentMonoSoundCourse; }
 			set { currentMonoSoundCourse = value; }
-		}
-
-		public bool Editing {
-			get { return editing; }
 		}
 
 		public override void Init()
@@ -24,7 +19,6 @@ namespace IXNOTOR
 
 		public void OpenSoundCoursePanel(bool editing)
 		{
-			this.editing = editing;
 			Debug.Log("CGuiSoundCourse: open (editing " + editing + ")");
 			OpenPanel();
 		}

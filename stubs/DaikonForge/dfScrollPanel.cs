@@ -8,7 +8,6 @@ public class dfScrollPanel : dfControl {
 	public RectOffset ScrollPadding { get; set; } = new RectOffset();
 	public LayoutDirection FlowDirection { get; set; }
 	public bool WrapLayout { get; set; }
-	public bool AutoLayout { get; set; }
 	Vector2 scrollPosition;
 
 	public Vector2 ScrollPosition {

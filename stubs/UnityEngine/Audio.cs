@@ -8,32 +8,22 @@ namespace UnityEngine {
 		internal WWW source;
 		bool parsed;
 		float len;
-		int samplesCount, freq, chans;
 
 		public bool isReadyToPlay { get { return source == null || source.isDone; } }
 		public float length { get { Parse(); return len; } }
-		public int samples { get { Parse(); return samplesCount; } }
-		public int frequency { get { Parse(); return freq; } }
-		public int channels { get { Parse(); return chans; } }
 
 		void Parse() {
 			if (parsed || source == null || !source.isDone) return;
 			parsed = true;
 			byte[] d = source.bytes;
 			if (d == null || d.Length < 12 || BitConverter.ToUInt32(d, 0) != 0x46464952 || BitConverter.ToUInt32(d, 8) != 0x45564157) return;
-			int byteRate = 0, blockAlign = 0;
+			int byteRate = 0;
 			for (int p = 12; p + 8 <= d.Length;) {
 				string id = System.Text.Encoding.ASCII.GetString(d, p, 4);
 				long size = BitConverter.ToUInt32(d, p + 4);
-				if (id == "fmt " && p + 24 <= d.Length) {
-					chans = BitConverter.ToUInt16(d, p + 10);
-					freq = BitConverter.ToInt32(d, p + 12);
-					byteRate = BitConverter.ToInt32(d, p + 16);
-					blockAlign = BitConverter.ToUInt16(d, p + 20);
-				} else if (id == "data") {
-					size = Math.Min(size, d.Length - p - 8);
-					if (byteRate > 0) len = (float)((double)size / byteRate);
-					if (blockAlign > 0) samplesCount = (int)(size / blockAlign);
+				if (id == "fmt " && p + 24 <= d.Length) byteRate = BitConverter.ToInt32(d, p + 16);
+				else if (id == "data") {
+					if (byteRate > 0) len = (float)((double)Math.Min(size, d.Length - p - 8) / byteRate);
 					return;
 				}
 				p += 8 + (int)size + (int)(size & 1);
@@ -48,7 +38,6 @@ namespace UnityEngine {
 		public float volume { get; set; } = 1;
 		public bool loop { get; set; }
 		public float minDistance { get; set; } = 1;
-		public float maxDistance { get; set; } = 500;
 		public bool playOnAwake { get; set; } = true;
 		public AudioRolloffMode rolloffMode { get; set; }
 		public float spatialBlend { get; set; }
@@ -66,7 +55,6 @@ namespace UnityEngine {
 			paused = false;
 		}
 		public void Pause() { if (playing) { playing = false; paused = true; } }
-		public void UnPause() { if (paused) { playing = true; paused = false; } }
 		public void Stop() { playing = paused = false; t = 0; }
 		readonly System.Collections.Generic.Dictionary<int, float> spatializer = new System.Collections.Generic.Dictionary<int, float>();
 		public bool SetSpatializerFloat(int index, float value) { spatializer[index] = value; return true; }
@@ -87,6 +75,5 @@ namespace UnityEngine {
 
 	public class AudioListener : Behaviour {
 		public static bool pause { get; set; }
-		public static float volume { get; set; } = 1;
 	}
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -63,7 +62,7 @@ namespace UnityEngine {
 		}
 
 		public static void SetDeviceLocation(float latitude, float longitude) {
-			Input.location.lastData = new LocationInfo { latitude = latitude, longitude = longitude, timestamp = Time.realtimeSinceStartup };
+			Input.location.lastData = new LocationInfo { latitude = latitude, longitude = longitude };
 		}
 		public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
 		public static void SetMouse(Vector3 position, bool pressed) { Input.SetMouse(position, pressed); }
@@ -174,12 +173,10 @@ namespace UnityEngine {
 	}
 
 	public static class Time {
-		static readonly Stopwatch clock = Stopwatch.StartNew();
 		internal static double timeD;
 		public static float time { get { return (float)timeD; } }
 		public static float deltaTime { get; internal set; }
 		public static int frameCount { get; internal set; }
-		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 	}
 
 	public static class Screen {

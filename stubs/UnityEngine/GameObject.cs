@@ -10,7 +10,6 @@ namespace UnityEngine {
 		internal bool template;
 		public bool activeSelf { get; internal set; } = true;
 		public string tag { get; set; } = "Untagged";
-		public int layer { get; set; }
 		public Transform transform { get; }
 		public GameObject gameObject { get { return this; } }
 
@@ -20,9 +19,6 @@ namespace UnityEngine {
 			transform = new Transform { gameObjectField = this };
 			components.Add(transform);
 			EngineHost.objects.Add(this);
-		}
-		public GameObject(string name, params Type[] components) : this(name) {
-			foreach (var t in components) AddComponent(t);
 		}
 
 		public bool activeInHierarchy {
@@ -40,9 +36,6 @@ namespace UnityEngine {
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type) {
-			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.gameObjectField = this;
 			components.Add(c);
@@ -57,8 +50,6 @@ namespace UnityEngine {
 		public T GetComponent<T>() { return components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault(); }
 		public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
 		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
-		public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
-		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) {
 			var list = new List<T>();
@@ -89,12 +80,9 @@ namespace UnityEngine {
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) {
-			return EngineHost.objects.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
+		public static GameObject FindWithTag(string tag) {
+			return EngineHost.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == tag);
 		}
-		public bool CompareTag(string tag) { return this.tag == tag; }
 	}
 
 	public class Component : Object {
@@ -103,16 +91,12 @@ namespace UnityEngine {
 		public GameObject gameObject { get { return gameObjectField; } }
 		public Transform transform { get { return gameObjectField.transform; } }
 		public override string name { get { return gameObjectField.name; } set { gameObjectField.name = value; } }
-		public string tag { get { return gameObjectField.tag; } set { gameObjectField.tag = value; } }
 		public T GetComponent<T>() { return gameObjectField.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return gameObjectField.GetComponent(type); }
 		public T[] GetComponents<T>() { return gameObjectField.GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return gameObjectField.GetComponents(type); }
-		public T GetComponentInChildren<T>() { return gameObjectField.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return gameObjectField.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return gameObjectField.GetComponentInParent<T>(); }
-		public bool CompareTag(string tag) { return gameObjectField.tag == tag; }
 	}
 
 	public class Behaviour : Component {
@@ -145,7 +129,6 @@ namespace UnityEngine {
 		public void StopCoroutine(IEnumerator routine) {
 			foreach (var c in EngineHost.coroutines) if (c.owner == this && c.routine == routine) c.done = true;
 		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
 		public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
 
 		public void Invoke(string methodName, float time) {
@@ -153,8 +136,6 @@ namespace UnityEngine {
 		}
 		public void CancelInvoke() { EngineHost.invokes.RemoveAll(i => i.owner == this); }
 		public void CancelInvoke(string methodName) { EngineHost.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-		public bool IsInvoking(string methodName) { return EngineHost.invokes.Any(i => i.owner == this && i.method == methodName); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }
@@ -172,8 +153,6 @@ namespace UnityEngine {
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator {
 		public abstract bool keepWaiting { get; }

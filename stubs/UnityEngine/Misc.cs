@@ -8,8 +8,6 @@ using UnityEngine.Rendering;
 namespace UnityEngine {
 	public static class Debug {
 		public static void Log(object message) { Console.Out.WriteLine("[log] " + (message ?? "Null")); }
-		public static void LogWarning(object message) { Log(message); }
-		public static void LogError(object message) { Log(message); }
 	}
 
 	public static class Application {
@@ -45,20 +43,11 @@ namespace UnityEngine {
 			return sb.ToString();
 		}
 		public static void SetString(string key, string value) { Prefs[key] = value ?? ""; }
-		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Prefs.TryGetValue(key, out var v) ? v : defaultValue; }
-		public static void SetInt(string key, int value) { Prefs[key] = value.ToString(); }
-		public static int GetInt(string key, int defaultValue = 0) { return Prefs.TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue; }
-		public static void SetFloat(string key, float value) { Prefs[key] = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
-		public static float GetFloat(string key, float defaultValue = 0) {
-			return Prefs.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-		}
-		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-		public static void DeleteKey(string key) { Prefs.Remove(key); }
 		public static void Save() { File.WriteAllLines(FilePath, Prefs.Select(p => Escape(p.Key) + "\t" + Escape(p.Value))); }
 	}
 
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+	public enum KeyCode { None = 0, Escape = 27 }
 
 	public static class Input {
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
@@ -78,25 +67,16 @@ namespace UnityEngine {
 		internal static void EndFrame() { down = up = false; keysDown.Clear(); }
 	}
 
-	public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
-
 	public struct LocationInfo {
-		public float latitude, longitude, altitude, horizontalAccuracy;
-		public double timestamp;
+		public float latitude, longitude;
 	}
 
 	public class LocationService {
-		public bool isEnabledByUser { get { return true; } }
-		public LocationServiceStatus status { get; private set; }
 		public LocationInfo lastData { get; internal set; }
-		public void Start() { status = LocationServiceStatus.Running; }
-		public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters) { Start(); }
-		public void Stop() { status = LocationServiceStatus.Stopped; }
 	}
 
 	public class Camera : Behaviour {
 		public float orthographicSize { get; set; } = 5;
-		public bool orthographic { get; set; } = true;
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
 		public static Camera main {
@@ -140,7 +120,6 @@ namespace UnityEngine {
 		public bool enabled { get; set; } = true;
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 		public Material material { get { return mat ?? (mat = new Material(Shader.Find("Standard"))); } set { mat = value; } }
-		public Material sharedMaterial { get { return mat; } set { mat = value; } }
 		public Material[] materials { get { return new[] { material }; } }
 		public bool receiveShadows { get; set; } = true;
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
@@ -165,13 +144,6 @@ namespace UnityEngine {
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public sealed class RequireComponent : Attribute {
-		public Type m_Type0, m_Type1, m_Type2;
-		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-	}
 
 	public class AndroidJavaObject : IDisposable {
 		public AndroidJavaObject(string className, params object[] args) { }
@@ -196,7 +168,6 @@ namespace UnityEngine.Events {
 		UnityAction calls;
 		public void AddListener(UnityAction call) { calls += call; }
 		public void RemoveListener(UnityAction call) { calls -= call; }
-		public void RemoveAllListeners() { calls = null; }
 		public void Invoke() { calls?.Invoke(); }
 	}
 }

@@ -35,7 +35,6 @@ namespace UnityEngine {
 		public static void DontDestroyOnLoad(Object target) { }
 
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object[] FindObjectsOfType(Type type) {
 			var list = new List<Object>();
 			foreach (var go in EngineHost.objects.ToArray()) {
@@ -138,6 +137,5 @@ namespace UnityEngine {
 	public class ScriptableObject : Object {
 		public ScriptableObject() { }
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
-		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
 	}
 }

@@ -12,6 +12,7 @@ namespace UnityEngine {
 		public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
 		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+		static bool loadedAll;
 
 		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 
@@ -54,7 +55,8 @@ namespace UnityEngine {
 						if (eq < 0) continue;
 						string[] member = a.Substring(0, eq).Trim().Split('.');
 						string value = a.Substring(eq + 1).Trim();
-						if (typeof(Object).IsAssignableFrom(MemberType(c.GetType(), member)))
+						Type mt = MemberType(c.GetType(), member);
+						if (mt != null && typeof(Object).IsAssignableFrom(mt.IsArray ? mt.GetElementType() : mt))
 							refs.Add(r => Set(c, member, 0, value, r));
 						else
 							Set(c, member, 0, value, null);
@@ -90,12 +92,15 @@ namespace UnityEngine {
 		static Type FindType(string name) {
 			if (types.TryGetValue(name, out var t)) return t;
 			t = Search(name);
-			if (t == null) {
-				foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().ToList())
-					foreach (var r in asm.GetReferencedAssemblies()) try { Assembly.Load(r); } catch { }
+			if (t == null && !loadedAll) {
+				loadedAll = true;
+				var names = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetReferencedAssemblies()).ToList();
+				foreach (var f in Directory.GetFiles(AppContext.BaseDirectory, "*.dll")) try { names.Add(AssemblyName.GetAssemblyName(f)); } catch { }
+				foreach (var n in names) try { Assembly.Load(n); } catch { }
 				t = Search(name);
 			}
-			return types[name] = t;
+			if (t != null) types[name] = t;
+			return t;
 		}
 
 		static Type Search(string name) {
@@ -138,6 +143,12 @@ namespace UnityEngine {
 		}
 
 		static object Reference(GameObject root, string name, Type type) {
+			if (type.IsArray) {
+				var names = name.Split(',');
+				var a = Array.CreateInstance(type.GetElementType(), names.Length);
+				for (int i = 0; i < names.Length; i++) a.SetValue(Reference(root, names[i].Trim(), type.GetElementType()), i);
+				return a;
+			}
 			var go = root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
 			if (go == null) return null;
 			return type == typeof(GameObject) || type == typeof(Object) ? go : (object)go.GetComponent(type);
