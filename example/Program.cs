@@ -1,8 +1,9 @@
 // The host's part: the root objects the app finds by name, IxnoTor on "IxnoTor", the device's location, and the frames.
 // Usage: dotnet run --project example -- <latitude> <longitude> <seconds> [<latitude> <longitude> <seconds> ...]
-// (the device stays at each place for its seconds, in order).
+// (the device stays at each place for its seconds, in order). Each run is a fresh install: its data folder starts empty.
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 public static class Program
@@ -12,6 +13,10 @@ public static class Program
 			Console.WriteLine("usage: Example <latitude> <longitude> <seconds> [<latitude> <longitude> <seconds> ...]");
 			return 1;
 		}
+		string data = Path.Combine(Path.GetTempPath(), "ixnotor-example");
+		if (Directory.Exists(data))
+			Directory.Delete(data, true);
+		Application.persistentDataPath = data;
 		EngineHost.SetDeviceLocation(Arg(args, 0), Arg(args, 1));
 		new GameObject("UI Root").AddComponent<dfGUIManager>();
 		GameObject uiCamera = new GameObject("UI Camera");

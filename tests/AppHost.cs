@@ -52,6 +52,10 @@ public class AppHost : IDisposable
 	public void Dispose() {
 		if (!service.HasExited)
 			service.Kill();
+		try {
+			Directory.Delete(Application.persistentDataPath, true);
+		} catch (IOException) {
+		}
 	}
 
 	static int FreePort() {

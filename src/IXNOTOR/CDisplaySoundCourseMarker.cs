@@ -236,6 +236,11 @@ namespace IXNOTOR
 			
 			return rankLabel;
 		}
+
+		public void OpenGeoSoundPanel(dfControl control, dfMouseEventArgs mouseEvent)
+		{
+			CGuiFlatGeoSound.Instance.OpenGeoSoundPanel(currentMarker.DataMonoGeoSound);
+		}
 		
 		void Start () 
 		{

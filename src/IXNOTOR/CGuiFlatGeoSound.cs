@@ -230,7 +230,7 @@ namespace IXNOTOR
 		void FindLocationOnTheMap(dfControl control)
 		{
 			CGui.loc.JumpToPosition(currentGeoSound.longitude, currentGeoSound.latitude);
-			ClosePanel(null);
+			CloseGeoSoundPanel();
 			EVENTS.CEvents.instance.Raise(new EVENTS.GameEvent(EVENTS.GameEventType.Close, "CLayoutFooter"));
 			EVENTS.CEvents.instance.Raise(new EVENTS.GameEvent(EVENTS.GameEventType.StopPlayList,"CLayoutFooter"));
 			CGui.loc.MoveUserManually();

@@ -119,7 +119,7 @@ namespace IXNOTOR
 			return false;
 		}
 
-		// Loads the sounds of markers within the loading distance of the listener, unloads the others.
+		// Loads the sounds of markers within the loading distance of the listener, unloads the others (synchro sounds stay).
 		private void UpdateSoundLoading() {
 			if (Map.Instance.GeoMarkers.Count == 0)
 				return;
@@ -132,7 +132,7 @@ namespace IXNOTOR
 				if (marker.markerDistance <= soundLoadingDistance) {
 					if (!marker.MarkerSoundReady && !loader.IsDownloading)
 						loader.LoadSound();
-				} else if (marker.MarkerSoundReady || loader.IsDownloading) {
+				} else if (!marker.isSynchro && (marker.MarkerSoundReady || loader.IsDownloading)) {
 					loader.UnLoadSound();
 				}
 				Trace(loadedSounds, marker.MarkerDoi, marker.MarkerSoundReady, "sound loaded", "sound unloaded");

@@ -26,7 +26,6 @@ namespace IXNOTOR
 		}
 
 		public void JumpToPosition(double longitude, double latitude) {
-			Debug.Log("CLocation: jump to " + latitude + ", " + longitude + (Manual ? " (map)" : " (GPS)"));
 			MoveTo(longitude, latitude);
 		}
 

@@ -230,6 +230,7 @@ namespace IXNOTOR
                 isCached = fileCache.IsFileCached(geo.soundFile);
                 // A cached file is read through its WWW cache path, so no network request is made.
                 string soundFile = isCached ? fileCache.GetWWWFileCachePath(geo.soundFile) : geo.soundFile;
+                nbSourcesLoaded++;
                 StartCoroutine(WaitForSound(soundFile, geo.soundFileName));
             }
         }

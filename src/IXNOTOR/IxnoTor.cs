@@ -108,6 +108,10 @@ namespace IXNOTOR
 				channelSelector.SetCurrentChanel(channelDoi);
 				GetComponent<CGuiGeoSound>().MarkerDirty = true;
 			}
+			// The first screen, once its texts are in: the welcome page of a new application, else the application chooser.
+			while (!CTextResources.IsLocalReady)
+				yield return null;
+			EVENTS.CEvents.instance.Raise(new EVENTS.GameEvent(EVENTS.GameEventType.Open, CApplication.isNew ? "CGuiWelcome" : "CGuiApplication"));
 		}
 
 		// Null prefab fields (GameObject, Transform, components, art) come from the resource "<Class>.<field>" when there is one.

@@ -22,8 +22,7 @@ namespace UnityEngine {
 			ProcessDestroys();
 			var all = objects.ToArray().SelectMany(g => g.components.ToArray()).ToList();
 			foreach (var s in all.OfType<AudioSource>()) s.Advance(deltaTime);
-			foreach (var c in all.OfType<MonoBehaviour>().ToList())
-				if (!c.started && c.awoken && Live(c)) { c.started = true; Send(c, "Start"); }
+			StartPending(all);
 			foreach (var c in all.OfType<MonoBehaviour>()) if (c.started && Live(c)) Send(c, "Update");
 			foreach (var c in coroutines.ToArray()) {
 				if (c.done || c.lastFrame >= Time.frameCount) continue;
@@ -37,10 +36,16 @@ namespace UnityEngine {
 				if (m == null) Debug.Log("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
 				else Call(i.owner, m, i.method, new object[0]);
 			}
+			StartPending(objects.ToArray().SelectMany(g => g.components.ToArray()).ToList());
 			Collider.ProcessTriggers();
 			foreach (var c in all.OfType<MonoBehaviour>()) if (c.started && Live(c)) Send(c, "LateUpdate");
 			ProcessDestroys();
 			Input.EndFrame();
+		}
+
+		static void StartPending(List<Component> all) {
+			foreach (var c in all.OfType<MonoBehaviour>().ToList())
+				if (!c.started && c.awoken && Live(c)) { c.started = true; Send(c, "Start"); }
 		}
 
 		public static void Run(float seconds, float deltaTime = 0.02f) {
@@ -71,16 +76,12 @@ namespace UnityEngine {
 		static bool Live(Behaviour b) { return !b.destroyed && b.enabledField && b.gameObject.activeInHierarchy; }
 
 		internal static MethodInfo FindMessage(Type type, string name, int args) {
-			lock (messages) {
-				if (messages.TryGetValue((type, name + args), out var found)) return found;
-				MethodInfo m = null;
-				for (Type t = type; t != null && m == null; t = t.BaseType) {
-					var ms = t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-						.Where(x => x.Name == name && !x.IsGenericMethod && x.GetParameters().Length <= args).ToList();
-					m = ms.OrderByDescending(x => x.GetParameters().Length).FirstOrDefault();
-				}
-				return messages[(type, name + args)] = m;
-			}
+			if (messages.TryGetValue((type, name + args), out var found)) return found;
+			MethodInfo m = null;
+			for (Type t = type; t != null && m == null; t = t.BaseType)
+				m = t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+					.Where(x => x.Name == name && !x.IsGenericMethod && x.GetParameters().Length <= args).OrderByDescending(x => x.GetParameters().Length).FirstOrDefault();
+			return messages[(type, name + args)] = m;
 		}
 
 		internal static void Send(Component c, string name, params object[] args) {

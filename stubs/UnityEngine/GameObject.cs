@@ -118,7 +118,7 @@ namespace UnityEngine {
 		public Coroutine StartCoroutine(IEnumerator routine) {
 			if (routine == null) return null;
 			if (!gameObject.activeInHierarchy) {
-				Debug.Log("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.Log("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
 			var c = new Coroutine { owner = this, routine = routine, lastFrame = Time.frameCount };

@@ -80,7 +80,7 @@ namespace UnityEngine {
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
 		public static Camera main {
-			get { return EngineHost.objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.GetComponents<Camera>()).FirstOrDefault(c => c.enabled); }
+			get { return EngineHost.objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.GetComponents<Camera>()).FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera"); }
 		}
 		float UnitsPerPixel { get { return 2 * orthographicSize / pixelHeight; } }
 		public Vector3 ScreenToWorldPoint(Vector3 p) {
@@ -146,9 +146,11 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 
 	public class AndroidJavaObject : IDisposable {
+		readonly Dictionary<string, object> answers = new Dictionary<string, object>();
 		public AndroidJavaObject(string className, params object[] args) { }
+		public AndroidJavaObject Answer(string methodName, object value) { answers[methodName] = value; return this; }
 		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return Default<T>(); }
+		public T Call<T>(string methodName, params object[] args) { return answers.TryGetValue(methodName, out object v) ? (T)v : Default<T>(); }
 		public T CallStatic<T>(string methodName, params object[] args) { return Default<T>(); }
 		public T GetStatic<T>(string fieldName) { return Default<T>(); }
 		public void Dispose() { }

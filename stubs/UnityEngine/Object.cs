@@ -73,9 +73,7 @@ namespace UnityEngine {
 		}
 
 		static GameObject Build(GameObject src, Transform parent, Dictionary<object, object> map, List<(Component, Component)> pairs) {
-			var g = new GameObject(src.name) { activeSelf = false };
-			g.activeSelf = src.activeSelf;
-			g.tag = src.tag;
+			var g = new GameObject(src.name) { activeSelf = src.activeSelf, tag = src.tag };
 			map[src] = g;
 			map[src.transform] = g.transform;
 			var st = src.transform;

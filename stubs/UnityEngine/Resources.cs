@@ -149,6 +149,8 @@ namespace UnityEngine {
 				for (int i = 0; i < names.Length; i++) a.SetValue(Reference(root, names[i].Trim(), type.GetElementType()), i);
 				return a;
 			}
+			int colon = name.IndexOf(':');
+			if (colon > 0) { type = FindType(name.Substring(colon + 1)); name = name.Substring(0, colon); }
 			var go = root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
 			if (go == null) return null;
 			return type == typeof(GameObject) || type == typeof(Object) ? go : (object)go.GetComponent(type);

@@ -1,0 +1,396 @@
+// Issue 5 (users) and issue 7 (pages): sign in and out, the user screens and the text pages, on the stand-in's seed
+// (stubs/WebService/seed.json: USR001 pro@ixnotor.test / "pro", Pro; USR002 part@ixnotor.test / "part", Part; contacts of each other).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using EVENTS;
+using IXNOTOR;
+using UnityEngine;
+using UnitySlippyMap;
+using Xunit;
+
+[Collection("App")]
+public class UserTests
+{
+	public UserTests(AppHost host) {
+		SignOut();
+	}
+
+	static bool Until(Func<bool> condition, float seconds = 10f) {
+		return EngineHost.RunUntil(condition, seconds);
+	}
+
+	// Checks again (each check waits for its own replies) until it holds: for what a reply does not show.
+	static bool Eventually(Func<bool> check) {
+		for (int i = 0; i < 30; i++) {
+			if (check())
+				return true;
+			Thread.Sleep(100);
+		}
+		return false;
+	}
+
+	static void Raise(GameEventType type, string target) {
+		CEvents.instance.Raise(new GameEvent(type, target));
+	}
+
+	static T Control<T>(GameObject panel, string name) where T : dfControl {
+		return panel.GetComponent<dfPanel>().Find<T>(name);
+	}
+
+	static void Click(GameObject panel, string name) {
+		Control<dfControl>(panel, name).DoClick();
+	}
+
+	// A dialog on its own panel under UI Root (Resources/Scene).
+	static T SceneDialog<T>(string panel) where T : CGuiDialog {
+		return GameObject.Find("UI Root").transform.FindChild(panel).GetComponent<T>();
+	}
+
+	static void Close(CGuiDialog dialog) {
+		Click(dialog.goPanel, "CloseButton");
+		Assert.True(Until(() => !dialog.goPanel.activeSelf));
+	}
+
+	static void SignIn(string ident, string password) {
+		bool done = false;
+		CUser.Instance.login(ident, password, j => done = true);
+		Assert.True(Until(() => done) && CUser.Instance.IsConnected);
+	}
+
+	static void SignOut() {
+		bool done = false;
+		CUser.Instance.logout(j => done = true);
+		Assert.True(Until(() => done));
+		Assert.False(CUser.Instance.IsConnected);
+	}
+
+	static dfControl RowOf(dfScrollPanel list, string doi) {
+		return list.Controls.FirstOrDefault(row => row.GetComponent<CDataMonoGeoSound>().doi == doi);
+	}
+
+	static List<CDataGeoSound> PendingSharedWithMe() {
+		List<CDataGeoSound> result = null;
+		CGeoSound.Instance.listPendingSharedGeoSoundWithMe((action, geoSounds, info) => result = geoSounds);
+		Assert.True(Until(() => result != null));
+		return result;
+	}
+
+	static List<CDataGeoSound> UserGeoSounds() {
+		List<CDataGeoSound> result = null;
+		CNavigControl navig = new CNavigControl() { itemperpage = 200 };
+		CGeoSound.Instance.listUserGeoSound(ref navig, null, (action, geoSounds, info) => result = geoSounds);
+		Assert.True(Until(() => result != null));
+		return result;
+	}
+
+	[Fact]
+	public void ARefusedSignInShowsTheErrorThenTheAcceptedOneKeepsTheUserUntilSignOut() {
+		GameObject navigation = GameObject.Find("NavigationPanel");
+		GameObject addGeoSound = navigation.transform.FindChild("AddGeoSound").gameObject;
+		Assert.True(Until(() => !addGeoSound.activeSelf, 3f));
+		GameObject login = IxnoTor.Instance.GetComponent<CGuiUser>().goPanel;
+		Click(navigation, "Login");
+		Assert.True(login.activeSelf);
+		Assert.Equal(CLabel.getLabel(LabelID.LOGIN_PANELTITLE), Control<dfLabel>(login, "Title").Text);
+		Control<dfTextbox>(login, "Ident").Text = "pro@ixnotor.test";
+		Control<dfTextbox>(login, "Password").Text = "wrong";
+		Click(login, "LoginButton");
+
+		GameObject error = IxnoTor.Instance.GetComponent<CGuiError>().goPanel;
+		Assert.True(Until(() => error.activeSelf));
+		Assert.False(CUser.Instance.IsConnected);
+		Assert.False(CUser.Instance.OwnerMode);
+		Assert.Equal("wrong e-mail or password", Control<dfLabel>(error, "Message").Text);
+		Close(IxnoTor.Instance.GetComponent<CGuiError>());
+		Assert.True(login.activeSelf);
+
+		Control<dfTextbox>(login, "Password").Text = "pro";
+		Click(login, "LoginButton");
+		Assert.True(Until(() => CUser.Instance.IsConnected && !login.activeSelf));
+		Assert.False(error.activeSelf);
+		Assert.True(CUser.Instance.isUserPro);
+		Assert.True(CUser.Instance.OwnerMode);
+		Assert.Equal("USR001", CUser.Instance.CurrentUser.userdoi);
+		Assert.Equal(IXNOTOR.UserType.Pro, CUser.Instance.CurrentUser.userType);
+		Assert.True(Until(() => addGeoSound.activeSelf, 3f));
+		// A new geosound of the pro user where the listener stands.
+		List<CDataGeoSound> before = UserGeoSounds();
+		Click(navigation, "AddGeoSound");
+		List<CDataGeoSound> created = null;
+		Assert.True(Eventually(() => (created = UserGeoSounds().Where(g => !before.Any(b => b.doi == g.doi)).ToList()).Count == 1));
+		Assert.Equal(GeoSoundClass.pro, created[0].geoSoundClass);
+		Assert.Equal("USR001", created[0].userdoi);
+
+		// The account shows the signed-in user.
+		Click(navigation, "Account");
+		CGuiUserAccount account = IxnoTor.Instance.GetComponent<CGuiUserAccount>();
+		Assert.True(account.goPanel.activeSelf);
+		Assert.Equal("Paula", Control<dfLabel>(account.goPanel, "Bind_firstname").Text);
+		Assert.Equal("Pro", Control<dfLabel>(account.goPanel, "Bind_lastname").Text);
+		Assert.Equal("pro@ixnotor.test", Control<dfLabel>(account.goPanel, "Bind_email").Text);
+		Assert.Equal("IxnoTor Studio", Control<dfLabel>(account.goPanel, "Bind_company").Text);
+		Assert.EndsWith("picture?type=avatar&doi=USR001", Control<dfWebSprite>(account.goPanel, "Bind_avatarfilename").URL);
+		Assert.Equal(CLabel.getLabel(LabelID.USERACCOUNTTITLE), Control<dfLabel>(account.goPanel, "Title").Text);
+		Close(account);
+
+		Click(navigation, "Logout");
+		Assert.False(CUser.Instance.IsConnected);
+		Assert.False(CUser.Instance.isUserPro);
+		Assert.Null(CUser.Instance.CurrentUser);
+		Assert.True(Until(() => !addGeoSound.activeSelf, 3f));
+		// The service forgot the session too: the user's own list is refused.
+		Assert.True(Eventually(() => UserGeoSounds().Count == 0 && CError.Instance.GetErrorMessage("listUserGeoSound") == "not signed in"));
+	}
+
+	[Fact]
+	public void SignedInTheUserJobsRunAndSignedOutTheyAreRefused() {
+		List<CDataGeoSound> refused = UserGeoSounds();
+		Assert.Empty(refused);
+		Assert.True(CError.Instance.IsError("listUserGeoSound"));
+
+		SignIn("pro@ixnotor.test", "pro");
+		List<CDataGeoSound> own = UserGeoSounds();
+		Assert.False(CError.Instance.IsError("listUserGeoSound"));
+		Assert.Contains(own, g => g.doi == "GS005");
+		Assert.All(own, g => Assert.Equal("USR001", g.userdoi));
+
+		// The geosound picker lists the user's own geosounds.
+		CGuiGeoSoundSelector selector = SceneDialog<CGuiGeoSoundSelector>("GeoSoundSelectorPanel");
+		CDataMonoGeoSound picked = null;
+		bool closed = false;
+		selector.OpenGeoSoundSelectorPanel(null, g => picked = g, () => closed = true);
+		EngineHost.Step();
+		dfScrollPanel list = Control<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
+		Assert.True(Until(() => list.Controls.Count == own.Count));
+		dfControl row = RowOf(list, "GS005");
+		Assert.Equal("Footsteps", row.Find<dfLabel>("GeoLabel").Text);
+		row.Find<dfButton>("SelectButton").DoClick();
+		Assert.Equal("GS005", picked.doi);
+		Assert.Null(RowOf(list, "GS005"));
+		Close(selector);
+		Assert.True(closed);
+
+		// The channel list offers the private channel and, to a pro user, a new channel.
+		CGuiChannelSelector channels = IxnoTor.Instance.GetComponent<CGuiChannelSelector>();
+		dfScrollPanel channelList = Control<dfScrollPanel>(channels.goPanel, "ChannelScrollPanel");
+		Func<bool> hasPrivate = () => channelList.Controls.Any(c => c.GetComponent<CDataMonoChannel>().doi == CChannel.PRIVATE);
+		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Assert.True(channels.goPanel.activeSelf);
+		Assert.True(Control<dfButton>(channels.goPanel, "AddButton").enabled);
+		Assert.True(Until(hasPrivate));
+		Close(channels);
+		SignOut();
+		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Assert.True(channels.goPanel.activeSelf);
+		Assert.False(Control<dfButton>(channels.goPanel, "AddButton").enabled);
+		Assert.True(Until(() => channelList.Controls.Any(c => c.GetComponent<CDataMonoChannel>().doi == CChannel.PUBLIC) && !hasPrivate()));
+		Close(channels);
+	}
+
+	[Fact]
+	public void AShareFromOneUserIsPendingForTheOtherAndIsAccepted() {
+		SignIn("pro@ixnotor.test", "pro");
+		// GS001 (a marker of the channel) becomes the current geosound, as when its panel is opened from a list row.
+		CGuiGeoSound guiGeoSound = IxnoTor.Instance.GetComponent<CGuiGeoSound>();
+		Assert.True(Until(() => Map.Instance.GeoMarkers.ContainsKey("GS001"), 30f));
+		CGuiGeoSoundSelector selector = SceneDialog<CGuiGeoSoundSelector>("GeoSoundSelectorPanel");
+		Raise(GameEventType.Open, "CGuiGeoSoundSelector");
+		EngineHost.Step();
+		dfScrollPanel list = Control<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
+		Assert.True(Until(() => RowOf(list, "GS001") != null));
+		guiGeoSound.OpenGeoSoundPanel(RowOf(list, "GS001").Find<dfButton>("SelectButton"), g => { });
+		Assert.Equal("GS001", guiGeoSound.CurrentMonoGeoSound.doi);
+		Raise(GameEventType.Close, "CGuiFlatGeoSound");
+		Close(selector);
+
+		// Unpublished first, to see the share publish it.
+		bool unpublished = false;
+		CGeoSound.Instance.setGeoSoundPublished("GS001", 0, (action, j) => unpublished = true);
+		Assert.True(Until(() => unpublished));
+		Assert.False(UserGeoSounds().Single(g => g.doi == "GS001").published);
+
+		// Share it with a contact picked in the contact selector.
+		CGuiShareGeoSound share = SceneDialog<CGuiShareGeoSound>("ShareGeoSoundPanel");
+		Raise(GameEventType.Open, "CGuiShareGeoSound");
+		Assert.True(share.goPanel.activeSelf);
+		Click(share.goPanel, "SelectButton");
+		CGuiUserContactSelector contactSelector = IxnoTor.Instance.GetComponent<CGuiUserContactSelector>();
+		Assert.True(contactSelector.goPanel.activeSelf);
+		dfScrollPanel contacts = Control<dfScrollPanel>(contactSelector.goPanel, "ContactsScrollPanel");
+		Assert.True(Until(() => contacts.Controls.Count == 1));
+		Assert.Equal("Pekka Part", contacts.Controls[0].Find<dfLabel>("ContactLabel").Text);
+		contacts.Controls[0].Find<dfButton>("SelectButton").DoClick();
+		Assert.Empty(contacts.Controls);
+		dfScrollPanel chosen = Control<dfScrollPanel>(share.goPanel, "ContactsScrollPanel");
+		Assert.Single(chosen.Controls);
+		Assert.Equal("USR002", chosen.Controls[0].GetComponent<CDataMonoUser>().userdoi);
+		Assert.Equal("Pekka Part", chosen.Controls[0].Find<dfLabel>("ContactLabel").Text);
+		Close(contactSelector);
+		Assert.True(share.goPanel.activeSelf);
+		// Opened again, the selector leaves out the contact already chosen (the reply has come within a second).
+		Click(share.goPanel, "SelectButton");
+		Stopwatch second = Stopwatch.StartNew();
+		Until(() => second.ElapsedMilliseconds > 1000);
+		Assert.Empty(contacts.Controls);
+		Close(contactSelector);
+		// A chosen contact can be taken off the list again.
+		chosen.Controls[0].Find<dfButton>("DeleteButton").DoClick();
+		Assert.Empty(chosen.Controls);
+		Click(share.goPanel, "SelectButton");
+		Assert.True(Until(() => contacts.Controls.Count == 1));
+		Close(contactSelector);
+		// And typed e-mails are shared with too.
+		Control<dfTextbox>(share.goPanel, "UserEmailTextbox").Text = "part@ixnotor.test";
+		Click(share.goPanel, "ShareButton");
+		Assert.True(Until(() => !share.goPanel.activeSelf));
+		Assert.True(Eventually(() => UserGeoSounds().Single(g => g.doi == "GS001").published));
+		// A second one, straight through CGeoSound, for the picker of pending shares.
+		bool shared = false;
+		CGeoSound.Instance.shareGeoSound("GS005", new[] { "USR002" }, "", (action, j) => shared = true);
+		Assert.True(Until(() => shared));
+		Assert.False(CError.Instance.IsError("shareGeoSound"));
+		SignOut();
+
+		SignIn("part@ixnotor.test", "part");
+		Assert.False(CUser.Instance.isUserPro);
+		CGuiSharedGeoSound sharedList = SceneDialog<CGuiSharedGeoSound>("SharedGeoSoundPanel");
+		Raise(GameEventType.Open, "CGuiSharedGeoSound");
+		Assert.True(sharedList.goPanel.activeSelf);
+		dfScrollPanel rows = Control<dfScrollPanel>(sharedList.goPanel, "GeoSoundsScrollPanel");
+		Assert.True(Until(() => RowOf(rows, "GS001") != null && RowOf(rows, "GS005") != null));
+		dfControl row = RowOf(rows, "GS001");
+		Assert.Equal("Blackbird", row.Find<dfLabel>("GeoLabel").Text);
+		Assert.True(row.GetComponent<CDataMonoGeoSound>().pending);
+		dfButton accept = row.Find<dfButton>("AddUserContactButton");
+		Assert.True(accept.enabled);
+		accept.DoClick();
+		Assert.False(accept.enabled);
+		Assert.True(Eventually(() => !PendingSharedWithMe().Any(g => g.doi == "GS001")));
+
+		// The contact who shared it.
+		CGuiUserContact contact = IxnoTor.Instance.GetComponent<CGuiUserContact>();
+		row.Find<dfButton>("ContactButton").DoClick();
+		Assert.True(Until(() => contact.goPanel.activeSelf));
+		Assert.Equal("Paula", Control<dfLabel>(contact.goPanel, "Bind_firstname").Text);
+		Assert.Equal("pro@ixnotor.test", Control<dfLabel>(contact.goPanel, "Bind_email").Text);
+		Close(contact);
+
+		// The sound's panel.
+		Assert.True(Until(() => Map.Instance.GeoMarkers.ContainsKey("GS001"), 30f));
+		row.Find<dfButton>("OpenButton").DoClick();
+		Assert.Equal("GS001", guiGeoSound.CurrentMonoGeoSound.doi);
+		Raise(GameEventType.Close, "CGuiFlatGeoSound");
+		EngineHost.Run(0.1f);
+		Assert.True(sharedList.goPanel.activeSelf);
+
+		// Its place on the map: the private channel, the listener at the sound.
+		try {
+			row.Find<dfButton>("LocationButton").DoClick();
+			Assert.Equal(CChannel.PRIVATE, CChannel.Instance.CurrentChannel.doi);
+			Assert.True(Until(() => !sharedList.goPanel.activeSelf));
+		} finally {
+			IxnoTor.Instance.GetComponent<CGuiChannelSelector>().SetCurrentChanel("CH001");
+			guiGeoSound.MarkerDirty = true;
+			EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
+		}
+
+		// The pending shares: picking one accepts it.
+		selector.OpenPendingSharedGeoSoundSelectorPanel();
+		EngineHost.Step();
+		Assert.True(Until(() => list.Controls.Count == 1));
+		Assert.NotNull(RowOf(list, "GS005"));
+		RowOf(list, "GS005").Find<dfButton>("SelectButton").DoClick();
+		Assert.True(Eventually(() => PendingSharedWithMe().Count == 0));
+		Close(selector);
+		SignOut();
+	}
+
+	[Fact]
+	public void UserParametersAreShownSavedAndReadBack() {
+		SignIn("part@ixnotor.test", "part");
+		CGuiUserParameters parameters = SceneDialog<CGuiUserParameters>("UserParametersPanel");
+		Raise(GameEventType.Open, "CGuiUserParameters");
+		Assert.True(parameters.goPanel.activeSelf);
+		Assert.True(Until(() => Control<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
+		Assert.Equal(CUserParameters.Instance.CurrentUserParameters.maxSoundDuration.ToString(), "600");
+		dfScrollPanel rows = Control<dfScrollPanel>(parameters.goPanel, "ParametersScrollPanel");
+		Assert.Equal(5, rows.Controls.Count);
+		Assert.Equal("600", rows.Controls[0].Find<dfLabel>("Value").Text);
+		Assert.Equal("20", rows.Controls[2].Find<dfLabel>("Value").Text);
+		Assert.True(Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
+		Assert.False(Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
+
+		Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = false;
+		Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = true;
+		Click(parameters.goPanel, "SaveButton");
+		Assert.True(Until(() => !parameters.goPanel.activeSelf));
+		Assert.False(CUserParameters.Instance.CurrentUserParameters.historyOnOff);
+		Assert.True(CUserParameters.Instance.CurrentUserParameters.locationOnOff);
+		Assert.True(CUserParameters.Instance.IsLocation);
+
+		// Read back from the service.
+		bool loaded = false;
+		CUserParameters.Instance.CurrentUserParameters = null;
+		parameters.LoadCurrentUserParameters(() => loaded = true);
+		Assert.True(Until(() => loaded));
+		Assert.False(CUserParameters.Instance.IsHistory);
+		Assert.True(CUserParameters.Instance.IsLocation);
+		Assert.Equal(600, CUserParameters.Instance.CurrentUserParameters.maxSoundDuration);
+		Raise(GameEventType.Open, "CGuiUserParameters");
+		Assert.True(Until(() => Control<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
+		Assert.False(Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
+		Assert.True(Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
+
+		// Put back as seeded.
+		Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = true;
+		Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = false;
+		Click(parameters.goPanel, "SaveButton");
+		Assert.True(Until(() => !parameters.goPanel.activeSelf));
+		Assert.False(CUserParameters.Instance.IsLocation);
+		SignOut();
+	}
+
+	[Fact]
+	public void TheTextPagesShowTheirTextsAndClose() {
+		GameObject navigation = GameObject.Find("NavigationPanel");
+		CGuiLegalInfo legal = IxnoTor.Instance.GetComponent<CGuiLegalInfo>();
+		Click(navigation, "Legal");
+		Assert.True(legal.goPanel.activeSelf);
+		Assert.Equal(CLabel.getLabel(LabelID.LEGAL_PANELTITLE), Control<dfLabel>(legal.goPanel, "Title").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.LEGAL_CONTENT), Control<dfRichTextLabel>(legal.goPanel, "Content").Text);
+		Close(legal);
+
+		CGuiAgreement agreement = IxnoTor.Instance.GetComponent<CGuiAgreement>();
+		Click(navigation, "Agreement");
+		Assert.True(agreement.goPanel.activeSelf);
+		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_PANELTITLE), Control<dfLabel>(agreement.goPanel, "Title").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_CONTENT0), Control<dfRichTextLabel>(agreement.goPanel, "Content0").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_CONTENT1), Control<dfRichTextLabel>(agreement.goPanel, "Content1").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.ACCEPT), Control<dfButton>(agreement.goPanel, "AcceptButton").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.DECLINE), Control<dfButton>(agreement.goPanel, "DeclineButton").Text);
+		Click(agreement.goPanel, "AcceptButton");
+		Assert.True(Until(() => !agreement.goPanel.activeSelf));
+
+		// Help and About are opened by the left menu's events.
+		foreach (string target in new[] { "CGuiHelp", "CGuiAbout" }) {
+			CGuiDialog page = SceneDialog<CGuiDialog>(target == "CGuiHelp" ? "HelpPanel" : "AboutPanel");
+			Raise(GameEventType.Open, target);
+			Assert.True(page.goPanel.activeSelf);
+			LabelID title = target == "CGuiHelp" ? LabelID.HELP_PANELTITLE : LabelID.ABOUT_PANELTITLE;
+			LabelID content = target == "CGuiHelp" ? LabelID.HELP_CONTENT : LabelID.ABOUT_CONTENT;
+			Assert.Equal(CLabel.getLabel(title), Control<dfLabel>(page.goPanel, "Title").Text);
+			Assert.Equal(CLabel.getLabel(content), Control<dfRichTextLabel>(page.goPanel, "Content").Text);
+			Close(page);
+		}
+
+		CGuiInformationMessage information = IxnoTor.Instance.GetComponent<CGuiInformationMessage>();
+		information.OpenInformationMessagePanel("Request code : 130");
+		Assert.True(information.goPanel.activeSelf);
+		Assert.Equal("Request code : 130", Control<dfLabel>(information.goPanel, "Message").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.INFORMATIONSTITLE), Control<dfLabel>(information.goPanel, "Title").Text);
+		Close(information);
+	}
+}
