@@ -67,11 +67,7 @@ public class ScreenTests
 		Click(welcome, "WelcomeButton");
 		Assert.True(Until(() => !welcome.activeSelf));
 		Assert.False(IxnoTor.Instance.GlobalMask.enabled);
-		GameObject channels = Screen("Header").transform.FindChild("ChannelListPanel").gameObject;
-		Assert.True(channels.activeSelf);
-		EngineHost.Run(1f);
-		Raise(GameEventType.Close, "CLayoutHeader");
-		Assert.True(Until(() => !channels.activeSelf));
+		CloseHeader();
 	}
 
 	// The application chooser, opened as the left menu's APPLICATIONS item opens it.
@@ -95,9 +91,72 @@ public class ScreenTests
 
 		GameObject chooser = OpenChooserFromTheMenu();
 		Assert.True(chooser.activeSelf);
-		dfScrollPanel cards = Find<dfScrollPanel>(chooser, "PageItems");
-		Assert.True(Until(() => cards != null && cards.Controls.Count == 2));
-		Assert.Equal("IxnoTor Lab", cards.Find<dfLabel>("APP002").Find<dfLabel>("Title").Text);
-		for (int i = 0; i < 300; i++) { EngineHost.Step(); }
+		dfScrollPanel cards = null;
+		Assert.True(Until(() => (cards = Find<dfScrollPanel>(chooser, "PageItems")) != null && cards.Controls.Count == 2));
+		Assert.Equal("IxnoTor Lab", cards.Find<dfPanel>("APP002").Find<dfLabel>("Title").Text);
+		Raise(GameEventType.Close, "CGuiApplication");
+		Assert.True(Until(() => !chooser.activeSelf));
+		// Put back: no code.
+		Raise(GameEventType.Open, "CGuiTestCode");
+		Click(testCode, "ValidateButton");
+		Assert.Equal("", CGuiTestCode.ApplicationTestCode);
+	}
+
+	// Picks an application in the chooser (opened by its Open event) and waits for its highlight channel.
+	static void SelectApplication(string doi, string channelDoi, Action meanwhile = null) {
+		Raise(GameEventType.Open, "CGuiApplication");
+		GameObject chooser = Screen("ApplicationPanel");
+		Assert.True(chooser.activeSelf);
+		Find<dfPanel>(chooser, doi).DoClick();
+		Assert.False(chooser.activeSelf && Until(() => !chooser.activeSelf, 2f));
+		if (meanwhile != null)
+			meanwhile();
+		Assert.True(Until(() => CChannel.Instance.CurrentChannel.doi == channelDoi));
+		Assert.Equal(doi, IxnoTor.Instance.application_doi);
+		// The channel list that the choice opens.
+		CloseHeader();
+	}
+
+	static void CloseHeader() {
+		GameObject channels = Screen("Header").transform.FindChild("ChannelListPanel").gameObject;
+		Assert.True(channels.activeSelf);
+		EngineHost.Run(1f);
+		Raise(GameEventType.Close, "CLayoutHeader");
+		Assert.True(Until(() => !channels.activeSelf));
+	}
+
+	[Fact]
+	public void TheChooserListsAndFiltersTheApplicationsAndSelectingOneLoadsItsChannel() {
+		GameObject chooser = Screen("ApplicationPanel");
+		Raise(GameEventType.Open, "CGuiApplication");
+		Assert.Equal(new[] { "2", "1", "0", "1" }, Enumerable.Range(1, 4).Select(i => Find<dfLabel>(chooser, "CountCategory_" + i).Text).ToArray());
+		dfPanel lab = Find<dfPanel>(chooser, "APP002"), walks = Find<dfPanel>(chooser, "APP001");
+		Assert.Equal("Sounds of the park", walks.Find<dfLabel>("Subtitle").Text);
+		Find<dfCheckbox>(chooser, "4").DoClick();
+		Assert.True(lab.IsVisible);
+		Assert.False(walks.IsVisible);
+		Assert.Equal(CLabel.getLabel(LabelID.MUSIC_TITLE), Find<dfLabel>(chooser, "CategoryTitle").Text);
+		Find<dfCheckbox>(chooser, "1").DoClick();
+		Assert.True(walks.IsVisible);
+		SelectApplication("APP002", "CH002");
+		Assert.Equal("IxnoTor Lab", CApplication.CurrentApplication.title);
+		Assert.True(Until(() => Map.Instance.GeoMarkers.Keys.SequenceEqual(new[] { "GS004" })));
+		SelectApplication("APP001", "CH001");
+		Assert.True(Until(() => Map.Instance.GeoMarkers.Count == 4));
+	}
+
+	[Fact]
+	public void TheWaitingPanelFollowsTheDownloadOfASynchroChannel() {
+		GameObject waiting = Screen("WaitingPanel");
+		dfProgressBar progress = Find<dfProgressBar>(waiting, "Progress");
+		// CH002, APP002's highlight channel, is synchro: its sounds load under the waiting panel, then start together.
+		SelectApplication("APP002", "CH002", () => {
+			Assert.True(Until(() => waiting.activeSelf));
+			Assert.Equal("Chargement en cours...", Find<dfLabel>(waiting, "Label").Text);
+			Assert.True(Until(() => progress.Value == 100 * WebController.Instance.wwwProgress && progress.Value > 0));
+			Assert.True(Until(() => !waiting.activeSelf));
+			Assert.True(Map.Instance.GeoMarkers["GS004"].MarkerSoundReady);
+		});
+		SelectApplication("APP001", "CH001");
 	}
 }

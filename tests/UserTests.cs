@@ -315,7 +315,7 @@ public class UserTests
 		Raise(GameEventType.Open, "CGuiUserParameters");
 		Assert.True(parameters.goPanel.activeSelf);
 		Assert.True(Until(() => Control<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
-		Assert.Equal(CUserParameters.Instance.CurrentUserParameters.maxSoundDuration.ToString(), "600");
+		Assert.Equal(600, CUserParameters.Instance.CurrentUserParameters.maxSoundDuration);
 		dfScrollPanel rows = Control<dfScrollPanel>(parameters.goPanel, "ParametersScrollPanel");
 		Assert.Equal(5, rows.Controls.Count);
 		Assert.Equal("600", rows.Controls[0].Find<dfLabel>("Value").Text);
@@ -340,6 +340,7 @@ public class UserTests
 		Assert.True(CUserParameters.Instance.IsLocation);
 		Assert.Equal(600, CUserParameters.Instance.CurrentUserParameters.maxSoundDuration);
 		Raise(GameEventType.Open, "CGuiUserParameters");
+		EngineHost.Step();
 		Assert.True(Until(() => Control<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
 		Assert.False(Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
 		Assert.True(Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);

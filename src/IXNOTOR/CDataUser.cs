@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace IXNOTOR
 {
 	public class CDataUser : CData

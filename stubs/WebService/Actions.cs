@@ -73,8 +73,7 @@ namespace WebService {
 			string wl = q.S("control[wlDoi]");
 			bool ownerMode = q.S("control[ownermode]") == "1";
 			string me = q.User == null ? null : Doi(q.User);
-			return source.Where(c => (wl == "" || S(c, "channel_wlDoi") == wl) && (!ownerMode || S(c, "channel_ownerdoi") == me)
-				&& (S(c, "channel_published") == "1" || S(c, "channel_ownerdoi") == me) && Listed(q, c)
+			return source.Where(c => (wl == "" || S(c, "channel_wlDoi") == wl) && (S(c, "channel_published") == "1" || (ownerMode && S(c, "channel_ownerdoi") == me)) && Listed(q, c)
 				&& InArea(q, N(c, "channel_latitude"), N(c, "channel_longitude"))).Select(c => Localized(c, q.S("control[lang]")));
 		}
 		static Rec UserOut(Rec u) {

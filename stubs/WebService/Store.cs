@@ -235,11 +235,11 @@ namespace WebService {
 			return 2 * 6371000 * Math.Asin(Math.Sqrt(a));
 		}
 
-		// Common filters of the geosound lists: application, owner mode, visibility, search, area
+		// Common filters of the geosound lists: application, owner mode (the owner's unpublished items too), search, area
 		IEnumerable<Rec> GeoRows(Req q, IEnumerable<Rec> source) {
 			string wl = q.S("control[wlDoi]"), search = q.S("control[searchfor]");
 			bool ownerMode = q.S("control[ownermode]") == "1";
-			return source.Where(g => (wl == "" || S(g, "_wlDoi") == wl) && (!ownerMode || (q.User != null && S(g, "userdoi") == Doi(q.User)))
+			return source.Where(g => (wl == "" || S(g, "_wlDoi") == wl) && (ownerMode || S(g, "geosound_published") == "1" || q.User == null || S(g, "userdoi") != Doi(q.User))
 				&& (search == "" || new[] { "geosound_title", "geosound_description", "geosound_author" }.Any(k => S(g, k).IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0))
 				&& InArea(q, N(g, "latitude"), N(g, "longitude")));
 		}
