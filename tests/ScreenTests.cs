@@ -108,7 +108,7 @@ public class ScreenTests
 		GameObject chooser = Screen("ApplicationPanel");
 		Assert.True(chooser.activeSelf);
 		Find<dfPanel>(chooser, doi).DoClick();
-		Assert.False(chooser.activeSelf && Until(() => !chooser.activeSelf, 2f));
+		Assert.False(chooser.activeSelf);
 		if (meanwhile != null)
 			meanwhile();
 		Assert.True(Until(() => CChannel.Instance.CurrentChannel.doi == channelDoi));
@@ -141,6 +141,8 @@ public class ScreenTests
 		SelectApplication("APP002", "CH002");
 		Assert.Equal("IxnoTor Lab", CApplication.CurrentApplication.title);
 		Assert.True(Until(() => Map.Instance.GeoMarkers.Keys.SequenceEqual(new[] { "GS004" })));
+		// Its sounds loaded (the waiting panel closes) before the next choice.
+		Assert.True(Until(() => !Screen("WaitingPanel").activeSelf));
 		SelectApplication("APP001", "CH001");
 		Assert.True(Until(() => Map.Instance.GeoMarkers.Count == 4));
 	}
@@ -158,5 +160,190 @@ public class ScreenTests
 			Assert.True(Map.Instance.GeoMarkers["GS004"].MarkerSoundReady);
 		});
 		SelectApplication("APP001", "CH001");
+	}
+
+	static CLocation Location { get { return IxnoTor.Instance.GetComponent<CLocation>(); } }
+
+	static dfControl Row(dfScrollPanel rows, string doi) {
+		return rows.Controls.FirstOrDefault(r => r.GetComponent<CDataMonoChannel>() != null ? r.GetComponent<CDataMonoChannel>().doi == doi : r.GetComponent<CDataMonoGeoSound>().doi == doi);
+	}
+
+	static void SignInPro() {
+		bool done = false;
+		CUser.Instance.login("pro@ixnotor.test", "pro", j => done = true);
+		Assert.True(Until(() => done) && CUser.Instance.isUserPro);
+	}
+
+	[Fact]
+	public void TheChannelListSelectsAChannelAndAProOwnerCreatesAndEditsOne() {
+		GameObject panel = IxnoTor.Instance.GetComponent<CGuiChannelSelector>().goPanel;
+		dfScrollPanel rows = Find<dfScrollPanel>(panel, "ChannelScrollPanel");
+		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Assert.True(Until(() => Row(rows, "CH003") != null));
+		Assert.True(Row(rows, "CH001").Find<dfCheckbox>("ChannelCheckbox").IsChecked);
+		Assert.Equal("Sounds placed along the park's paths.", Find<dfLabel>(panel, "Description").Text);
+		Assert.False(Find<dfButton>(panel, "AddButton").enabled);
+		Row(rows, "CH003").Find<dfCheckbox>("ChannelCheckbox").DoClick();
+		Assert.Equal("CH003", CChannel.Instance.CurrentChannel.doi);
+		Assert.True(Until(() => !panel.activeSelf && Map.Instance.GeoMarkers.ContainsKey("GS005")));
+		// The listener went to the channel, in map mode.
+		Assert.True(Location.Manual);
+		Assert.Equal("CH003", PlayerPrefs.GetString("Channel", ""));
+
+		SignInPro();
+		EngineHost.Run(1.1f);
+		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Assert.True(Find<dfButton>(panel, "AddButton").enabled);
+		Assert.True(Until(() => Row(rows, "CH001") != null));
+		GameObject edit = IxnoTor.Instance.GetComponent<CGuiChannelSelector>().goEditChannelPanel;
+		Click(panel, "AddButton");
+		Assert.True(edit.activeSelf);
+		Assert.False(Find<dfButton>(edit, "UpdateButton").enabled);
+		Assert.Equal(Math.Round(Map.Instance.CenterWGS84[1], 7), double.Parse(Find<dfTextbox>(edit, "BindEdit_latitude").Text, System.Globalization.CultureInfo.InvariantCulture));
+		Find<dfTextbox>(edit, "BindEdit_title").Text = "Canal walk";
+		Find<dfTextbox>(edit, "BindEdit_description").Text = "Along the locks.";
+		Click(edit, "CreateButton");
+		dfControl created = null;
+		Assert.True(Until(() => !edit.activeSelf && (created = rows.Controls.FirstOrDefault(r => r.Find<dfLabel>("ChannelLabel").Text == "Canal walk")) != null));
+		Assert.True(created.Find<dfSlicedSprite>("EditButton").enabled);
+		created.Find<dfSlicedSprite>("EditButton").DoClick();
+		Assert.True(edit.activeSelf);
+		Assert.Equal("Along the locks.", Find<dfTextbox>(edit, "BindEdit_description").Text);
+		Assert.False(Find<dfButton>(edit, "CreateButton").enabled);
+		Find<dfTextbox>(edit, "BindEdit_title").Text = "Canal walk at night";
+		Click(edit, "UpdateButton");
+		string doi = created.GetComponent<CDataMonoChannel>().doi;
+		Assert.True(Until(() => !edit.activeSelf && Row(rows, doi) != null && Row(rows, doi).Find<dfLabel>("ChannelLabel").Text == "Canal walk at night"));
+
+		// Put back: CH001, GPS mode, signed out.
+		Row(rows, "CH001").Find<dfCheckbox>("ChannelCheckbox").DoClick();
+		Assert.True(Until(() => !panel.activeSelf && CChannel.Instance.CurrentChannel.doi == "CH001"));
+		Location.Manual = false;
+		bool done = false;
+		CUser.Instance.logout(j => done = true);
+		Assert.True(Until(() => done));
+	}
+
+	[Fact]
+	public void TheHeadersChannelListSwitchesChannel() {
+		GameObject header = Screen("Header");
+		dfLabel title = Find<dfLabel>(header, "ChannelTitle");
+		dfScrollPanel rows = Find<dfScrollPanel>(header, "ChannelScrollPanel");
+		Assert.Equal(CChannel.Instance.GetCurrentChannelTitle(true), title.Text);
+		title.DoClick();
+		Assert.True(Until(() => Row(rows, "CH003") != null));
+		Assert.Equal("Follow the sounds", Row(rows, "CH003").Find<dfLabel>("SubTitle").Text);
+		// (the list closes once its opening has ended)
+		EngineHost.Run(1f);
+		Row(rows, "CH003").DoClick();
+		Assert.Equal("CH003", CChannel.Instance.CurrentChannel.doi);
+		Assert.True(Until(() => !rows.gameObject.activeInHierarchy && Map.Instance.GeoMarkers.ContainsKey("GS005")));
+		Assert.Equal(CChannel.Instance.GetCurrentChannelTitle(true), title.Text);
+		title.DoClick();
+		Assert.True(Until(() => Row(rows, "CH001") != null));
+		EngineHost.Run(1f);
+		Row(rows, "CH001").DoClick();
+		Assert.True(Until(() => !rows.gameObject.activeInHierarchy && Map.Instance.GeoMarkers.Count == 4 && Map.Instance.GeoMarkers.ContainsKey("GS001")));
+	}
+
+	[Fact]
+	public void TheLeftMenuSwitchesBetweenMapAndGpsMode() {
+		GameObject menu = Screen("LeftMenu");
+		Click(menu, "MenuButton");
+		EngineHost.Run(0.5f);
+		Click(menu, "SetMapMode");
+		Assert.True(Location.Manual);
+		Assert.False(menu.GetComponent<CGuiLeftMenu>().IsOpen);
+		Assert.Equal("ordinateur noir 80x80", Find<dfSprite>(menu, "FromHome").SpriteName);
+		Assert.Equal("bouton-right-on", Find<dfLabel>(menu, "SetMapMode").BackgroundSprite);
+		// The listener is put at the channel's place.
+		Assert.True(Until(() => GeoHelpers.ComputeDistance(Map.Instance.GetLocationMarkerLatitude(), Map.Instance.GetLocationMarkerLongitude(), 48.8873776, 2.3855842) < 1));
+		EngineHost.Run(0.5f);
+		Click(menu, "MenuButton");
+		EngineHost.Run(0.5f);
+		Click(menu, "SetGpsMode");
+		Assert.False(Location.Manual);
+		Assert.Equal("pieton noir 80x80", Find<dfSprite>(menu, "InSitu").SpriteName);
+		Assert.True(Until(() => GeoHelpers.ComputeDistance(Map.Instance.GetLocationMarkerLatitude(), Map.Instance.GetLocationMarkerLongitude(), AppHost.StartLatitude, AppHost.StartLongitude) < 1));
+		EngineHost.Run(0.5f);
+	}
+
+	[Fact]
+	public void TheFooterListsTheNearbySoundsAndMutesOne() {
+		GameObject footer = Screen("Footer");
+		dfScrollPanel rows = Find<dfScrollPanel>(footer, "SoundScrollPanel");
+		Click(footer, "CountPlaying");
+		Assert.True(Until(() => rows.Controls.Count == 3));
+		// The ambience (GS003) is not listed.
+		Assert.Equal(new[] { "GS001", "GS002", "GS006" }, rows.Controls.Select(r => r.GetComponent<CDataMonoGeoSound>().doi).OrderBy(d => d));
+		Assert.Equal("Blackbird", Row(rows, "GS001").Find<dfLabel>("Title").Text);
+		// In the blackbird's zone: it plays, shown in the footer and in its row with its mute box.
+		EngineHost.SetDeviceLocation(48.8880f, 2.3850f);
+		dfCheckbox mute = Row(rows, "GS001").Find<dfCheckbox>("SoundCheckBox");
+		Assert.True(Until(() => mute.IsVisible, 30f));
+		Assert.Equal("Blackbird", Find<dfLabel>(footer, "Title").Text);
+		mute.DoClick();
+		Marker blackbird = Map.Instance.GeoMarkers["GS001"];
+		Assert.True(blackbird.CheckMarkerStatus(MarkerStatusFlag.Mute));
+		Assert.True(Find<dfCheckbox>(Find<dfPanel>(footer, "CurrentGeoSoundBlock").gameObject, "SoundCheckBox").IsChecked);
+		mute.DoClick();
+		Assert.False(blackbird.CheckMarkerStatus(MarkerStatusFlag.Mute));
+		EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
+		EngineHost.Run(1f);
+		Click(footer, "CountPlaying");
+		Assert.True(Until(() => !rows.gameObject.activeInHierarchy));
+	}
+
+	[Fact]
+	public void TheGeoSoundPanelShowsASoundAndPlaysAndPausesIt() {
+		GameObject footer = Screen("Footer");
+		dfScrollPanel rows = Find<dfScrollPanel>(footer, "SoundScrollPanel");
+		Click(footer, "CountPlaying");
+		Assert.True(Until(() => Row(rows, "GS006") != null));
+		Row(rows, "GS006").Find<dfButton>("InfoButton").DoClick();
+		GameObject panel = CGuiFlatGeoSound.Instance.goPanel;
+		Assert.True(panel.activeSelf);
+		Assert.Equal("Welcome", Find<dfLabel>(panel, "HeaderTitle").Text);
+		Assert.Equal("Welcome to the park.", Find<dfRichTextLabel>(panel, "Bind_description").Text);
+		AudioSource player = panel.GetComponent<AudioSource>();
+		Assert.True(Until(() => player.clip != null, 30f));
+		dfSprite playPause = Find<dfSprite>(panel, "PlayPause");
+		playPause.DoClick();
+		Assert.True(player.isPlaying);
+		Assert.Equal("pause", playPause.SpriteName);
+		EngineHost.Run(0.5f);
+		Assert.True(Find<dfSlider>(panel, "TimeSlider").Value > 0);
+		playPause.DoClick();
+		Assert.False(player.isPlaying);
+		Assert.Equal("play", playPause.SpriteName);
+		Click(panel, "CloseWindow");
+		Assert.True(Until(() => !panel.activeSelf));
+		// Opened again, it waits for the play button.
+		Row(rows, "GS006").Find<dfButton>("InfoButton").DoClick();
+		EngineHost.Run(0.5f);
+		Assert.False(player.isPlaying);
+		Click(panel, "CloseWindow");
+		Assert.True(Until(() => !panel.activeSelf));
+		Click(footer, "CountPlaying");
+		Assert.True(Until(() => !rows.gameObject.activeInHierarchy));
+	}
+
+	// What every dialog rests on: turned, the open panel fits the screen again (CGuiCameraHelper); a quick left swipe closes it (CTouchGesture).
+	[Fact]
+	public void AnOpenDialogFitsTheTurnedScreenAndAQuickLeftSwipeClosesIt() {
+		GameObject testCode = Screen("TestCodePanel");
+		Raise(GameEventType.Open, "CGuiTestCode");
+		EngineHost.SetScreenSize(1920, 1080);
+		EngineHost.Step();
+		Assert.Equal(new Vector2(1920, 1080), testCode.GetComponent<dfPanel>().Size);
+		EngineHost.SetScreenSize(1080, 1920);
+		EngineHost.Step();
+		EngineHost.SetMouse(new Vector3(900, 800), true);
+		EngineHost.Step();
+		EngineHost.SetMouse(new Vector3(700, 800), true);
+		EngineHost.Step();
+		Assert.Equal(-200, testCode.GetComponent<dfPanel>().RelativePosition.x);
+		EngineHost.SetMouse(new Vector3(100, 800), false);
+		Assert.True(Until(() => !testCode.activeSelf, 1f));
 	}
 }

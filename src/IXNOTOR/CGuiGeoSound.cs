@@ -30,6 +30,8 @@ namespace IXNOTOR
 		// Traces: markers whose sound is loaded, markers playing.
 		private HashSet<string> loadedSounds = new HashSet<string>();
 		private HashSet<string> playingSounds = new HashSet<string>();
+		// Markers made from the listings (an imported SD scene's markers are not the listing's to remove).
+		private HashSet<string> listedMarkers = new HashSet<string>();
 
 		void Awake() {
 			if (attenuationCurve == null)
@@ -67,7 +69,7 @@ namespace IXNOTOR
 			foreach (CDataGeoSound geo in geoSounds)
 				listed[geo.doi] = geo;
 			int created = 0, updated = 0, removed = 0;
-			foreach (string doi in new List<string>(Map.Instance.GeoMarkers.Keys)) {
+			foreach (string doi in new List<string>(listedMarkers)) {
 				if (!listed.ContainsKey(doi)) {
 					RemoveMarker(doi);
 					removed++;
@@ -77,6 +79,7 @@ namespace IXNOTOR
 				Marker marker = CGeoSoundMarker.SearchGeoSoundMarker(geo.doi);
 				if (marker == null) {
 					CGeoSoundMarker.Instance.CreateGeoSoundMarker(geo);
+					listedMarkers.Add(geo.doi);
 					created++;
 				} else if (Changed(marker.DataMonoGeoSound, geo)) {
 					CGeoSoundMarker.Instance.UpdateMarkerData(marker, geo);
@@ -151,7 +154,10 @@ namespace IXNOTOR
 		}
 
 		private void RemoveMarker(string doi) {
-			Marker marker = Map.Instance.GeoMarkers[doi];
+			listedMarkers.Remove(doi);
+			Marker marker;
+			if (!Map.Instance.GeoMarkers.TryGetValue(doi, out marker))
+				return;
 			Map.Instance.GeoMarkers.Remove(doi);
 			Map.Instance.Markers.Remove(marker);
 			loadedSounds.Remove(doi);

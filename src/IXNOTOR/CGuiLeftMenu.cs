@@ -268,6 +268,7 @@ namespace IXNOTOR {
 			currentLanguage [this.gameObject.name] = Language.fr;
 			_LeftMenuPanel = this.gameObject.GetComponent<dfPanel>();
 			_LeftMenuPanel.ZOrder = 60;
+			InitMenu();
 
 			_open = false;
 			_tweening = false;

@@ -28,7 +28,7 @@ namespace IXNOTOR
 		public bool SelectChannelMode = false;
 		public bool SelectGeoSoundFromMapMode = false;
 
-		// Prefabs and scene controls, from the resources "IxnoTor.<field>".
+		// Prefabs from the resources "IxnoTor.<field>"; GlobalMask is the scene's (Resources/Scene).
 		public Transform spherePrefab;
 		public GameObject goCubeRenderer;
 		public GameObject goCylinderRenderer;
@@ -83,6 +83,7 @@ namespace IXNOTOR
 					foreach (MonoBehaviour behaviour in go.GetComponentsInChildren<MonoBehaviour>())
 						FillFields(behaviour);
 				}
+				GlobalMask = uiRoot.FindChild("GlobalMask").GetComponent<dfControl>();
 			}
 		}
 

@@ -1,0 +1,217 @@
+// Issue 7: the left menu's entries, the HRTF picker, the test code icons, the information sound's mini panel, the carousel,
+// the sound course reopened from the navigation bar, the image picker's answer and the SD scene import, on the stand-in's seed.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using EVENTS;
+using IXNOTOR;
+using UnityEngine;
+using UnitySlippyMap;
+using Xunit;
+
+[Collection("App")]
+public class PageTests
+{
+	readonly AppHost host;
+
+	public PageTests(AppHost host) {
+		this.host = host;
+		EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
+		Assert.True(Until(() => Map.Instance.GeoMarkers.Count == 4, 30f));
+	}
+
+	static bool Until(Func<bool> condition, float seconds = 10f) {
+		return EngineHost.RunUntil(condition, seconds);
+	}
+
+	static GameObject Screen(string name) {
+		return GameObject.Find("UI Root").transform.FindChild(name).gameObject;
+	}
+
+	static T Find<T>(GameObject panel, string name) where T : dfControl {
+		return panel.GetComponent<dfControl>().Find<T>(name);
+	}
+
+	static void Click(GameObject panel, string name) {
+		Find<dfControl>(panel, name).DoClick();
+	}
+
+	static GameObject OpenMenu() {
+		GameObject menu = Screen("LeftMenu");
+		Click(menu, "MenuButton");
+		EngineHost.Run(0.5f);
+		return menu;
+	}
+
+	// The channel put in place as a channel row does, the listener staying in GPS mode; its markers listed anew.
+	static void SetChannel(string doi, int markers) {
+		bool set = false;
+		CChannel.Instance.getChannel(doi, channels => { CChannel.Instance.SetCurrentChannel(channels[0], false); set = true; });
+		Assert.True(Until(() => set && Map.Instance.GeoMarkers.Count == markers, 30f));
+	}
+
+	[Fact]
+	public void TheLeftMenuHoldsTheEntriesOfTheApplicationAndOpensTheirPages() {
+		GameObject menu = OpenMenu();
+		string[] entries = Find<dfScrollPanel>(menu, "MenuPanel").Controls.OrderBy(c => c.ZOrder).Select(c => c.name).ToArray();
+		Assert.Equal(CApplication.CurrentApplication.menu_items.Where(item => !item.StartsWith("SPACER")), entries);
+		// APPLICATIONS opens the chooser (ScreenTests).
+		foreach (string[] entry in new[] { new[] { "LOGIN", "LoginPanel", "CloseButton" }, new[] { "HRTF", "HrtfPanel", "CloseWindow" } }) {
+			Click(menu, entry[0]);
+			GameObject page = Screen(entry[1]);
+			Assert.True(page.activeSelf);
+			Click(page, entry[2]);
+			Assert.True(Until(() => !page.activeSelf));
+			if (entry[0] == "LOGIN")
+				menu = OpenMenu();
+		}
+		EngineHost.Run(0.5f);
+	}
+
+	[Fact]
+	public void TheHrtfPickerPreviewsTheTappedModelAndValidateKeepsIt() {
+		int before = IxnoTor.Instance.hrtfIndex, picked = before == 3 ? 1 : 3;
+		GameObject panel = Screen("HrtfPanel");
+		Func<int, bool> spatialisedWith = model => UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>()
+			.Where(s => s.spatialize).All(s => s.GetSpatializerFloat(0, out float value) && value == model);
+		try {
+			CEvents.instance.Raise(new GameEvent(GameEventType.Open, "CGuiHRTF"));
+			Assert.True(panel.activeSelf);
+			Assert.True(Find<dfCheckbox>(panel, "Hrtf" + before).IsChecked);
+			Find<dfCheckbox>(panel, "Hrtf" + picked).IsChecked = true;
+			Assert.Equal(new[] { picked }, Enumerable.Range(0, 5).Where(i => Find<dfCheckbox>(panel, "Hrtf" + i).IsChecked));
+			Assert.True(spatialisedWith(picked));
+			Assert.Equal(before, IxnoTor.Instance.hrtfIndex);
+			Click(panel, "ValidateButton");
+			Assert.True(Until(() => !panel.activeSelf));
+			Assert.Equal(picked, IxnoTor.Instance.hrtfIndex);
+			Assert.True(spatialisedWith(picked));
+		} finally {
+			CAudio.SetMainHrtfModel(before);
+		}
+	}
+
+	[Fact]
+	public void TheTestCodePanelOpensFromTheMenuIconAndFromTheWelcomeIcon() {
+		GameObject testCode = Screen("TestCodePanel");
+		GameObject menu = OpenMenu();
+		// The icon is bound once the application's menu icon is in.
+		dfWebSprite icon = Find<dfWebSprite>(menu, "IconMenu");
+		Assert.True(Until(() => icon.URL != null));
+		icon.DoClick();
+		Assert.True(testCode.activeSelf);
+		Click(testCode, "CloseWindow");
+		Assert.True(Until(() => !testCode.activeSelf));
+		CEvents.instance.Raise(new GameEvent(GameEventType.Close, "CGuiLeftMenu"));
+		EngineHost.Run(0.5f);
+
+		GameObject welcome = Screen("WelcomePanel");
+		bool shown = welcome.activeSelf;
+		if (!shown)
+			CEvents.instance.Raise(new GameEvent(GameEventType.Open, "CGuiWelcome"));
+		Click(welcome, "IconMenu");
+		Assert.True(testCode.activeSelf);
+		Click(testCode, "CloseWindow");
+		Assert.True(Until(() => !testCode.activeSelf));
+		if (!shown)
+			CGuiWelcome.Instance.ClosePanel();
+	}
+
+	[Fact]
+	public void AnInformationSoundShowsItsMiniPanelUntilAnotherSoundPlays() {
+		try {
+			// The welcome message (GS006, information with mini panel), then the blackbird (GS001).
+			EngineHost.SetDeviceLocation(48.8885f, 2.3835f);
+			Transform mini = null;
+			Assert.True(Until(() => (mini = GameObject.Find("UI Root").transform.FindChild("InfoMiniPanel")) != null && mini.GetComponent<dfPanel>().IsVisible, 30f));
+			Assert.Equal("Welcome", mini.GetComponent<dfPanel>().Find<dfLabel>("Title").Text);
+			EngineHost.SetDeviceLocation(48.8880f, 2.3850f);
+			Assert.True(Until(() => !mini.GetComponent<dfPanel>().IsVisible, 30f));
+			Assert.Equal("GS001", CGeoSound.Instance.CurrentPlayingGeosound.doi);
+		} finally {
+			// The message hid the lawn (group GRP002): the channel's markers anew.
+			EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
+			SetChannel("CH001", 4);
+		}
+	}
+
+	[Fact]
+	public void TheGeoSoundPanelsCarouselShowsTheSoundsPicturesFromTheService() {
+		GameObject panel = CGuiFlatGeoSound.Instance.goPanel;
+		CGuiFlatGeoSound.Instance.OpenGeoSoundPanel(Map.Instance.GeoMarkers["GS001"].DataMonoGeoSound);
+		Assert.True(panel.activeSelf);
+		EngineHost.Run(1f);
+		dfWebSprite picture = Find<dfWebSprite>(panel, "Bind_picture");
+		List<string> shown = new List<string>();
+		for (int i = 0; i < 3; i++) {
+			Click(panel, "Next");
+			shown.Add(Regex.Match(picture.URL, "type=\\w+&doi=\\w+").Value);
+		}
+		Assert.Equal(new[] { "type=carousel&doi=PIC001", "type=carousel&doi=PIC002", "type=geosound_picture&doi=GS001" }, shown);
+		Click(panel, "CloseWindow");
+		Assert.True(Until(() => !panel.activeSelf));
+	}
+
+	[Fact]
+	public void TheNavigationBarReopensTheSoundCourseAndRedrawsItsPath() {
+		GameObject course = IxnoTor.Instance.GetComponent<CGuiSoundCourse>().goPanel;
+		GameObject button = Screen("NavigationPanel").transform.FindChild("SelectGeoSoundFromMap").gameObject;
+		try {
+			// CH003 is a sound course: GS005 is its first stop.
+			SetChannel("CH003", 2);
+			Assert.True(Until(() => CDisplaySoundCourseMarker.SoundCourseDisplayed));
+			Assert.Equal("1", CDisplaySoundCourseMarker.GeoMarkers[1].rankLabel.Text);
+			// The course panel left for the map to pick a sound there.
+			IxnoTor.Instance.SelectGeoSoundFromMapMode = true;
+			Assert.True(Until(() => button.activeSelf, 3f));
+			Click(Screen("NavigationPanel"), "SelectGeoSoundFromMap");
+			Assert.False(IxnoTor.Instance.SelectGeoSoundFromMapMode);
+			Assert.True(course.activeSelf);
+			Assert.False(CDisplaySoundCourseMarker.SoundCourseDisplayed);
+			Assert.True(Until(() => CDisplaySoundCourseMarker.SoundCourseDisplayed && !button.activeSelf, 3f));
+			Click(course, "CloseButton");
+			Assert.True(Until(() => !course.activeSelf));
+		} finally {
+			IxnoTor.Instance.SelectGeoSoundFromMapMode = false;
+			SetChannel("CH001", 4);
+		}
+	}
+
+	[Fact]
+	public void TheImagePickersAnswerGoesBackToItsCaller() {
+		string chosen = null;
+		CImageSelector.Instance.OpenImageSelector(path => chosen = path);
+		CImageSelector.Instance.onActivityResult(128, -1, new AndroidJavaObject("android.content.Intent").Answer("getDataString", "content://media/external/images/media/7"));
+		Assert.Equal("content://media/external/images/media/7", chosen);
+		CGuiInformationMessage information = IxnoTor.Instance.GetComponent<CGuiInformationMessage>();
+		Assert.True(information.goPanel.activeSelf);
+		Click(information.goPanel, "CloseButton");
+		Assert.True(Until(() => !information.goPanel.activeSelf));
+	}
+
+	[Fact]
+	public void AnSDSceneChosenInTheFileDialogPutsItsGeoSoundsOnTheMap() {
+		// A scene in the service's list form: the street band (GS007), not in CH001.
+		string file = Path.Combine(Application.persistentDataPath, "scene.json");
+		using (HttpClient http = new HttpClient()) {
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, host.BaseUrl + "/geosound");
+			request.Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "action", "getGeoSound" }, { "geosounddoi", "GS007" } });
+			using (StreamReader reply = new StreamReader(http.Send(request).Content.ReadAsStream()))
+				File.WriteAllText(file, reply.ReadToEnd());
+		}
+		try {
+			Click(Screen("NavigationPanel"), "ImportSDScene");
+			Assert.True(UniFileBrowser.use.ChooseFile(file));
+			Assert.Equal("Street band", Map.Instance.GeoMarkers["GS007"].DataMonoGeoSound.title);
+			// The channel's next listing leaves it in place.
+			IxnoTor.Instance.GetComponent<CGuiGeoSound>().MarkerDirty = true;
+			EngineHost.Run(2f);
+			Assert.True(Map.Instance.GeoMarkers.ContainsKey("GS007"));
+		} finally {
+			SetChannel("CH001", 4);
+		}
+	}
+}
