@@ -212,8 +212,8 @@ namespace IXNOTOR {
 
             if (OpenPanel())
             {
-               // This reply binds rows without going through LoadCurrentUserParametersDelegate, so
-               // CurrentUserParameters is not updated here.
+               // This reply binds rows without going through LoadCurrentUserParametersDelegate;
+               // CUserParameters keeps it as CurrentUserParameters.
                CUserParameters.Instance.getUserParameters(bindPanelData);
             }
         }

@@ -105,7 +105,7 @@ namespace IXNOTOR
         }
 
         /// <summary>
-        /// Both picks end here; the requestCode shows which one it was, and the data is not read.
+        /// Both picks end here; the requestCode shows which one it was, and the chosen file goes to the caller.
         /// </summary>
         public void onActivityResult(int requestCode, int resultCode, AndroidJavaObject data)
         {
