@@ -75,7 +75,8 @@ public class PageTests
 	public void TheHrtfPickerPreviewsTheTappedModelAndValidateKeepsIt() {
 		int before = IxnoTor.Instance.hrtfIndex, picked = before == 3 ? 1 : 3;
 		GameObject panel = Screen("HrtfPanel");
-		Func<int, bool> spatialisedWith = model => UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>()
+		// The preview's source (HP, beside Head) and the map's sources (beside the listener) take the model.
+		Func<GameObject, int, bool> spatialisedWith = (root, model) => root.GetComponentsInChildren<AudioSource>(true)
 			.Where(s => s.spatialize).All(s => s.GetSpatializerFloat(0, out float value) && value == model);
 		try {
 			CEvents.instance.Raise(new GameEvent(GameEventType.Open, "CGuiHRTF"));
@@ -83,12 +84,12 @@ public class PageTests
 			Assert.True(Find<dfCheckbox>(panel, "Hrtf" + before).IsChecked);
 			Find<dfCheckbox>(panel, "Hrtf" + picked).IsChecked = true;
 			Assert.Equal(new[] { picked }, Enumerable.Range(0, 5).Where(i => Find<dfCheckbox>(panel, "Hrtf" + i).IsChecked));
-			Assert.True(spatialisedWith(picked));
+			Assert.True(spatialisedWith(panel, picked));
 			Assert.Equal(before, IxnoTor.Instance.hrtfIndex);
 			Click(panel, "ValidateButton");
 			Assert.True(Until(() => !panel.activeSelf));
 			Assert.Equal(picked, IxnoTor.Instance.hrtfIndex);
-			Assert.True(spatialisedWith(picked));
+			Assert.True(spatialisedWith(Map.Instance.gameObject, picked));
 		} finally {
 			CAudio.SetMainHrtfModel(before);
 		}

@@ -323,7 +323,7 @@ namespace IXNOTOR
 		}
 		
 		public static void SetHrtfModel(GameObject go, int hrtfIndex) {
-			foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))
+			foreach (AudioSource source in go.transform.parent.GetComponentsInChildren<AudioSource>(true))
 				if (source.spatialize)
 					source.SetSpatializerFloat(0, hrtfIndex);
 		}
@@ -346,7 +346,8 @@ namespace IXNOTOR
 		public static void SetMainHrtfModel(int hrtfIndex) {
 
 			
-			SetHrtfModel(mainAudioListener.gameObject, IxnoTor.Instance.hrtfIndex = hrtfIndex);
+			IxnoTor.Instance.hrtfIndex = hrtfIndex;
+			SetHrtfModel(mainAudioListener.gameObject, hrtfIndex);
 		}
 		private static AudioListener mainAudioListener = null;
 		#endregion
