@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class dfControl : MonoBehaviour {
-	public event MouseEventHandler Click;
-	public event MouseEventHandler MouseUp;
-	public event DragEventHandler DragStart;
-	public event DragEventHandler DragEnd;
-
 	public bool IsVisible { get; set; } = true;
 	public bool IsInteractive { get; set; } = true;
 	public bool CanFocus { get; set; }
@@ -113,33 +108,22 @@ public class dfControl : MonoBehaviour {
 	internal virtual string DefaultEvent { get { return "Click"; } }
 
 	public virtual void DoClick() {
-		dfMouseEventArgs args = new dfMouseEventArgs(this);
-		if (Click != null)
-			Click(this, args);
-		dfSignal.Deliver(this, "Click", args, null);
+		dfSignal.Deliver(this, "Click", new dfMouseEventArgs(this), null);
 	}
 
 	public void DoMouseUp() {
-		dfMouseEventArgs args = new dfMouseEventArgs(this);
-		if (MouseUp != null)
-			MouseUp(this, args);
-		dfSignal.Deliver(this, "MouseUp", args, null);
+		dfSignal.Deliver(this, "MouseUp", new dfMouseEventArgs(this), null);
 	}
 
 	// Dragging delivers DragStart, any other state DragEnd
 	public dfDragEventArgs DoDrag(dfDragDropState state, Vector2 position) {
 		dfDragEventArgs args = new dfDragEventArgs(this) { State = state, Position = position };
-		DragEventHandler handler = state == dfDragDropState.Dragging ? DragStart : DragEnd;
-		if (handler != null)
-			handler(this, args);
 		dfSignal.Deliver(this, state == dfDragDropState.Dragging ? "DragStart" : "DragEnd", args, null);
 		return args;
 	}
 
-	// a value change: the control's C# event, then bindings and signals
-	protected void RaiseChanged<T>(PropertyChangedEventHandler<T> handler, string eventName, T value) {
-		if (handler != null)
-			handler(this, value);
+	// a value change: bindings, then signals
+	protected void RaiseChanged(string eventName, object value) {
 		dfSignal.Deliver(this, eventName, new dfControlEventArgs(this), value);
 	}
 }

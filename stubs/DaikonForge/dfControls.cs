@@ -14,14 +14,10 @@ public class dfLabel : dfControl {
 }
 
 public class dfRichTextLabel : dfControl {
-	public event LinkClickEventHandler LinkClicked;
 	public string Text { get; set; } = "";
 
 	public void DoLinkClicked(string href) {
-		dfMarkupTagAnchor tag = new dfMarkupTagAnchor(href);
-		if (LinkClicked != null)
-			LinkClicked(this, tag);
-		dfSignal.Deliver(this, "LinkClicked", new dfControlEventArgs(this), tag);
+		dfSignal.Deliver(this, "LinkClicked", new dfControlEventArgs(this), new dfMarkupTagAnchor(href));
 	}
 }
 
@@ -30,7 +26,6 @@ public class dfButton : dfInteractiveBase {
 }
 
 public class dfCheckbox : dfControl {
-	public event PropertyChangedEventHandler<bool> CheckChanged;
 	bool isChecked;
 	public bool IsChecked {
 		get { return isChecked; }
@@ -38,7 +33,7 @@ public class dfCheckbox : dfControl {
 			if (value == isChecked)
 				return;
 			isChecked = value;
-			RaiseChanged(CheckChanged, "CheckChanged", value);
+			RaiseChanged("CheckChanged", value);
 		}
 	}
 	internal override string DefaultEvent { get { return "CheckChanged"; } }
@@ -50,7 +45,6 @@ public class dfCheckbox : dfControl {
 }
 
 public class dfTextbox : dfInteractiveBase {
-	public event PropertyChangedEventHandler<string> TextChanged;
 	string text = "";
 	public string Text {
 		get { return text; }
@@ -58,13 +52,12 @@ public class dfTextbox : dfInteractiveBase {
 			if (value == text)
 				return;
 			text = value;
-			RaiseChanged(TextChanged, "TextChanged", value);
+			RaiseChanged("TextChanged", value);
 		}
 	}
 }
 
 public class dfSlider : dfControl {
-	public event PropertyChangedEventHandler<float> ValueChanged;
 	public float MinValue { get; set; }
 	public float MaxValue { get; set; } = 100f;
 	float rawValue;
@@ -75,14 +68,13 @@ public class dfSlider : dfControl {
 			if (value == rawValue)
 				return;
 			rawValue = value;
-			RaiseChanged(ValueChanged, "ValueChanged", value);
+			RaiseChanged("ValueChanged", value);
 		}
 	}
 	internal override string DefaultEvent { get { return "ValueChanged"; } }
 }
 
 public class dfDropdown : dfInteractiveBase {
-	public event PropertyChangedEventHandler<int> SelectedIndexChanged;
 	public string[] Items { get; set; } = new string[0];
 	int selectedIndex = -1;
 	public int SelectedIndex {
@@ -91,12 +83,8 @@ public class dfDropdown : dfInteractiveBase {
 			if (value == selectedIndex)
 				return;
 			selectedIndex = value;
-			RaiseChanged(SelectedIndexChanged, "SelectedIndexChanged", value);
+			RaiseChanged("SelectedIndexChanged", value);
 		}
-	}
-	public string SelectedValue {
-		get { return selectedIndex >= 0 && selectedIndex < Items.Length ? Items[selectedIndex] : null; }
-		set { SelectedIndex = System.Array.IndexOf(Items, value); }
 	}
 }
 

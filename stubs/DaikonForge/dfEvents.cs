@@ -1,13 +1,12 @@
-// Stand-in of the Daikon Forge GUI library: event arguments, handler delegates, drag states, markup tags, and the event delivery (bindings, then On<Event> signals bubbling up).
+// Stand-in of the Daikon Forge GUI library: event arguments, drag states, markup tags, and the event delivery (bindings, then On<Event> signals bubbling up).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
 public class dfControlEventArgs {
-	public dfControl Source { get; private set; }
 	public bool Used { get; private set; }
-	public dfControlEventArgs(dfControl source) { Source = source; }
+	public dfControlEventArgs(dfControl source) { }
 	public void Use() { Used = true; }
 }
 
@@ -31,10 +30,6 @@ public class dfMarkupTagAnchor : dfMarkupTag {
 	public dfMarkupTagAnchor(string href) { HRef = href; }
 }
 
-public delegate void MouseEventHandler(dfControl control, dfMouseEventArgs mouseEvent);
-public delegate void DragEventHandler(dfControl control, dfDragEventArgs dragEvent);
-public delegate void PropertyChangedEventHandler<T>(dfControl control, T value);
-public delegate void LinkClickEventHandler(dfRichTextLabel sender, dfMarkupTagAnchor tag);
 
 static class dfSignal {
 	// bindings on the control naming the event, then On<Event> on every component of the control and of each parent control until the args are used

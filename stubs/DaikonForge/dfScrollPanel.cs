@@ -4,7 +4,6 @@ using UnityEngine;
 public class dfScrollPanel : dfControl {
 	public enum LayoutDirection { Horizontal, Vertical }
 
-	public event PropertyChangedEventHandler<Vector2> ScrollPositionChanged;
 	public RectOffset ScrollPadding { get; set; } = new RectOffset();
 	public LayoutDirection FlowDirection { get; set; }
 	public bool WrapLayout { get; set; }
@@ -16,7 +15,7 @@ public class dfScrollPanel : dfControl {
 			if (value == scrollPosition)
 				return;
 			scrollPosition = value;
-			RaiseChanged(ScrollPositionChanged, "ScrollPositionChanged", value);
+			RaiseChanged("ScrollPositionChanged", value);
 		}
 	}
 
