@@ -1,5 +1,3 @@
-using System;
-
 namespace IXNOTOR
 {
 	// Plain twin of CDataMonoGeoSound: CData.Init/CDataMono.Init copy same-named members between them by reflection,
@@ -85,35 +83,6 @@ namespace IXNOTOR
 			set {}
 		}
 
-		public string geosoundtype {
-			get {
-				switch (geoSoundType) {
-				case GeoSoundType.balise:
-					return CLabel.getLabel(LabelID.SOUNDTYPE_BALISE);
-				case GeoSoundType.transitif:
-					return CLabel.getLabel(LabelID.SOUNDTYPE_STEREO);
-				case GeoSoundType.stereo:
-					return CLabel.getLabel(LabelID.SOUNDTYPE_DIRECTIONNEL);
-				case GeoSoundType.binaural:
-					return CLabel.getLabel(LabelID.SOUNDTYPE_BINAURAL);
-				case GeoSoundType.ambient:
-					return CLabel.getLabel(LabelID.SOUNDTYPE_AMBIENT);
-				case GeoSoundType.zone:
-					return CLabel.getLabel(LabelID.SOUNDTYPE_ZONE);
-				case GeoSoundType.message:
-					return CLabel.getLabel(LabelID.SOUNDTYPE_MESSAGE);
-				default:
-					return string.Empty;
-				}
-			}
-			set {}
-		}
-
-		public string geocoord {
-			get { return "" + Math.Round(latitude, 5) + ", " + Math.Round(longitude, 5); }
-			set {}
-		}
-
 		public bool showInPlayerList {
 			get { return !(ambient || borne); }
 			set {}
@@ -126,11 +95,6 @@ namespace IXNOTOR
 
 		public bool hasSound {
 			get { return (soundFile != null && soundFile.Contains("http") || (streamlive && streamurl.Contains("http"))); }
-			set {}
-		}
-
-		public bool hasUrlProvider {
-			get { return (urlprovider != null && urlprovider.Contains("http")); }
 			set {}
 		}
 	}

@@ -24,11 +24,7 @@ namespace IXNOTOR
 		public void PushJSonError(string body, string actionName)
 		{
 			string message = body ?? string.Empty;
-			Dictionary<string, object> j = null;
-			try {
-				j = Json.Deserialize(message) as Dictionary<string, object>;
-			} catch (System.Exception) {
-			}
+			Dictionary<string, object> j = Json.Deserialize(message) as Dictionary<string, object>;
 			if (j != null) {
 				if (j.ContainsKey("message") && j["message"] != null)
 					message = j["message"].ToString();

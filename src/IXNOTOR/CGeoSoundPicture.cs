@@ -63,7 +63,7 @@ namespace IXNOTOR
 			List<CDataGeoSoundPicture> pictures = new List<CDataGeoSoundPicture>();
 
 			Dictionary<string, object> j = Json.Deserialize(returnedString) as Dictionary<string, object>;
-			if (j != null && checkJsonErrorStatus(ref j)) {
+			if (checkJsonErrorStatus(ref j)) {
 				int nbItem = Convert.ToInt32(j["nbItem"]);
 				for (int i = 0; i < nbItem; i++) {
 					CDataGeoSoundPicture picture = new CDataGeoSoundPicture();

@@ -132,12 +132,10 @@ namespace IXNOTOR
 				CMarkerSoundLoader loader = marker.GetComponent<CMarkerSoundLoader>();
 				CDataMonoGeoSound geo = marker.DataMonoGeoSound;
 				marker.markerDistance = GeoHelpers.ComputeDistance(latitude, longitude, geo.latitude, geo.longitude) - geo.radius;
-				if (marker.markerDistance <= soundLoadingDistance) {
-					if (!marker.MarkerSoundReady && !loader.IsDownloading)
-						loader.LoadSound();
-				} else if (!marker.isSynchro && (marker.MarkerSoundReady || loader.IsDownloading)) {
+				if (marker.markerDistance <= soundLoadingDistance)
+					loader.LoadSound();
+				else if (!marker.isSynchro && (marker.MarkerSoundReady || loader.IsDownloading))
 					loader.UnLoadSound();
-				}
 				Trace(loadedSounds, marker.MarkerDoi, marker.MarkerSoundReady, "sound loaded", "sound unloaded");
 				Trace(playingSounds, marker.MarkerDoi, marker.IsPlaying(), "playing", "stopped");
 			}

@@ -11,15 +11,6 @@ namespace IXNOTOR
 		private dfPanel panel;
 		private Marker linkedMarker;
 
-		void Awake()
-		{
-			if (miniPanel == null) {
-				GameObject prefab = Resources.Load("CGuiGeoSoundInfoMarker.miniPanel") as GameObject;
-				if (prefab != null)
-					miniPanel = prefab.GetComponent<dfPanel>();
-			}
-		}
-
 		public void LinkMarker(Marker marker)
 		{
 			linkedMarker = marker;

@@ -48,7 +48,7 @@ namespace IXNOTOR
 		public void userHistoryActionDelegate(WebRequest webRequest, string returnedString)
 		{
 			Dictionary<string, object> j = Json.Deserialize(returnedString) as Dictionary<string, object>;
-			if (j == null || !checkJsonErrorStatus(ref j))
+			if (!checkJsonErrorStatus(ref j))
 				CError.Instance.PushJSonError(returnedString, webRequest.actionName);
 
 			if (callBacksAction.ContainsKey(webRequest.actionName)) {

@@ -51,6 +51,7 @@ namespace IXNOTOR
 				gameObject.AddComponent<CGuiUserAccount>(),
 				gameObject.AddComponent<CGuiSoundCourse>(),
 				gameObject.AddComponent<CGuiInformationMessage>(),
+				gameObject.AddComponent<CGuiGeoSoundInfoMarker>(),
 				this
 			};
 			foreach (Component component in components)
@@ -77,9 +78,7 @@ namespace IXNOTOR
 				Array.Sort(files, StringComparer.Ordinal);
 				foreach (string file in files) {
 					GameObject template = Resources.Load("Scene/" + Path.GetFileNameWithoutExtension(file)) as GameObject;
-					GameObject go = (GameObject)Instantiate(template);
-					go.name = template.name;
-					go.transform.parent = uiRoot;
+					GameObject go = uiRoot.GetComponent<dfGUIManager>().AddPrefab(template).gameObject;
 					foreach (MonoBehaviour behaviour in go.GetComponentsInChildren<MonoBehaviour>())
 						FillFields(behaviour);
 				}

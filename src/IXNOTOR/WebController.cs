@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Text.Json;
 using UnityEngine;
+using MiniJSON;
 
 namespace IXNOTOR
 {
@@ -46,22 +48,13 @@ namespace IXNOTOR
 			yield return www;
 			string text = www.error == null ? www.text : null;
 			// The parsers read a failure only from a JSON object, so a failed transfer or a body that is not one becomes "nok".
-			if (text == null || !IsJsonObject(text)) {
+			if (text == null || !(Json.Deserialize(text) is Dictionary<string, object>)) {
 				string message = www.error ?? "reply is not a JSON object";
 				Debug.Log("WebController: " + request.actionName + " failed: " + message);
 				text = "{\"error\":\"nok\",\"message\":" + JsonSerializer.Serialize(message) + "}";
 			}
 			if (request.delegateFunction != null)
 				request.delegateFunction(request, text);
-		}
-
-		private static bool IsJsonObject(string text) {
-			try {
-				using (JsonDocument document = JsonDocument.Parse(text))
-					return document.RootElement.ValueKind == JsonValueKind.Object;
-			} catch (JsonException) {
-				return false;
-			}
 		}
 
 		public static string BaseUrl {

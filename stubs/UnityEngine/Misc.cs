@@ -12,9 +12,7 @@ namespace UnityEngine {
 
 	public static class Application {
 		static string persistent = Path.Combine(Path.GetTempPath(), "IxnoTor", "persistent");
-		static string cache = Path.Combine(Path.GetTempPath(), "IxnoTor", "cache");
 		public static string persistentDataPath { get { Directory.CreateDirectory(persistent); return persistent; } set { persistent = value; } }
-		public static string temporaryCachePath { get { Directory.CreateDirectory(cache); return cache; } set { cache = value; } }
 		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 	}
 
@@ -50,11 +48,11 @@ namespace UnityEngine {
 	public enum KeyCode { None = 0, Escape = 27 }
 
 	public static class Input {
-		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		static bool held, down, up;
 		public static LocationService location { get; } = new LocationService();
 		public static Vector3 mousePosition { get; private set; }
-		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
+		// the device has no keyboard the host presses
+		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return button == 0 && held; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
@@ -64,7 +62,7 @@ namespace UnityEngine {
 			if (!pressed && held) up = true;
 			held = pressed;
 		}
-		internal static void EndFrame() { down = up = false; keysDown.Clear(); }
+		internal static void EndFrame() { down = up = false; }
 	}
 
 	public struct LocationInfo {
@@ -169,7 +167,6 @@ namespace UnityEngine.Events {
 	public class UnityEvent {
 		UnityAction calls;
 		public void AddListener(UnityAction call) { calls += call; }
-		public void RemoveListener(UnityAction call) { calls -= call; }
 		public void Invoke() { calls?.Invoke(); }
 	}
 }

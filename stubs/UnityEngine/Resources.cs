@@ -14,8 +14,6 @@ namespace UnityEngine {
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 		static bool loadedAll;
 
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-
 		public static Object Load(string path) {
 			if (cache.TryGetValue(path, out var hit) && !(hit == null)) return hit;
 			string file = Path.Combine(Root, path + ".txt");
@@ -164,8 +162,6 @@ namespace UnityEngine {
 			if (type == typeof(Vector2)) { var v = F(); return new Vector2(v[0], v[1]); }
 			if (type == typeof(Vector3)) { var v = F(); return new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0); }
 			if (type == typeof(Color)) { var v = F(); return new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1); }
-			if (type == typeof(Color32)) { var v = F(); return (Color32)new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1); }
-			if (type == typeof(string[])) return s.Split(',').Select(x => x.Trim()).ToArray();
 			return System.Convert.ChangeType(s, type, ci);
 		}
 	}

@@ -24,7 +24,6 @@ namespace UnitySlippyMap {
 		public static readonly MathTransform EPSG900913ToWGS84Transform = WGS84ToEPSG900913Transform.Inverse();
 
 		private const float MinZoom = 3f;
-		private const float MaxZoom = 19f;
 
 		public List<Marker> Markers = new List<Marker>();
 		public Dictionary<string, Marker> GeoMarkers = new Dictionary<string, Marker>();
@@ -42,7 +41,6 @@ namespace UnitySlippyMap {
 
 		public double[] CenterEPSG900913 { get { return centerEPSG900913; } }
 		public float ScaleMultiplier { get { return scaleMultiplier; } }
-		public float CurrentZoom { get { return currentZoom; } }
 		public int RoundedZoom { get { return (int)Math.Floor(currentZoom + 0.5f); } }
 		public float TileResolution { get { return 256f; } }
 		public float RoundedMetersPerPixel { get { return (float)(GeoHelpers.EarthCircumference / (TileResolution * Math.Pow(2, RoundedZoom))); } }
@@ -75,16 +73,7 @@ namespace UnitySlippyMap {
 		}
 
 		private void Update() {
-			Markers.RemoveAll(m => m == null);
-			foreach (string key in new List<string>(GeoMarkers.Keys)) {
-				if (GeoMarkers[key] == null) {
-					GeoMarkers.Remove(key);
-				}
-			}
-			if (IsDirty) {
-				RepositionMarkers();
-				IsDirty = false;
-			}
+			IsDirty = false;
 		}
 
 		// Positive steps zoom out (CLayoutZoom).
@@ -93,7 +82,7 @@ namespace UnitySlippyMap {
 		}
 
 		public void ZoomTo(float zoom) {
-			currentZoom = Mathf.Clamp(zoom, MinZoom, MaxZoom);
+			currentZoom = Mathf.Clamp(zoom, MinZoom, IXNOTOR.SettingsManager.GetValueFloat(IXNOTOR.Settings.MAP_MAXZOOM));
 			UpdateTiles();
 			IsDirty = true;
 		}

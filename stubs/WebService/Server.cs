@@ -83,10 +83,6 @@ namespace WebService {
 			}) { IsBackground = true }.Start();
 		}
 
-		public void Stop() {
-			listener.Close();
-		}
-
 		void Answer(HttpListenerContext context) {
 			HttpListenerRequest request = context.Request;
 			HttpListenerResponse response = context.Response;

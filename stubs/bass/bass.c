@@ -4,7 +4,6 @@
 
 typedef struct {
 	int handle;
-	int playing;
 } stream;
 
 static stream streams[MAX_STREAMS];
@@ -59,7 +58,6 @@ int BASS_StreamCreateURL(const char *url, int offset, int flags, void *proc, voi
 		return 0;
 	}
 	s->handle = ++lastHandle;
-	s->playing = 0;
 	return s->handle;
 }
 
@@ -73,21 +71,11 @@ int BASS_StreamFree(int handle) {
 }
 
 int BASS_ChannelPlay(int handle, int restart) {
-	stream *s = find(handle);
-	if (!s) {
-		return 0;
-	}
-	s->playing = 1;
-	return 1;
+	return find(handle) != 0;
 }
 
 int BASS_ChannelStop(int handle) {
-	stream *s = find(handle);
-	if (!s) {
-		return 0;
-	}
-	s->playing = 0;
-	return 1;
+	return find(handle) != 0;
 }
 
 int BASS_ChannelSetAttribute(int handle, int attrib, float value) {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace EVENTS
@@ -8,7 +7,7 @@ namespace EVENTS
 		public delegate void EventDelegate<T>(T e) where T : GameEvent;
 
 		private static CEvents _instance;
-		private Dictionary<Type, List<Delegate>> listeners = new Dictionary<Type, List<Delegate>>();
+		private List<EventDelegate<GameEvent>> listeners = new List<EventDelegate<GameEvent>>();
 
 		public static CEvents instance {
 			get {
@@ -18,36 +17,23 @@ namespace EVENTS
 			}
 		}
 
+		// Every listener takes GameEvent itself (T is GameEvent).
 		public void AddListener<T>(EventDelegate<T> del) where T : GameEvent {
-			List<Delegate> list;
-			if (!listeners.TryGetValue(typeof(T), out list)) {
-				list = new List<Delegate>();
-				listeners[typeof(T)] = list;
-			}
+			EventDelegate<GameEvent> handler = (EventDelegate<GameEvent>)(object)del;
 			// A handler already registered is not added twice.
-			if (!list.Contains(del))
-				list.Add(del);
+			if (!listeners.Contains(handler))
+				listeners.Add(handler);
 		}
 
 		public void Raise(GameEvent e) {
 			// Copies first, so a handler may add or remove listeners while the event is delivered.
-			List<Delegate> targets = new List<Delegate>();
-			foreach (KeyValuePair<Type, List<Delegate>> pair in listeners) {
-				if (pair.Key.IsInstanceOfType(e))
-					targets.AddRange(pair.Value);
-			}
-			foreach (Delegate del in targets) {
+			foreach (EventDelegate<GameEvent> handler in listeners.ToArray()) {
 				// A listener whose component was destroyed is dropped instead of called.
-				if (del.Target is UnityEngine.Object && (UnityEngine.Object)del.Target == null) {
-					foreach (List<Delegate> list in listeners.Values)
-						list.Remove(del);
+				if (handler.Target is UnityEngine.Object && (UnityEngine.Object)handler.Target == null) {
+					listeners.Remove(handler);
 					continue;
 				}
-				EventDelegate<GameEvent> handler = del as EventDelegate<GameEvent>;
-				if (handler != null)
-					handler(e);
-				else
-					del.DynamicInvoke(e);
+				handler(e);
 			}
 		}
 	}
