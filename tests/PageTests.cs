@@ -11,6 +11,7 @@ using IXNOTOR;
 using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
+using static Ui;
 
 [Collection("App")]
 public class PageTests
@@ -19,31 +20,7 @@ public class PageTests
 
 	public PageTests(AppHost host) {
 		this.host = host;
-		EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
-		Assert.True(Until(() => Map.Instance.GeoMarkers.Count == 4, 30f));
-	}
-
-	static bool Until(Func<bool> condition, float seconds = 10f) {
-		return EngineHost.RunUntil(condition, seconds);
-	}
-
-	static GameObject Screen(string name) {
-		return GameObject.Find("UI Root").transform.FindChild(name).gameObject;
-	}
-
-	static T Find<T>(GameObject panel, string name) where T : dfControl {
-		return panel.GetComponent<dfControl>().Find<T>(name);
-	}
-
-	static void Click(GameObject panel, string name) {
-		Find<dfControl>(panel, name).DoClick();
-	}
-
-	static GameObject OpenMenu() {
-		GameObject menu = Screen("LeftMenu");
-		Click(menu, "MenuButton");
-		EngineHost.Run(0.5f);
-		return menu;
+		AtTheStart();
 	}
 
 	// The channel put in place as a channel row does, the listener staying in GPS mode; its markers listed anew.

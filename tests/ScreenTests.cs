@@ -10,6 +10,7 @@ using UnitySlippyMap;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
+using static Ui;
 
 [Collection("App")]
 [TestCaseOrderer("ScreenTests+InOrder", "Tests")]
@@ -22,29 +23,7 @@ public class ScreenTests
 	}
 
 	public ScreenTests(AppHost host) {
-		EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
-		Assert.True(Until(() => Map.Instance.GeoMarkers.Count == 4, 30f));
-	}
-
-	static bool Until(Func<bool> condition, float seconds = 10f) {
-		return EngineHost.RunUntil(condition, seconds);
-	}
-
-	static void Raise(GameEventType type, string target) {
-		CEvents.instance.Raise(new GameEvent(type, target));
-	}
-
-	// A screen placed under UI Root by the start (Resources/Scene) or added there by its dialog.
-	static GameObject Screen(string name) {
-		return GameObject.Find("UI Root").transform.FindChild(name).gameObject;
-	}
-
-	static T Find<T>(GameObject panel, string name) where T : dfControl {
-		return panel.GetComponent<dfControl>().Find<T>(name);
-	}
-
-	static void Click(GameObject panel, string name) {
-		Find<dfControl>(panel, name).DoClick();
+		AtTheStart();
 	}
 
 	[Fact]
@@ -72,10 +51,7 @@ public class ScreenTests
 
 	// The application chooser, opened as the left menu's APPLICATIONS item opens it.
 	static GameObject OpenChooserFromTheMenu() {
-		GameObject menu = Screen("LeftMenu");
-		Click(menu, "MenuButton");
-		EngineHost.Run(0.5f);
-		Click(menu, "APPLICATIONS");
+		Click(OpenMenu(), "APPLICATIONS");
 		return Screen("ApplicationPanel");
 	}
 
@@ -163,10 +139,6 @@ public class ScreenTests
 	}
 
 	static CLocation Location { get { return IxnoTor.Instance.GetComponent<CLocation>(); } }
-
-	static dfControl Row(dfScrollPanel rows, string doi) {
-		return rows.Controls.FirstOrDefault(r => r.GetComponent<CDataMonoChannel>() != null ? r.GetComponent<CDataMonoChannel>().doi == doi : r.GetComponent<CDataMonoGeoSound>().doi == doi);
-	}
 
 	static void SignInPro() {
 		bool done = false;

@@ -5,13 +5,13 @@ using IXNOTOR;
 using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
+using static Ui;
 
 [Collection("App")]
 public class SlipTests
 {
 	public SlipTests(AppHost host) {
-		EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
-		Assert.True(EngineHost.RunUntil(() => Map.Instance.GeoMarkers.Count == 4, 30f));
+		AtTheStart();
 	}
 
 	static dfControl Control(string name) {

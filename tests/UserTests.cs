@@ -10,16 +10,13 @@ using IXNOTOR;
 using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
+using static Ui;
 
 [Collection("App")]
 public class UserTests
 {
 	public UserTests(AppHost host) {
 		SignOut();
-	}
-
-	static bool Until(Func<bool> condition, float seconds = 10f) {
-		return EngineHost.RunUntil(condition, seconds);
 	}
 
 	// Checks again (each check waits for its own replies) until it holds: for what a reply does not show.
@@ -32,18 +29,6 @@ public class UserTests
 		return false;
 	}
 
-	static void Raise(GameEventType type, string target) {
-		CEvents.instance.Raise(new GameEvent(type, target));
-	}
-
-	static T Control<T>(GameObject panel, string name) where T : dfControl {
-		return panel.GetComponent<dfPanel>().Find<T>(name);
-	}
-
-	static void Click(GameObject panel, string name) {
-		Control<dfControl>(panel, name).DoClick();
-	}
-
 	// A dialog on its own panel under UI Root (Resources/Scene).
 	static T SceneDialog<T>(string panel) where T : CGuiDialog {
 		return GameObject.Find("UI Root").transform.FindChild(panel).GetComponent<T>();
@@ -52,23 +37,6 @@ public class UserTests
 	static void Close(CGuiDialog dialog) {
 		Click(dialog.goPanel, "CloseButton");
 		Assert.True(Until(() => !dialog.goPanel.activeSelf));
-	}
-
-	static void SignIn(string ident, string password) {
-		bool done = false;
-		CUser.Instance.login(ident, password, j => done = true);
-		Assert.True(Until(() => done) && CUser.Instance.IsConnected);
-	}
-
-	static void SignOut() {
-		bool done = false;
-		CUser.Instance.logout(j => done = true);
-		Assert.True(Until(() => done));
-		Assert.False(CUser.Instance.IsConnected);
-	}
-
-	static dfControl RowOf(dfScrollPanel list, string doi) {
-		return list.Controls.FirstOrDefault(row => row.GetComponent<CDataMonoGeoSound>().doi == doi);
 	}
 
 	static List<CDataGeoSound> PendingSharedWithMe() {
@@ -94,20 +62,20 @@ public class UserTests
 		GameObject login = IxnoTor.Instance.GetComponent<CGuiUser>().goPanel;
 		Click(navigation, "Login");
 		Assert.True(login.activeSelf);
-		Assert.Equal(CLabel.getLabel(LabelID.LOGIN_PANELTITLE), Control<dfLabel>(login, "Title").Text);
-		Control<dfTextbox>(login, "Ident").Text = "pro@ixnotor.test";
-		Control<dfTextbox>(login, "Password").Text = "wrong";
+		Assert.Equal(CLabel.getLabel(LabelID.LOGIN_PANELTITLE), Find<dfLabel>(login, "Title").Text);
+		Find<dfTextbox>(login, "Ident").Text = "pro@ixnotor.test";
+		Find<dfTextbox>(login, "Password").Text = "wrong";
 		Click(login, "LoginButton");
 
 		GameObject error = IxnoTor.Instance.GetComponent<CGuiError>().goPanel;
 		Assert.True(Until(() => error.activeSelf));
 		Assert.False(CUser.Instance.IsConnected);
 		Assert.False(CUser.Instance.OwnerMode);
-		Assert.Equal("wrong e-mail or password", Control<dfLabel>(error, "Message").Text);
+		Assert.Equal("wrong e-mail or password", Find<dfLabel>(error, "Message").Text);
 		Close(IxnoTor.Instance.GetComponent<CGuiError>());
 		Assert.True(login.activeSelf);
 
-		Control<dfTextbox>(login, "Password").Text = "pro";
+		Find<dfTextbox>(login, "Password").Text = "pro";
 		Click(login, "LoginButton");
 		Assert.True(Until(() => CUser.Instance.IsConnected && !login.activeSelf));
 		Assert.False(error.activeSelf);
@@ -128,12 +96,12 @@ public class UserTests
 		Click(navigation, "Account");
 		CGuiUserAccount account = IxnoTor.Instance.GetComponent<CGuiUserAccount>();
 		Assert.True(account.goPanel.activeSelf);
-		Assert.Equal("Paula", Control<dfLabel>(account.goPanel, "Bind_firstname").Text);
-		Assert.Equal("Pro", Control<dfLabel>(account.goPanel, "Bind_lastname").Text);
-		Assert.Equal("pro@ixnotor.test", Control<dfLabel>(account.goPanel, "Bind_email").Text);
-		Assert.Equal("IxnoTor Studio", Control<dfLabel>(account.goPanel, "Bind_company").Text);
-		Assert.EndsWith("picture?type=avatar&doi=USR001", Control<dfWebSprite>(account.goPanel, "Bind_avatarfilename").URL);
-		Assert.Equal(CLabel.getLabel(LabelID.USERACCOUNTTITLE), Control<dfLabel>(account.goPanel, "Title").Text);
+		Assert.Equal("Paula", Find<dfLabel>(account.goPanel, "Bind_firstname").Text);
+		Assert.Equal("Pro", Find<dfLabel>(account.goPanel, "Bind_lastname").Text);
+		Assert.Equal("pro@ixnotor.test", Find<dfLabel>(account.goPanel, "Bind_email").Text);
+		Assert.Equal("IxnoTor Studio", Find<dfLabel>(account.goPanel, "Bind_company").Text);
+		Assert.EndsWith("picture?type=avatar&doi=USR001", Find<dfWebSprite>(account.goPanel, "Bind_avatarfilename").URL);
+		Assert.Equal(CLabel.getLabel(LabelID.USERACCOUNTTITLE), Find<dfLabel>(account.goPanel, "Title").Text);
 		Close(account);
 
 		Click(navigation, "Logout");
@@ -163,29 +131,29 @@ public class UserTests
 		bool closed = false;
 		selector.OpenGeoSoundSelectorPanel(null, g => picked = g, () => closed = true);
 		EngineHost.Step();
-		dfScrollPanel list = Control<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
+		dfScrollPanel list = Find<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
 		Assert.True(Until(() => list.Controls.Count == own.Count));
-		dfControl row = RowOf(list, "GS005");
+		dfControl row = Row(list, "GS005");
 		Assert.Equal("Footsteps", row.Find<dfLabel>("GeoLabel").Text);
 		row.Find<dfButton>("SelectButton").DoClick();
 		Assert.Equal("GS005", picked.doi);
-		Assert.Null(RowOf(list, "GS005"));
+		Assert.Null(Row(list, "GS005"));
 		Close(selector);
 		Assert.True(closed);
 
 		// The channel list offers the private channel and, to a pro user, a new channel.
 		CGuiChannelSelector channels = IxnoTor.Instance.GetComponent<CGuiChannelSelector>();
-		dfScrollPanel channelList = Control<dfScrollPanel>(channels.goPanel, "ChannelScrollPanel");
+		dfScrollPanel channelList = Find<dfScrollPanel>(channels.goPanel, "ChannelScrollPanel");
 		Func<bool> hasPrivate = () => channelList.Controls.Any(c => c.GetComponent<CDataMonoChannel>().doi == CChannel.PRIVATE);
 		Raise(GameEventType.Open, "CGuiChannelSelector");
 		Assert.True(channels.goPanel.activeSelf);
-		Assert.True(Control<dfButton>(channels.goPanel, "AddButton").enabled);
+		Assert.True(Find<dfButton>(channels.goPanel, "AddButton").enabled);
 		Assert.True(Until(hasPrivate));
 		Close(channels);
 		SignOut();
 		Raise(GameEventType.Open, "CGuiChannelSelector");
 		Assert.True(channels.goPanel.activeSelf);
-		Assert.False(Control<dfButton>(channels.goPanel, "AddButton").enabled);
+		Assert.False(Find<dfButton>(channels.goPanel, "AddButton").enabled);
 		Assert.True(Until(() => channelList.Controls.Any(c => c.GetComponent<CDataMonoChannel>().doi == CChannel.PUBLIC) && !hasPrivate()));
 		Close(channels);
 	}
@@ -199,9 +167,9 @@ public class UserTests
 		CGuiGeoSoundSelector selector = SceneDialog<CGuiGeoSoundSelector>("GeoSoundSelectorPanel");
 		Raise(GameEventType.Open, "CGuiGeoSoundSelector");
 		EngineHost.Step();
-		dfScrollPanel list = Control<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
-		Assert.True(Until(() => RowOf(list, "GS001") != null));
-		guiGeoSound.OpenGeoSoundPanel(RowOf(list, "GS001").Find<dfButton>("SelectButton"), g => { });
+		dfScrollPanel list = Find<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
+		Assert.True(Until(() => Row(list, "GS001") != null));
+		guiGeoSound.OpenGeoSoundPanel(Row(list, "GS001").Find<dfButton>("SelectButton"), g => { });
 		Assert.Equal("GS001", guiGeoSound.CurrentMonoGeoSound.doi);
 		Raise(GameEventType.Close, "CGuiFlatGeoSound");
 		Close(selector);
@@ -219,12 +187,12 @@ public class UserTests
 		Click(share.goPanel, "SelectButton");
 		CGuiUserContactSelector contactSelector = IxnoTor.Instance.GetComponent<CGuiUserContactSelector>();
 		Assert.True(contactSelector.goPanel.activeSelf);
-		dfScrollPanel contacts = Control<dfScrollPanel>(contactSelector.goPanel, "ContactsScrollPanel");
+		dfScrollPanel contacts = Find<dfScrollPanel>(contactSelector.goPanel, "ContactsScrollPanel");
 		Assert.True(Until(() => contacts.Controls.Count == 1));
 		Assert.Equal("Pekka Part", contacts.Controls[0].Find<dfLabel>("ContactLabel").Text);
 		contacts.Controls[0].Find<dfButton>("SelectButton").DoClick();
 		Assert.Empty(contacts.Controls);
-		dfScrollPanel chosen = Control<dfScrollPanel>(share.goPanel, "ContactsScrollPanel");
+		dfScrollPanel chosen = Find<dfScrollPanel>(share.goPanel, "ContactsScrollPanel");
 		Assert.Single(chosen.Controls);
 		Assert.Equal("USR002", chosen.Controls[0].GetComponent<CDataMonoUser>().userdoi);
 		Assert.Equal("Pekka Part", chosen.Controls[0].Find<dfLabel>("ContactLabel").Text);
@@ -243,7 +211,7 @@ public class UserTests
 		Assert.True(Until(() => contacts.Controls.Count == 1));
 		Close(contactSelector);
 		// And typed e-mails are shared with too.
-		Control<dfTextbox>(share.goPanel, "UserEmailTextbox").Text = "part@ixnotor.test";
+		Find<dfTextbox>(share.goPanel, "UserEmailTextbox").Text = "part@ixnotor.test";
 		Click(share.goPanel, "ShareButton");
 		Assert.True(Until(() => !share.goPanel.activeSelf));
 		Assert.True(Eventually(() => UserGeoSounds().Single(g => g.doi == "GS001").published));
@@ -259,9 +227,9 @@ public class UserTests
 		CGuiSharedGeoSound sharedList = SceneDialog<CGuiSharedGeoSound>("SharedGeoSoundPanel");
 		Raise(GameEventType.Open, "CGuiSharedGeoSound");
 		Assert.True(sharedList.goPanel.activeSelf);
-		dfScrollPanel rows = Control<dfScrollPanel>(sharedList.goPanel, "GeoSoundsScrollPanel");
-		Assert.True(Until(() => RowOf(rows, "GS001") != null && RowOf(rows, "GS005") != null));
-		dfControl row = RowOf(rows, "GS001");
+		dfScrollPanel rows = Find<dfScrollPanel>(sharedList.goPanel, "GeoSoundsScrollPanel");
+		Assert.True(Until(() => Row(rows, "GS001") != null && Row(rows, "GS005") != null));
+		dfControl row = Row(rows, "GS001");
 		Assert.Equal("Blackbird", row.Find<dfLabel>("GeoLabel").Text);
 		Assert.True(row.GetComponent<CDataMonoGeoSound>().pending);
 		dfButton accept = row.Find<dfButton>("AddUserContactButton");
@@ -274,8 +242,8 @@ public class UserTests
 		CGuiUserContact contact = IxnoTor.Instance.GetComponent<CGuiUserContact>();
 		row.Find<dfButton>("ContactButton").DoClick();
 		Assert.True(Until(() => contact.goPanel.activeSelf));
-		Assert.Equal("Paula", Control<dfLabel>(contact.goPanel, "Bind_firstname").Text);
-		Assert.Equal("pro@ixnotor.test", Control<dfLabel>(contact.goPanel, "Bind_email").Text);
+		Assert.Equal("Paula", Find<dfLabel>(contact.goPanel, "Bind_firstname").Text);
+		Assert.Equal("pro@ixnotor.test", Find<dfLabel>(contact.goPanel, "Bind_email").Text);
 		Close(contact);
 
 		// The sound's panel.
@@ -301,8 +269,8 @@ public class UserTests
 		selector.OpenPendingSharedGeoSoundSelectorPanel();
 		EngineHost.Step();
 		Assert.True(Until(() => list.Controls.Count == 1));
-		Assert.NotNull(RowOf(list, "GS005"));
-		RowOf(list, "GS005").Find<dfButton>("SelectButton").DoClick();
+		Assert.NotNull(Row(list, "GS005"));
+		Row(list, "GS005").Find<dfButton>("SelectButton").DoClick();
 		Assert.True(Eventually(() => PendingSharedWithMe().Count == 0));
 		Close(selector);
 		SignOut();
@@ -314,17 +282,17 @@ public class UserTests
 		CGuiUserParameters parameters = SceneDialog<CGuiUserParameters>("UserParametersPanel");
 		Raise(GameEventType.Open, "CGuiUserParameters");
 		Assert.True(parameters.goPanel.activeSelf);
-		Assert.True(Until(() => Control<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
+		Assert.True(Until(() => Find<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
 		Assert.Equal(600, CUserParameters.Instance.CurrentUserParameters.maxSoundDuration);
-		dfScrollPanel rows = Control<dfScrollPanel>(parameters.goPanel, "ParametersScrollPanel");
+		dfScrollPanel rows = Find<dfScrollPanel>(parameters.goPanel, "ParametersScrollPanel");
 		Assert.Equal(5, rows.Controls.Count);
 		Assert.Equal("600", rows.Controls[0].Find<dfLabel>("Value").Text);
 		Assert.Equal("20", rows.Controls[2].Find<dfLabel>("Value").Text);
-		Assert.True(Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
-		Assert.False(Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
+		Assert.True(Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
+		Assert.False(Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
 
-		Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = false;
-		Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = true;
+		Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = false;
+		Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = true;
 		Click(parameters.goPanel, "SaveButton");
 		Assert.True(Until(() => !parameters.goPanel.activeSelf));
 		Assert.False(CUserParameters.Instance.CurrentUserParameters.historyOnOff);
@@ -341,13 +309,13 @@ public class UserTests
 		Assert.Equal(600, CUserParameters.Instance.CurrentUserParameters.maxSoundDuration);
 		Raise(GameEventType.Open, "CGuiUserParameters");
 		EngineHost.Step();
-		Assert.True(Until(() => Control<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
-		Assert.False(Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
-		Assert.True(Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
+		Assert.True(Until(() => Find<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
+		Assert.False(Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
+		Assert.True(Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
 
 		// Put back as seeded.
-		Control<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = true;
-		Control<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = false;
+		Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = true;
+		Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = false;
 		Click(parameters.goPanel, "SaveButton");
 		Assert.True(Until(() => !parameters.goPanel.activeSelf));
 		Assert.False(CUserParameters.Instance.IsLocation);
@@ -360,18 +328,18 @@ public class UserTests
 		CGuiLegalInfo legal = IxnoTor.Instance.GetComponent<CGuiLegalInfo>();
 		Click(navigation, "Legal");
 		Assert.True(legal.goPanel.activeSelf);
-		Assert.Equal(CLabel.getLabel(LabelID.LEGAL_PANELTITLE), Control<dfLabel>(legal.goPanel, "Title").Text);
-		Assert.Equal(CLabel.getLabel(LabelID.LEGAL_CONTENT), Control<dfRichTextLabel>(legal.goPanel, "Content").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.LEGAL_PANELTITLE), Find<dfLabel>(legal.goPanel, "Title").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.LEGAL_CONTENT), Find<dfRichTextLabel>(legal.goPanel, "Content").Text);
 		Close(legal);
 
 		CGuiAgreement agreement = IxnoTor.Instance.GetComponent<CGuiAgreement>();
 		Click(navigation, "Agreement");
 		Assert.True(agreement.goPanel.activeSelf);
-		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_PANELTITLE), Control<dfLabel>(agreement.goPanel, "Title").Text);
-		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_CONTENT0), Control<dfRichTextLabel>(agreement.goPanel, "Content0").Text);
-		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_CONTENT1), Control<dfRichTextLabel>(agreement.goPanel, "Content1").Text);
-		Assert.Equal(CLabel.getLabel(LabelID.ACCEPT), Control<dfButton>(agreement.goPanel, "AcceptButton").Text);
-		Assert.Equal(CLabel.getLabel(LabelID.DECLINE), Control<dfButton>(agreement.goPanel, "DeclineButton").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_PANELTITLE), Find<dfLabel>(agreement.goPanel, "Title").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_CONTENT0), Find<dfRichTextLabel>(agreement.goPanel, "Content0").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.AGREEMENT_CONTENT1), Find<dfRichTextLabel>(agreement.goPanel, "Content1").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.ACCEPT), Find<dfButton>(agreement.goPanel, "AcceptButton").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.DECLINE), Find<dfButton>(agreement.goPanel, "DeclineButton").Text);
 		Click(agreement.goPanel, "AcceptButton");
 		Assert.True(Until(() => !agreement.goPanel.activeSelf));
 
@@ -382,16 +350,16 @@ public class UserTests
 			Assert.True(page.goPanel.activeSelf);
 			LabelID title = target == "CGuiHelp" ? LabelID.HELP_PANELTITLE : LabelID.ABOUT_PANELTITLE;
 			LabelID content = target == "CGuiHelp" ? LabelID.HELP_CONTENT : LabelID.ABOUT_CONTENT;
-			Assert.Equal(CLabel.getLabel(title), Control<dfLabel>(page.goPanel, "Title").Text);
-			Assert.Equal(CLabel.getLabel(content), Control<dfRichTextLabel>(page.goPanel, "Content").Text);
+			Assert.Equal(CLabel.getLabel(title), Find<dfLabel>(page.goPanel, "Title").Text);
+			Assert.Equal(CLabel.getLabel(content), Find<dfRichTextLabel>(page.goPanel, "Content").Text);
 			Close(page);
 		}
 
 		CGuiInformationMessage information = IxnoTor.Instance.GetComponent<CGuiInformationMessage>();
 		information.OpenInformationMessagePanel("Request code : 130");
 		Assert.True(information.goPanel.activeSelf);
-		Assert.Equal("Request code : 130", Control<dfLabel>(information.goPanel, "Message").Text);
-		Assert.Equal(CLabel.getLabel(LabelID.INFORMATIONSTITLE), Control<dfLabel>(information.goPanel, "Title").Text);
+		Assert.Equal("Request code : 130", Find<dfLabel>(information.goPanel, "Message").Text);
+		Assert.Equal(CLabel.getLabel(LabelID.INFORMATIONSTITLE), Find<dfLabel>(information.goPanel, "Title").Text);
 		Close(information);
 	}
 }

@@ -8,6 +8,7 @@ using MiniJSON;
 using UnityEngine;
 using UnitySlippyMap;
 using Xunit;
+using static Ui;
 using Reply = System.Collections.Generic.Dictionary<string, object>;
 
 [Collection("App")]
@@ -19,15 +20,6 @@ public class WebTests
 		send(r => { result = r; done = true; });
 		Assert.True(EngineHost.RunUntil(() => done, 10f));
 		return result;
-	}
-
-	static void SignIn() {
-		Call<Reply>(cb => CUser.Instance.login("pro@ixnotor.test", "pro", cb.Invoke));
-		Assert.True(CUser.Instance.IsConnected);
-	}
-
-	static void SignOut() {
-		Call<Reply>(cb => CUser.Instance.logout(cb.Invoke));
 	}
 
 	// The map's own listing and group loading share the reply slots used here: hold it (as the channel selector does) and let a pending one end.
