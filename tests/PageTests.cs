@@ -1,4 +1,4 @@
-// Issue 7: the left menu's entries, the HRTF picker, the test code icons, the information sound's mini panel, the carousel,
+// The left menu's entries, the HRTF picker, the test code icons, the information sound's mini panel, the carousel,
 // the sound course reopened from the navigation bar, the image picker's answer and the SD scene import, on the stand-in's seed.
 using System;
 using System.Collections.Generic;

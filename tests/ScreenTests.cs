@@ -1,4 +1,4 @@
-// Issue 6: every screen opens from where the app opens it, shows the stand-in's data (stubs/WebService/seed.json) and its controls work.
+// Every screen opens from where the app opens it, shows the stand-in's data (stubs/WebService/seed.json) and its controls work.
 // The tests run in declaration order: the start opens the welcome page, and the application chooser loads its list once (after the test code).
 using System;
 using System.Collections.Generic;

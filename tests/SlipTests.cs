@@ -1,4 +1,5 @@
-// Issue 8: plain slips in first-commit code, one test each, grouped by job (seed: stubs/WebService/seed.json, channel CH001).
+// Slips mended in the app: the sound load count, a tapped pin, and the markers that "show on the map" left paused;
+// one test each, grouped by job (seed: stubs/WebService/seed.json, channel CH001).
 using System.Linq;
 using System.Reflection;
 using IXNOTOR;

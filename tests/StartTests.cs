@@ -1,4 +1,4 @@
-// Issue 4: the start, the markers of the channel, and a sound playing while the listener is inside its zone.
+// The start, the markers of the channel, and a sound playing while the listener is inside its zone.
 // Places and geosounds are those of the stand-in's seed (stubs/WebService/seed.json), channel CH001.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 5 (users) and issue 7 (pages): sign in and out, the user screens and the text pages, on the stand-in's seed
+// Users and their pages: sign in and out, the user screens and the text pages, on the stand-in's seed
 // (stubs/WebService/seed.json: USR001 pro@ixnotor.test / "pro", Pro; USR002 part@ixnotor.test / "part", Part; contacts of each other).
 using System;
 using System.Collections.Generic;
@@ -277,13 +277,24 @@ public class UserTests
 	}
 
 	[Fact]
-	public void UserParametersAreShownSavedAndReadBack() {
-		SignIn("part@ixnotor.test", "part");
-		CGuiUserParameters parameters = SceneDialog<CGuiUserParameters>("UserParametersPanel");
-		Raise(GameEventType.Open, "CGuiUserParameters");
+	public void UserParametersAreLoadedAtSignInShownSavedAndReadBack() {
+		GameObject navigation = GameObject.Find("NavigationPanel");
+		CUserParameters.Instance.CurrentUserParameters = null;
+		GameObject login = IxnoTor.Instance.GetComponent<CGuiUser>().goPanel;
+		Click(navigation, "Login");
+		Find<dfTextbox>(login, "Ident").Text = "part@ixnotor.test";
+		Find<dfTextbox>(login, "Password").Text = "part";
+		Click(login, "LoginButton");
+		// The signed-in user's values from the service, without opening the panel.
+		Assert.True(Until(() => CUserParameters.Instance.CurrentUserParameters.maxSoundDuration == 600));
+		Assert.True(CUserParameters.Instance.IsHistory);
+		Assert.False(CUserParameters.Instance.IsLocation);
+
+		CGuiUserParameters parameters = IxnoTor.Instance.GetComponent<CGuiUserParameters>();
+		Click(navigation, "Account");
+		Click(IxnoTor.Instance.GetComponent<CGuiUserAccount>().goPanel, "ParametersButton");
 		Assert.True(parameters.goPanel.activeSelf);
 		Assert.True(Until(() => Find<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
-		Assert.Equal(600, CUserParameters.Instance.CurrentUserParameters.maxSoundDuration);
 		dfScrollPanel rows = Find<dfScrollPanel>(parameters.goPanel, "ParametersScrollPanel");
 		Assert.Equal(5, rows.Controls.Count);
 		Assert.Equal("600", rows.Controls[0].Find<dfLabel>("Value").Text);
@@ -291,24 +302,14 @@ public class UserTests
 		Assert.True(Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
 		Assert.False(Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
 
+		// Saved, then read back from the service.
 		Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = false;
 		Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = true;
 		Click(parameters.goPanel, "SaveButton");
-		Assert.True(Until(() => !parameters.goPanel.activeSelf));
-		Assert.False(CUserParameters.Instance.CurrentUserParameters.historyOnOff);
-		Assert.True(CUserParameters.Instance.CurrentUserParameters.locationOnOff);
-		Assert.True(CUserParameters.Instance.IsLocation);
-
-		// Read back from the service.
-		bool loaded = false;
-		CUserParameters.Instance.CurrentUserParameters = null;
-		parameters.LoadCurrentUserParameters(() => loaded = true);
-		Assert.True(Until(() => loaded));
+		Assert.True(Until(() => !parameters.goPanel.activeSelf && CUserParameters.Instance.IsLocation));
 		Assert.False(CUserParameters.Instance.IsHistory);
-		Assert.True(CUserParameters.Instance.IsLocation);
 		Assert.Equal(600, CUserParameters.Instance.CurrentUserParameters.maxSoundDuration);
-		Raise(GameEventType.Open, "CGuiUserParameters");
-		EngineHost.Step();
+		Click(IxnoTor.Instance.GetComponent<CGuiUserAccount>().goPanel, "ParametersButton");
 		Assert.True(Until(() => Find<dfCheckbox>(parameters.goPanel, "locationOnOff") != null));
 		Assert.False(Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked);
 		Assert.True(Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked);
@@ -317,8 +318,8 @@ public class UserTests
 		Find<dfCheckbox>(parameters.goPanel, "historyOnOff").IsChecked = true;
 		Find<dfCheckbox>(parameters.goPanel, "locationOnOff").IsChecked = false;
 		Click(parameters.goPanel, "SaveButton");
-		Assert.True(Until(() => !parameters.goPanel.activeSelf));
-		Assert.False(CUserParameters.Instance.IsLocation);
+		Assert.True(Until(() => !parameters.goPanel.activeSelf && !CUserParameters.Instance.IsLocation));
+		Close(IxnoTor.Instance.GetComponent<CGuiUserAccount>());
 		SignOut();
 	}
 

@@ -1,5 +1,5 @@
-// Issue 3.5: the toolbox classes against the stand-in service (seed: stubs/WebService/seed.json), and their error path.
-// Issue 2: the JSON helpers of CWebInterface on replies parsed by MiniJSON.
+// The toolbox classes against the stand-in service (seed: stubs/WebService/seed.json), and their error path.
+// The JSON helpers of CWebInterface on replies parsed by MiniJSON.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -137,22 +137,17 @@ public class WebTests
 	[Fact]
 	public void TheUserParametersAreGotAndTheSwitchesUpdated() {
 		SignIn();
-		CDataUserParameters before = CUserParameters.Instance.CurrentUserParameters;
 		try {
 			CDataUserParameters got = Call<CDataUserParameters>(cb => CUserParameters.Instance.getUserParameters(cb.Invoke));
 			Assert.Equal(5, got.maxChannel);
 			Assert.Equal(1, got.totalContact);
 			Assert.True(got.locationOnOff);
-			Assert.Same(got, CUserParameters.Instance.CurrentUserParameters);
 			CDataUserParameters off = new CDataUserParameters { historyOnOff = true, locationOnOff = false };
 			Assert.Equal("ok", Call<Reply>(cb => CUserParameters.Instance.updateUserParameters(off, cb.Invoke))["error"]);
-			// Accepted: the current parameters take the switches.
-			Assert.False(CUserParameters.Instance.IsLocation);
 			Assert.False(Call<CDataUserParameters>(cb => CUserParameters.Instance.getUserParameters(cb.Invoke)).locationOnOff);
 			off.locationOnOff = true;
 			Call<Reply>(cb => CUserParameters.Instance.updateUserParameters(off, cb.Invoke));
 		} finally {
-			CUserParameters.Instance.CurrentUserParameters = before;
 			SignOut();
 		}
 	}
@@ -178,10 +173,8 @@ public class WebTests
 		Refused("getApplication", "unknown application APP999");
 		Assert.Null(Call<CDataGeoSoundPlayList>(cb => CGeoSoundPlayList.Instance.getGeoSoundPlayList("GS999", cb.Invoke)).playListItems);
 		Refused("listPlayListItem", "unknown geosound GS999");
-		CDataUserParameters current = CUserParameters.Instance.CurrentUserParameters;
 		Assert.Equal(new CDataUserParameters().maxChannel, Call<CDataUserParameters>(cb => CUserParameters.Instance.getUserParameters(cb.Invoke)).maxChannel);
 		Refused("getUserParameters", "not signed in");
-		Assert.Same(current, CUserParameters.Instance.CurrentUserParameters);
 	}
 
 	[Fact]

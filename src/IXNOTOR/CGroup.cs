@@ -42,6 +42,7 @@ namespace IXNOTOR
 		protected Dictionary<string, CDataGroup> currentChannelGroups;
 		private bool groupLoaded = false;
 		private bool loadInProgress = false;
+		private int groupItemsPending = 0;
 
 
 		/// <summary>
@@ -107,6 +108,7 @@ namespace IXNOTOR
 		/// </summary>
 		public void loadGroupItemDelegate(WebRequest webRequest, string returnedString)
 		{
+			groupItemsPending--;
 			Dictionary<string, CDataGroupItem> groupItems = new Dictionary<string, CDataGroupItem>();
 			Dictionary<string, object> j = Json.Deserialize(returnedString) as Dictionary<string, object>;
 			if (checkJsonErrorStatus(ref j))
@@ -147,8 +149,8 @@ namespace IXNOTOR
 					// assumed to hold one group.
 					currentChannelGroups[group_doi].items = groupItems;
 				}
-				// Set after each item response, so it may be true before all groups' items are in.
-				groupLoaded = true;
+				// Set once every group's items are in, so no member of a group shows before it is hidden.
+				groupLoaded = groupItemsPending <= 0;
                 loadInProgress = false;
 			}
 			else
@@ -225,6 +227,7 @@ namespace IXNOTOR
 		public void loadGroupItem(string groupdoi, GroupResultDelegate callBack)
 		{
 			callBacksGroupResult["listGeoSound"] = callBack;
+			groupItemsPending++;
 
 			WebRequest webRequest = new WebRequest("listGeoSound",  this);
 			webRequest.addParameter("onlylinked", 1);

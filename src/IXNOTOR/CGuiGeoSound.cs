@@ -195,7 +195,7 @@ namespace IXNOTOR
 			MarkerDirty = true;
 		}
 
-		public void OpenGeoSoundPanel(dfControl control, Action<CDataGeoSound> callBack) {
+		public void OpenGeoSoundPanel(dfControl control, GeoSoundPanelDelegate callBack) {
 			currentMonoGeoSound = control.Parent.GetComponent<CDataMonoGeoSound>();
 			CGuiFlatGeoSound.Instance.OpenGeoSoundPanel(currentMonoGeoSound);
 			callBack(new CDataGeoSound().Init<CDataMonoGeoSound, CDataGeoSound>(currentMonoGeoSound));

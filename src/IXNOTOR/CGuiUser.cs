@@ -54,6 +54,7 @@ namespace IXNOTOR
 		private void loginDelegate(Dictionary<string, object> j) {
 			if (!guiError.CheckAndDisplayError("login")) {
 				ClosePanel();
+				IxnoTor.Instance.GetComponent<CGuiUserParameters>().LoadCurrentUserParameters(null);
 				userChanged();
 			}
 		}

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using EVENTS;
 using UnityEngine;
@@ -12,8 +11,8 @@ namespace IXNOTOR
 		private dfPanel mainPanel;
 		private dfScrollPanel contactsScrollPanel;
 		private dfScrollPanel parentScrollPanel;
-		private Action<CDataMonoUser> contactSelectDelegate;
-		private Action contactCloseDelegate;
+		private UserContactSelectDelegate contactSelectDelegate;
+		private UserContactCloseDelegate contactCloseDelegate;
 
 		private void InitLocalization() {
 			currentLanguage[goPanel.name] = Language.fr;
@@ -76,7 +75,7 @@ namespace IXNOTOR
 			Destroy(control.Parent.gameObject);
 		}
 
-		public void OpenContactSelectorPanel(dfScrollPanel scrollPanel, Action<CDataMonoUser> selectDelegate, Action closeDelegate) {
+		public void OpenContactSelectorPanel(dfScrollPanel scrollPanel, UserContactSelectDelegate selectDelegate, UserContactCloseDelegate closeDelegate) {
 			parentScrollPanel = scrollPanel;
 			contactSelectDelegate = selectDelegate;
 			contactCloseDelegate = closeDelegate;

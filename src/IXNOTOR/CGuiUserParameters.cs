@@ -197,6 +197,7 @@ namespace IXNOTOR {
             if (!CError.Instance.IsError("updateUserParameters"))
             {
                 CloseUserParametersPanel();        
+                LoadCurrentUserParameters(null);
             }else
             {
                 guiError.OpenErrorPanel("updateUserParameters");
@@ -212,8 +213,8 @@ namespace IXNOTOR {
 
             if (OpenPanel())
             {
-               // This reply binds rows without going through LoadCurrentUserParametersDelegate;
-               // CUserParameters keeps it as CurrentUserParameters.
+               // This reply binds rows without going through LoadCurrentUserParametersDelegate, so
+               // CurrentUserParameters is not updated here.
                CUserParameters.Instance.getUserParameters(bindPanelData);
             }
         }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using UnityEngine;
 
@@ -27,7 +26,7 @@ namespace IXNOTOR
 
 		// While pressed: drag(offsetX). On release: a quick and long enough move calls left() or right(),
 		// anything else release(offsetX). offsetX is in pixels, negative to the left. Runs until stopped.
-		public IEnumerator CheckHorizontalSwipes(Action left, Action right, Action<float> drag, Action<float> release)
+		public IEnumerator CheckHorizontalSwipes(SwipeDelegate left, SwipeDelegate right, DragDelegate drag, DragDelegate release)
 		{
 			bool pressed = false;
 			float startTime = 0f;

@@ -185,7 +185,6 @@ namespace IXNOTOR
                    // object.
                    Dictionary<string, System.Object> items = (Dictionary<string, System.Object>)((List<object>)json["usersparameters"])[0];
                     PopulateUserParameters(ref parameters, items);
-                    CurrentUserParameters = parameters;
                 }
             }
             else
@@ -227,7 +226,6 @@ namespace IXNOTOR
         public void updateUserParameters(CDataUserParameters userParameters, UserParametersActionDelegate callBack)
         {
             callBacksAction["updateUserParameters"] = callBack;
-            callBacksAction["updateUserParameters"] += (j) => { if (CWebInterface.checkJsonErrorStatus(ref j)) { CurrentUserParameters.historyOnOff = userParameters.historyOnOff; CurrentUserParameters.locationOnOff = userParameters.locationOnOff; } };
           
             WebRequest webRequest = new WebRequest("updateUserParameters", this);
 

@@ -51,6 +51,10 @@ namespace IXNOTOR
 
 	public delegate void SharedGeoSoundCloseDelegate( );
 
+	public delegate void UserContactSelectDelegate( CDataMonoUser user );
+
+	public delegate void UserContactCloseDelegate( );
+
 	public delegate void UserContactActionDelegate(
 		Dictionary<string, object> j );
 
@@ -111,6 +115,12 @@ namespace IXNOTOR
 	public delegate void GeoSoundSelectDelegate( CDataMonoGeoSound geoSound );
 
 	public delegate void GeoSoundCloseDelegate( );
+
+	public delegate void GeoSoundPanelDelegate( CDataGeoSound geoSound );
+
+	public delegate void SwipeDelegate( );
+
+	public delegate void DragDelegate( float offsetX );
 
 	public delegate void GroupResultDelegate(
 		string action,

@@ -49,6 +49,7 @@ namespace IXNOTOR
 				gameObject.AddComponent<CGuiAgreement>(),
 				gameObject.AddComponent<CGuiUser>(),
 				gameObject.AddComponent<CGuiUserAccount>(),
+				gameObject.AddComponent<CGuiUserParameters>(),
 				gameObject.AddComponent<CGuiSoundCourse>(),
 				gameObject.AddComponent<CGuiInformationMessage>(),
 				gameObject.AddComponent<CGuiGeoSoundInfoMarker>(),
