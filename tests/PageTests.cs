@@ -49,26 +49,34 @@ public class PageTests
 	}
 
 	[Fact]
-	public void TheHrtfPickerPreviewsTheTappedModelAndValidateKeepsIt() {
+	public void TheHrtfPickerPreviewsTheTappedModelAndValidateKeepsItForLaterSounds() {
 		int before = IxnoTor.Instance.hrtfIndex, picked = before == 3 ? 1 : 3;
 		GameObject panel = Screen("HrtfPanel");
+		AudioSource preview = Find<dfSprite>(panel, "HP").GetComponent<AudioSource>();
 		// The preview's source (HP, beside Head) and the map's sources (beside the listener) take the model.
 		Func<GameObject, int, bool> spatialisedWith = (root, model) => root.GetComponentsInChildren<AudioSource>(true)
 			.Where(s => s.spatialize).All(s => s.GetSpatializerFloat(0, out float value) && value == model);
 		try {
-			CEvents.instance.Raise(new GameEvent(GameEventType.Open, "CGuiHRTF"));
+			Click(OpenMenu(), "HRTF");
 			Assert.True(panel.activeSelf);
 			Assert.True(Find<dfCheckbox>(panel, "Hrtf" + before).IsChecked);
 			Find<dfCheckbox>(panel, "Hrtf" + picked).IsChecked = true;
 			Assert.Equal(new[] { picked }, Enumerable.Range(0, 5).Where(i => Find<dfCheckbox>(panel, "Hrtf" + i).IsChecked));
 			Assert.True(spatialisedWith(panel, picked));
+			EngineHost.Run(1f);
+			Assert.True(preview.isPlaying);
 			Assert.Equal(before, IxnoTor.Instance.hrtfIndex);
 			Click(panel, "ValidateButton");
 			Assert.True(Until(() => !panel.activeSelf));
 			Assert.Equal(picked, IxnoTor.Instance.hrtfIndex);
 			Assert.True(spatialisedWith(Map.Instance.gameObject, picked));
+			Assert.False(preview.isPlaying);
+			// A binaural sound listed afterwards (the footsteps, GS005, in the sound course CH003) starts with the model.
+			SetChannel("CH003", 2);
+			Assert.True(spatialisedWith(Map.Instance.GeoMarkers["GS005"].gameObject, picked));
 		} finally {
 			CAudio.SetMainHrtfModel(before);
+			SetChannel("CH001", 4);
 		}
 	}
 

@@ -250,6 +250,7 @@ namespace IXNOTOR
 				source.spatialize = true;
 				source.spatialBlend = 1f;
 				source.playOnAwake = false;
+				source.SetSpatializerFloat(0, IxnoTor.Instance.hrtfIndex);
 				
 				CMarkerSoundLoader info = marker.gameObject.AddComponent<CMarkerSoundLoader>();
 				info.Init(source);

@@ -1,4 +1,5 @@
-// Stand-in of the Unity engine (host): Resources.Load of the plain text placeholders (one GameObject per line, tab-indented tree).
+// Stand-in of the Unity engine (host): Resources.Load of the plain text placeholders (one GameObject per line, tab-indented tree;
+// a reference names an object of the tree, else another resource).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -150,7 +151,7 @@ namespace UnityEngine {
 			int colon = name.IndexOf(':');
 			if (colon > 0) { type = FindType(name.Substring(colon + 1)); name = name.Substring(0, colon); }
 			var go = root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
-			if (go == null) return null;
+			if (go == null) return type.IsInstanceOfType(Load(name)) ? Load(name) : null;
 			return type == typeof(GameObject) || type == typeof(Object) ? go : (object)go.GetComponent(type);
 		}
 
