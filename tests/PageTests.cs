@@ -49,6 +49,31 @@ public class PageTests
 	}
 
 	[Fact]
+	public void ThePlayButtonPlaysTheChannelsSoundsInTurnThenTheListEnds() {
+		dfLabel nowPlaying = Find<dfLabel>(Screen("Footer"), "Title");
+		List<string> played = new List<string>();
+		try {
+			// The sound course CH003 (GS005, GS006, GS009 by rank), in map mode: no zone is around the channel's place.
+			SetChannel("CH003", 3);
+			Click(OpenMenu(), "SetMapMode");
+			EngineHost.Run(0.5f);
+			Click(OpenMenu(), "TogglePlayChannel");
+			Assert.True(Until(() => IxnoTor.Instance.PlayListMode));
+			Assert.True(Until(() => {
+				Marker playing = CGeoSound.Instance.CurrentPlayingMarker;
+				if (playing != null && playing.IsPlaying() && nowPlaying.Text == playing.DataMonoGeoSound.title && !played.Contains(playing.MarkerDoi))
+					played.Add(playing.MarkerDoi);
+				return !IxnoTor.Instance.PlayListMode;
+			}, 60f));
+			Assert.Equal(new[] { "GS005", "GS006", "GS009" }, played);
+			Assert.DoesNotContain(Map.Instance.GeoMarkers.Values, marker => marker.IsPlaying());
+		} finally {
+			Click(OpenMenu(), "SetGpsMode");
+			SetChannel("CH001", 4);
+		}
+	}
+
+	[Fact]
 	public void TheHrtfPickerPreviewsTheTappedModelAndValidateKeepsItForLaterSounds() {
 		int before = IxnoTor.Instance.hrtfIndex, picked = before == 3 ? 1 : 3;
 		GameObject panel = Screen("HrtfPanel");
@@ -72,7 +97,7 @@ public class PageTests
 			Assert.True(spatialisedWith(Map.Instance.gameObject, picked));
 			Assert.False(preview.isPlaying);
 			// A binaural sound listed afterwards (the footsteps, GS005, in the sound course CH003) starts with the model.
-			SetChannel("CH003", 2);
+			SetChannel("CH003", 3);
 			Assert.True(spatialisedWith(Map.Instance.GeoMarkers["GS005"].gameObject, picked));
 		} finally {
 			CAudio.SetMainHrtfModel(before);
@@ -147,7 +172,7 @@ public class PageTests
 		GameObject button = Screen("NavigationPanel").transform.FindChild("SelectGeoSoundFromMap").gameObject;
 		try {
 			// CH003 is a sound course: GS005 is its first stop.
-			SetChannel("CH003", 2);
+			SetChannel("CH003", 3);
 			Assert.True(Until(() => CDisplaySoundCourseMarker.SoundCourseDisplayed));
 			Assert.Equal("1", CDisplaySoundCourseMarker.GeoMarkers[1].rankLabel.Text);
 			// The course panel left for the map to pick a sound there.

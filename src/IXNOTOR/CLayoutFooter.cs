@@ -342,6 +342,23 @@ namespace IXNOTOR
                 
                 CGui.loc.JumpToPosition(geoSoundPlayList[0].longitude, geoSoundPlayList[0].latitude);
                 UnitySlippyMap.Marker marker = CGeoSoundMarker.SearchGeoSoundMarker(geoSoundPlayList[0].doi);
+                StartCoroutine(playPlayListItem(marker, geoSoundPlayList[0].doi));
+            }
+        }
+
+        // The playlist's current item plays once its marker is on the map and its sound is loaded; the end of its
+        // play (Marker.UpdateAttenuation) moves the playlist on.
+        private IEnumerator playPlayListItem(UnitySlippyMap.Marker marker, string doi)
+        {
+            bool current;
+            while ((current = IxnoTor.Instance.PlayListMode && geoSoundPlayList[currentPlayListItem].doi == doi) && (marker == null || !marker.MarkerSoundReady))
+            {
+                yield return null;
+                marker = CGeoSoundMarker.SearchGeoSoundMarker(doi);
+            }
+            if (current && marker.Play(true).AudioManager.Play())
+            {
+                CGeoSound.Instance.SetCurrentPlayingGeoSound(marker.DataMonoGeoSound, marker);
             }
         }
 
@@ -361,6 +378,7 @@ namespace IXNOTOR
                 {
                     CGui.loc.JumpToPosition(geoSoundPlayList[currentPlayListItem].longitude, geoSoundPlayList[currentPlayListItem].latitude);
                     UnitySlippyMap.Marker marker = CGeoSoundMarker.SearchGeoSoundMarker(geoSoundPlayList[currentPlayListItem].doi);
+                    StartCoroutine(playPlayListItem(marker, geoSoundPlayList[currentPlayListItem].doi));
                 }
             }
         }
