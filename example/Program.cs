@@ -1,6 +1,7 @@
 // The host's part: the root objects the app finds by name, IxnoTor on "IxnoTor", the device's location, and the frames.
 // Usage: dotnet run --project example -- <latitude> <longitude> <seconds> [<latitude> <longitude> <seconds> ...]
-// (the device stays at each place for its seconds, in order). Each run is a fresh install: its data folder starts empty.
+// (the device stays at each place for its seconds, in order, reporting it each second). Each run is a fresh install: its
+// data folder starts empty.
 using System;
 using System.Globalization;
 using System.IO;
@@ -24,9 +25,12 @@ public static class Program
 		uiCamera.AddComponent<Camera>();
 		new GameObject("IxnoTor").AddComponent<IXNOTOR.IxnoTor>();
 		for (int i = 0; i < args.Length; i += 3) {
-			EngineHost.SetDeviceLocation(Arg(args, i), Arg(args, i + 1));
 			Console.WriteLine("[host] device at " + args[i] + ", " + args[i + 1] + " for " + args[i + 2] + " s");
-			EngineHost.Run(Arg(args, i + 2));
+			// The device reports its position once a second.
+			for (float t = 0; t < Arg(args, i + 2); t += 1f) {
+				EngineHost.SetDeviceLocation(Arg(args, i), Arg(args, i + 1));
+				EngineHost.Run(Math.Min(1f, Arg(args, i + 2) - t));
+			}
 		}
 		return 0;
 	}

@@ -1,5 +1,5 @@
 // The left menu's entries, the HRTF picker, the test code icons, the information sound's mini panel, the carousel,
-// the sound course reopened from the navigation bar, the image picker's answer and the SD scene import, on the stand-in's seed.
+// the sound course's pick on the map and its way back from the navigation bar, the image picker's answer and the SD scene import, on the stand-in's seed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -167,24 +167,34 @@ public class PageTests
 	}
 
 	[Fact]
-	public void TheNavigationBarReopensTheSoundCourseAndRedrawsItsPath() {
-		GameObject course = IxnoTor.Instance.GetComponent<CGuiSoundCourse>().goPanel;
-		GameObject button = Screen("NavigationPanel").transform.FindChild("SelectGeoSoundFromMap").gameObject;
+	public void TheSoundCoursePanelLeavesForItsMarkersOnTheMapAndTheNavigationBarBringsItBack() {
+		GameObject navigation = Screen("NavigationPanel");
+		CGuiSoundCourse soundCourse = IxnoTor.Instance.GetComponent<CGuiSoundCourse>();
+		GameObject button = navigation.transform.FindChild("SelectGeoSoundFromMap").gameObject;
 		try {
 			// CH003 is a sound course: GS005 is its first stop.
 			SetChannel("CH003", 3);
 			Assert.True(Until(() => CDisplaySoundCourseMarker.SoundCourseDisplayed));
 			Assert.Equal("1", CDisplaySoundCourseMarker.GeoMarkers[1].rankLabel.Text);
-			// The course panel left for the map to pick a sound there.
-			IxnoTor.Instance.SelectGeoSoundFromMapMode = true;
-			Assert.True(Until(() => button.activeSelf, 3f));
-			Click(Screen("NavigationPanel"), "SelectGeoSoundFromMap");
+			Click(navigation, "SoundCourse");
+			Assert.True(soundCourse.goPanel.activeSelf);
+			Assert.Equal("CH003", soundCourse.CurrentMonoSoundCourse.doi);
+			// Picking a sound on the map: the panel gives way and the course's markers show their rank alone.
+			Transform first = Map.Instance.GeoMarkers["GS005"].GeoSoundTransform;
+			Click(soundCourse.goPanel, "SelectFromMapButton");
+			Assert.True(IxnoTor.Instance.SelectGeoSoundFromMapMode);
+			Assert.True(Until(() => !soundCourse.goPanel.activeSelf && button.activeSelf, 3f));
+			Assert.False(first.FindChild("Sphere").FindChild("VoidSprite").gameObject.activeSelf);
+			Assert.Equal("1", first.FindChild("CubeRank").FindChild("Info").GetComponent<TextMesh>().text);
+			// The navigation bar's button ends the mode, brings the panel back and redraws the path.
+			Click(navigation, "SelectGeoSoundFromMap");
 			Assert.False(IxnoTor.Instance.SelectGeoSoundFromMapMode);
-			Assert.True(course.activeSelf);
+			Assert.True(soundCourse.goPanel.activeSelf);
 			Assert.False(CDisplaySoundCourseMarker.SoundCourseDisplayed);
 			Assert.True(Until(() => CDisplaySoundCourseMarker.SoundCourseDisplayed && !button.activeSelf, 3f));
-			Click(course, "CloseButton");
-			Assert.True(Until(() => !course.activeSelf));
+			Assert.True(first.FindChild("Sphere").FindChild("VoidSprite").gameObject.activeSelf);
+			Click(soundCourse.goPanel, "CloseButton");
+			Assert.True(Until(() => !soundCourse.goPanel.activeSelf));
 		} finally {
 			IxnoTor.Instance.SelectGeoSoundFromMapMode = false;
 			SetChannel("CH001", 4);

@@ -150,7 +150,7 @@ public class ScreenTests
 	public void TheChannelListSelectsAChannelAndAProOwnerCreatesAndEditsOne() {
 		GameObject panel = IxnoTor.Instance.GetComponent<CGuiChannelSelector>().goPanel;
 		dfScrollPanel rows = Find<dfScrollPanel>(panel, "ChannelScrollPanel");
-		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Click(Screen("NavigationPanel"), "Channels");
 		Assert.True(Until(() => Row(rows, "CH003") != null));
 		Assert.True(Row(rows, "CH001").Find<dfCheckbox>("ChannelCheckbox").IsChecked);
 		Assert.Equal("Sounds placed along the park's paths.", Find<dfLabel>(panel, "Description").Text);
@@ -164,7 +164,7 @@ public class ScreenTests
 
 		SignInPro();
 		EngineHost.Run(1.1f);
-		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Click(Screen("NavigationPanel"), "Channels");
 		Assert.True(Find<dfButton>(panel, "AddButton").enabled);
 		Assert.True(Until(() => Row(rows, "CH001") != null));
 		GameObject edit = IxnoTor.Instance.GetComponent<CGuiChannelSelector>().goEditChannelPanel;
@@ -194,6 +194,37 @@ public class ScreenTests
 		bool done = false;
 		CUser.Instance.logout(j => done = true);
 		Assert.True(Until(() => done));
+	}
+
+	[Fact]
+	public void TheChannelListsTestCodeListsAChannelBehindTheCode() {
+		GameObject panel = IxnoTor.Instance.GetComponent<CGuiChannelSelector>().goPanel;
+		GameObject testCode = Screen("TestCodePanel");
+		dfScrollPanel rows = Find<dfScrollPanel>(panel, "ChannelScrollPanel");
+		Click(Screen("NavigationPanel"), "Channels");
+		Assert.True(Until(() => Row(rows, "CH001") != null));
+		Assert.Null(Row(rows, "CH004"));
+		Click(panel, "TestCodeButton");
+		Assert.True(testCode.activeSelf);
+		Find<dfTextbox>(testCode, "TestCode").Text = "GARDEN";
+		Click(testCode, "ValidateButton");
+		Assert.True(Until(() => !testCode.activeSelf));
+		Assert.Equal("GARDEN", CGuiTestCode.ChannelTestCode);
+		Assert.Equal("", CGuiTestCode.ApplicationTestCode);
+		// The list asked again lists the hidden garden (CH004); the earlier list's clean-up ends first.
+		Click(panel, "CloseButton");
+		Assert.True(Until(() => !panel.activeSelf));
+		EngineHost.Run(1.1f);
+		Click(Screen("NavigationPanel"), "Channels");
+		Assert.True(Until(() => Row(rows, "CH004") != null));
+		Assert.Equal("Garden", Row(rows, "CH004").Find<dfLabel>("ChannelLabel").Text);
+		// Put back: no code.
+		Click(panel, "TestCodeButton");
+		Click(testCode, "ValidateButton");
+		Assert.Equal("", CGuiTestCode.ChannelTestCode);
+		Click(panel, "CloseButton");
+		Assert.True(Until(() => !panel.activeSelf));
+		EngineHost.Run(1.1f);
 	}
 
 	[Fact]
@@ -300,22 +331,57 @@ public class ScreenTests
 		Assert.True(Until(() => !rows.gameObject.activeInHierarchy));
 	}
 
-	// What every dialog rests on: turned, the open panel fits the screen again (CGuiCameraHelper); a quick left swipe closes it (CTouchGesture).
+	// On the device a hidden or disabled control can't be pressed.
 	[Fact]
-	public void AnOpenDialogFitsTheTurnedScreenAndAQuickLeftSwipeClosesIt() {
-		GameObject testCode = Screen("TestCodePanel");
-		Raise(GameEventType.Open, "CGuiTestCode");
+	public void ATapOnAHiddenOrADisabledControlDoesNothing() {
+		GameObject navigation = Screen("NavigationPanel");
+		// Hidden: the way back to the sound course, outside the select-from-map mode.
+		Assert.False(navigation.transform.FindChild("SelectGeoSoundFromMap").gameObject.activeSelf);
+		Click(navigation, "SelectGeoSoundFromMap");
+		EngineHost.Run(0.5f);
+		Assert.False(IxnoTor.Instance.GetComponent<CGuiSoundCourse>().goPanel.activeSelf);
+		// Disabled: a new channel, signed out.
+		CGuiChannelSelector channels = IxnoTor.Instance.GetComponent<CGuiChannelSelector>();
+		Click(navigation, "Channels");
+		Assert.False(Find<dfButton>(channels.goPanel, "AddButton").enabled);
+		Click(channels.goPanel, "AddButton");
+		Assert.False(channels.goEditChannelPanel.activeSelf);
+		Click(channels.goPanel, "CloseButton");
+		Assert.True(Until(() => !channels.goPanel.activeSelf));
+		EngineHost.Run(1.1f);
+	}
+
+	// What every dialog rests on: turned, the open panel fits the screen again (CGuiCameraHelper); dragged a little and slowly it
+	// comes back to its place (its Show tween), a quick left swipe closes it (CTouchGesture).
+	[Fact]
+	public void AnOpenDialogFitsTheTurnedScreenComesBackAfterAShortDragAndAQuickLeftSwipeClosesIt() {
+		GameObject legal = IxnoTor.Instance.GetComponent<CGuiLegalInfo>().goPanel;
+		dfPanel panel = legal.GetComponent<dfPanel>();
+		Click(Screen("NavigationPanel"), "Legal");
+		Assert.True(legal.activeSelf);
 		EngineHost.SetScreenSize(1920, 1080);
 		EngineHost.Step();
-		Assert.Equal(new Vector2(1920, 1080), testCode.GetComponent<dfPanel>().Size);
+		Assert.Equal(new Vector2(1920, 1080), panel.Size);
 		EngineHost.SetScreenSize(1080, 1920);
+		EngineHost.Run(0.5f);
+		Assert.Equal(new Vector2(1080, 1920), panel.Size);
+		Assert.Equal(0, panel.RelativePosition.x);
+		// 100 px to the left in a second, then let go.
+		EngineHost.SetMouse(new Vector3(900, 800), true);
 		EngineHost.Step();
+		EngineHost.SetMouse(new Vector3(800, 800), true);
+		EngineHost.Run(1f);
+		Assert.Equal(-100, panel.RelativePosition.x);
+		EngineHost.SetMouse(new Vector3(800, 800), false);
+		Assert.True(Until(() => panel.RelativePosition.x == 0, 1f));
+		Assert.True(legal.activeSelf);
+		// 200 px in a frame.
 		EngineHost.SetMouse(new Vector3(900, 800), true);
 		EngineHost.Step();
 		EngineHost.SetMouse(new Vector3(700, 800), true);
 		EngineHost.Step();
-		Assert.Equal(-200, testCode.GetComponent<dfPanel>().RelativePosition.x);
+		Assert.Equal(-200, panel.RelativePosition.x);
 		EngineHost.SetMouse(new Vector3(100, 800), false);
-		Assert.True(Until(() => !testCode.activeSelf, 1f));
+		Assert.True(Until(() => !legal.activeSelf, 1f));
 	}
 }

@@ -19,13 +19,6 @@ public class SlipTests
 		return CGuiFlatGeoSound.Instance.goPanel.GetComponent<dfPanel>().Find(name);
 	}
 
-	// The rank pin over the marker (IxnoTor.MarkerRank), tapped.
-	static void TapPin(string doi) {
-		GameObject marker = Map.Instance.GeoMarkers[doi].gameObject;
-		dfEventBinding pin = null;
-		Assert.True(EngineHost.RunUntil(() => (pin = GameObject.Find("UI Root").GetComponentsInChildren<dfEventBinding>(true).FirstOrDefault(b => b.DataTarget.Component != null && b.DataTarget.Component.gameObject == marker)) != null, 5f));
-		pin.GetComponent<dfControl>().DoClick();
-	}
 
 	// Job: loading the markers' sounds (CMarkerSoundLoader): each load counts against the cap of 55.
 	[Fact]

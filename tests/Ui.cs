@@ -1,4 +1,5 @@
-// The tests' shared helpers, to drive the app as a person would: wait, raise an event, find a screen and its controls, click, sign in and out.
+// The tests' shared helpers, to drive the app as a person would: wait, raise an event, find a screen and its controls, click, tap a pin,
+// sign in and out.
 using System;
 using System.Linq;
 using EVENTS;
@@ -33,6 +34,14 @@ static class Ui {
 
 	public static void Click(GameObject panel, string name) {
 		Find<dfControl>(panel, name).DoClick();
+	}
+
+	// The rank pin over the marker (IxnoTor.MarkerRank), tapped.
+	public static void TapPin(string doi) {
+		GameObject marker = Map.Instance.GeoMarkers[doi].gameObject;
+		dfEventBinding pin = null;
+		Assert.True(Until(() => (pin = GameObject.Find("UI Root").GetComponentsInChildren<dfEventBinding>(true).FirstOrDefault(b => b.DataTarget.Component != null && b.DataTarget.Component.gameObject == marker)) != null, 5f));
+		pin.GetComponent<dfControl>().DoClick();
 	}
 
 	public static GameObject OpenMenu() {

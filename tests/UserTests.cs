@@ -145,13 +145,13 @@ public class UserTests
 		CGuiChannelSelector channels = IxnoTor.Instance.GetComponent<CGuiChannelSelector>();
 		dfScrollPanel channelList = Find<dfScrollPanel>(channels.goPanel, "ChannelScrollPanel");
 		Func<bool> hasPrivate = () => channelList.Controls.Any(c => c.GetComponent<CDataMonoChannel>().doi == CChannel.PRIVATE);
-		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Click(GameObject.Find("NavigationPanel"), "Channels");
 		Assert.True(channels.goPanel.activeSelf);
 		Assert.True(Find<dfButton>(channels.goPanel, "AddButton").enabled);
 		Assert.True(Until(hasPrivate));
 		Close(channels);
 		SignOut();
-		Raise(GameEventType.Open, "CGuiChannelSelector");
+		Click(GameObject.Find("NavigationPanel"), "Channels");
 		Assert.True(channels.goPanel.activeSelf);
 		Assert.False(Find<dfButton>(channels.goPanel, "AddButton").enabled);
 		Assert.True(Until(() => channelList.Controls.Any(c => c.GetComponent<CDataMonoChannel>().doi == CChannel.PUBLIC) && !hasPrivate()));
@@ -159,31 +159,23 @@ public class UserTests
 	}
 
 	[Fact]
-	public void AShareFromOneUserIsPendingForTheOtherAndIsAccepted() {
+	public void AGeoSoundOpenedFromItsMarkerIsSharedWithAContactWhoAcceptsIt() {
 		SignIn("pro@ixnotor.test", "pro");
-		// GS001 (a marker of the channel) becomes the current geosound, as when its panel is opened from a list row.
-		CGuiGeoSound guiGeoSound = IxnoTor.Instance.GetComponent<CGuiGeoSound>();
-		Assert.True(Until(() => Map.Instance.GeoMarkers.ContainsKey("GS001"), 30f));
-		CGuiGeoSoundSelector selector = SceneDialog<CGuiGeoSoundSelector>("GeoSoundSelectorPanel");
-		Raise(GameEventType.Open, "CGuiGeoSoundSelector");
-		EngineHost.Step();
-		dfScrollPanel list = Find<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
-		Assert.True(Until(() => Row(list, "GS001") != null));
-		guiGeoSound.OpenGeoSoundPanel(Row(list, "GS001").Find<dfButton>("SelectButton"), g => { });
-		Assert.Equal("GS001", guiGeoSound.CurrentMonoGeoSound.doi);
-		Raise(GameEventType.Close, "CGuiFlatGeoSound");
-		Close(selector);
-
-		// Unpublished first, to see the share publish it.
+		// The welcome message (GS006), unpublished first to see the share publish it.
 		bool unpublished = false;
-		CGeoSound.Instance.setGeoSoundPublished("GS001", 0, (action, j) => unpublished = true);
+		CGeoSound.Instance.setGeoSoundPublished("GS006", 0, (action, j) => unpublished = true);
 		Assert.True(Until(() => unpublished));
-		Assert.False(UserGeoSounds().Single(g => g.doi == "GS001").published);
-
-		// Share it with a contact picked in the contact selector.
+		Assert.False(UserGeoSounds().Single(g => g.doi == "GS006").published);
+		// Its panel opened from the pin over its marker; the share panel from there.
+		TapPin("GS006");
+		GameObject geoSoundPanel = CGuiFlatGeoSound.Instance.goPanel;
+		Assert.True(geoSoundPanel.activeSelf);
+		Assert.Equal("GS006", IxnoTor.Instance.GetComponent<CGuiGeoSound>().CurrentMonoGeoSound.doi);
 		CGuiShareGeoSound share = SceneDialog<CGuiShareGeoSound>("ShareGeoSoundPanel");
-		Raise(GameEventType.Open, "CGuiShareGeoSound");
+		Click(geoSoundPanel, "ShareWithContactsButton");
 		Assert.True(share.goPanel.activeSelf);
+
+		// Shared with a contact picked in the contact selector.
 		Click(share.goPanel, "SelectButton");
 		CGuiUserContactSelector contactSelector = IxnoTor.Instance.GetComponent<CGuiUserContactSelector>();
 		Assert.True(contactSelector.goPanel.activeSelf);
@@ -214,7 +206,8 @@ public class UserTests
 		Find<dfTextbox>(share.goPanel, "UserEmailTextbox").Text = "part@ixnotor.test";
 		Click(share.goPanel, "ShareButton");
 		Assert.True(Until(() => !share.goPanel.activeSelf));
-		Assert.True(Eventually(() => UserGeoSounds().Single(g => g.doi == "GS001").published));
+		Assert.True(Eventually(() => UserGeoSounds().Single(g => g.doi == "GS006").published));
+		Click(geoSoundPanel, "CloseWindow");
 		// A second one, straight through CGeoSound, for the picker of pending shares.
 		bool shared = false;
 		CGeoSound.Instance.shareGeoSound("GS005", new[] { "USR002" }, "", (action, j) => shared = true);
@@ -224,19 +217,17 @@ public class UserTests
 
 		SignIn("part@ixnotor.test", "part");
 		Assert.False(CUser.Instance.isUserPro);
+		dfScrollPanel rows = OpenSharedList();
 		CGuiSharedGeoSound sharedList = SceneDialog<CGuiSharedGeoSound>("SharedGeoSoundPanel");
-		Raise(GameEventType.Open, "CGuiSharedGeoSound");
-		Assert.True(sharedList.goPanel.activeSelf);
-		dfScrollPanel rows = Find<dfScrollPanel>(sharedList.goPanel, "GeoSoundsScrollPanel");
-		Assert.True(Until(() => Row(rows, "GS001") != null && Row(rows, "GS005") != null));
-		dfControl row = Row(rows, "GS001");
-		Assert.Equal("Blackbird", row.Find<dfLabel>("GeoLabel").Text);
+		Assert.True(Until(() => Row(rows, "GS006") != null && Row(rows, "GS005") != null));
+		dfControl row = Row(rows, "GS006");
+		Assert.Equal("Welcome", row.Find<dfLabel>("GeoLabel").Text);
 		Assert.True(row.GetComponent<CDataMonoGeoSound>().pending);
 		dfButton accept = row.Find<dfButton>("AddUserContactButton");
 		Assert.True(accept.enabled);
 		accept.DoClick();
 		Assert.False(accept.enabled);
-		Assert.True(Eventually(() => !PendingSharedWithMe().Any(g => g.doi == "GS001")));
+		Assert.True(Eventually(() => !PendingSharedWithMe().Any(g => g.doi == "GS006")));
 
 		// The contact who shared it.
 		CGuiUserContact contact = IxnoTor.Instance.GetComponent<CGuiUserContact>();
@@ -246,34 +237,91 @@ public class UserTests
 		Assert.Equal("pro@ixnotor.test", Find<dfLabel>(contact.goPanel, "Bind_email").Text);
 		Close(contact);
 
-		// The sound's panel.
-		Assert.True(Until(() => Map.Instance.GeoMarkers.ContainsKey("GS001"), 30f));
-		row.Find<dfButton>("OpenButton").DoClick();
-		Assert.Equal("GS001", guiGeoSound.CurrentMonoGeoSound.doi);
-		Raise(GameEventType.Close, "CGuiFlatGeoSound");
-		EngineHost.Run(0.1f);
-		Assert.True(sharedList.goPanel.activeSelf);
-
-		// Its place on the map: the private channel, the listener at the sound.
-		try {
-			row.Find<dfButton>("LocationButton").DoClick();
-			Assert.Equal(CChannel.PRIVATE, CChannel.Instance.CurrentChannel.doi);
-			Assert.True(Until(() => !sharedList.goPanel.activeSelf));
-		} finally {
-			IxnoTor.Instance.GetComponent<CGuiChannelSelector>().SetCurrentChanel("CH001");
-			guiGeoSound.MarkerDirty = true;
-			EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
-		}
-
-		// The pending shares: picking one accepts it.
-		selector.OpenPendingSharedGeoSoundSelectorPanel();
-		EngineHost.Step();
+		// The pending shares, from the account: picking one accepts it.
+		Close(sharedList);
+		CGuiGeoSoundSelector selector = SceneDialog<CGuiGeoSoundSelector>("GeoSoundSelectorPanel");
+		Click(IxnoTor.Instance.GetComponent<CGuiUserAccount>().goPanel, "PendingButton");
+		Assert.True(selector.goPanel.activeSelf);
+		dfScrollPanel list = Find<dfScrollPanel>(selector.goPanel, "GeoSoundsScrollPanel");
 		Assert.True(Until(() => list.Controls.Count == 1));
 		Assert.NotNull(Row(list, "GS005"));
 		Row(list, "GS005").Find<dfButton>("SelectButton").DoClick();
 		Assert.True(Eventually(() => PendingSharedWithMe().Count == 0));
 		Close(selector);
+		Close(IxnoTor.Instance.GetComponent<CGuiUserAccount>());
 		SignOut();
+	}
+
+	// The shared list, opened from the signed-in user's account.
+	static dfScrollPanel OpenSharedList() {
+		Click(GameObject.Find("NavigationPanel"), "Account");
+		Click(IxnoTor.Instance.GetComponent<CGuiUserAccount>().goPanel, "SharedButton");
+		GameObject sharedList = SceneDialog<CGuiSharedGeoSound>("SharedGeoSoundPanel").goPanel;
+		Assert.True(sharedList.activeSelf);
+		// (the rows of an earlier opening go at the next frame)
+		EngineHost.Step();
+		return Find<dfScrollPanel>(sharedList, "GeoSoundsScrollPanel");
+	}
+
+	[Fact]
+	public void ASharedGeoSoundWithoutAMarkerOpensWithItsDetailsAndClosingItRefreshesItsRow() {
+		SignIn("pro@ixnotor.test", "pro");
+		// The street band (GS007), shared by the other user, is in no channel of the map.
+		dfScrollPanel rows = OpenSharedList();
+		Assert.True(Until(() => Row(rows, "GS007") != null));
+		Assert.False(Map.Instance.GeoMarkers.ContainsKey("GS007"));
+		dfControl row = Row(rows, "GS007");
+		row.Find<dfButton>("OpenButton").DoClick();
+		GameObject panel = CGuiFlatGeoSound.Instance.goPanel;
+		Assert.True(panel.activeSelf);
+		Assert.Equal("Street band", Find<dfLabel>(panel, "Bind_title").Text);
+		Assert.Equal("A band passing by.", Find<dfRichTextLabel>(panel, "Bind_description").Text);
+		Assert.Contains("type=geosound_picture&doi=GS007", Find<dfWebSprite>(panel, "Bind_picture").URL);
+		// Its carousel: the geosound's picture, then PIC003.
+		Assert.True(Until(() => Find<dfPanel>(panel, "Next").enabled));
+		Click(panel, "Next");
+		Assert.Contains("type=carousel&doi=PIC003", Find<dfWebSprite>(panel, "Bind_picture").URL);
+		// No marker, no player: a tap on it plays nothing.
+		EngineHost.Run(0.5f);
+		Assert.False(Find<dfPanel>(panel, "PlayerControls").enabled);
+		Click(panel, "PlayPause");
+		Assert.False(panel.GetComponent<AudioSource>().isPlaying);
+
+		// The row is refreshed from the geosound when the panel closes, not before.
+		row.Find<dfLabel>("GeoLabel").Text = "";
+		EngineHost.Run(0.5f);
+		Assert.Equal("", row.Find<dfLabel>("GeoLabel").Text);
+		Click(panel, "CloseWindow");
+		Assert.True(Until(() => row.Find<dfLabel>("GeoLabel").Text == "Street band"));
+		Close(SceneDialog<CGuiSharedGeoSound>("SharedGeoSoundPanel"));
+		Close(IxnoTor.Instance.GetComponent<CGuiUserAccount>());
+		SignOut();
+	}
+
+	[Fact]
+	public void FindOnTheMapFromTheSharedListKeepsTheListenerAtTheSoundUntilTheDeviceMoves() {
+		SignIn("part@ixnotor.test", "part");
+		// The fountain (GS002), shared with this user by the other one.
+		dfScrollPanel rows = OpenSharedList();
+		Assert.True(Until(() => Row(rows, "GS002") != null));
+		Assert.False(IxnoTor.Instance.GetComponent<CLocation>().Manual);
+		try {
+			Row(rows, "GS002").Find<dfButton>("LocationButton").DoClick();
+			Assert.Equal(CChannel.PRIVATE, CChannel.Instance.CurrentChannel.doi);
+			// The listener stays at the sound, in GPS mode, and its marker is listed there.
+			Assert.True(Until(() => Map.Instance.GeoMarkers.ContainsKey("GS002"), 30f));
+			EngineHost.Run(2f);
+			Assert.InRange(GeoHelpers.ComputeDistance(Map.Instance.GetLocationMarkerLatitude(), Map.Instance.GetLocationMarkerLongitude(), 48.8868, 2.3862), 0, 1);
+			// The device's next position brings it back.
+			EngineHost.SetDeviceLocation(AppHost.StartLatitude, AppHost.StartLongitude);
+			Assert.True(Until(() => GeoHelpers.ComputeDistance(Map.Instance.GetLocationMarkerLatitude(), Map.Instance.GetLocationMarkerLongitude(), AppHost.StartLatitude, AppHost.StartLongitude) < 1));
+		} finally {
+			if (IxnoTor.Instance.GetComponent<CGuiUserAccount>().goPanel.activeSelf)
+				Close(IxnoTor.Instance.GetComponent<CGuiUserAccount>());
+			IxnoTor.Instance.GetComponent<CGuiChannelSelector>().SetCurrentChanel("CH001");
+			IxnoTor.Instance.GetComponent<CGuiGeoSound>().MarkerDirty = true;
+			SignOut();
+		}
 	}
 
 	[Fact]

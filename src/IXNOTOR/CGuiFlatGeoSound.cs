@@ -100,7 +100,7 @@ namespace IXNOTOR
 					closeZoom();
 					break;
 				case EVENTS.GameEventType.RefreshPanel:
-					if (goPanel.activeSelf)
+					if (goPanel.activeSelf && Map.Instance.GeoMarkers.ContainsKey(currentGeoSound.doi))
 					{
 						// The marker is looked up again because its data may have changed since
 						// the panel opened; the panel is rebuilt only when a shown field differs.
@@ -324,10 +324,11 @@ namespace IXNOTOR
 			
 			loadPlayList(geo.doi);
 			
-			marker = Map.Instance.GeoMarkers[currentGeoSound.doi];
+			// A geosound with no marker on the map (shared from elsewhere) has no player.
+			Map.Instance.GeoMarkers.TryGetValue(currentGeoSound.doi, out marker);
 			
 			
-			if (currentGeoSound.playercontrol && currentGeoSound.hasSound)
+			if (marker != null && currentGeoSound.playercontrol && currentGeoSound.hasSound)
 			{
 				mSound = marker.GetComponent<CMarkerSoundLoader>();
 				
@@ -363,6 +364,7 @@ namespace IXNOTOR
 
 		private void populateGeoSoundPanel(CDataMonoGeoSound geo)
 		{
+			IxnoTor.Instance.GetComponent<CGuiGeoSound>().CurrentMonoGeoSound = geo;
 			populateGeoSoundPanel(new CDataGeoSound().Init<CDataMonoGeoSound,CDataGeoSound> (geo));
 		}
 
@@ -372,7 +374,7 @@ namespace IXNOTOR
 		/// </summary>
 		void Update()
 		{
-			if (isOpen && currentGeoSound.playercontrol && currentGeoSound.hasSound)
+			if (isOpen && marker != null && currentGeoSound.playercontrol && currentGeoSound.hasSound)
 			{
 				if (marker.MarkerSoundReady && audio != null && audio.clip == null)
 				{

@@ -20,8 +20,9 @@ namespace IXNOTOR
 		public AnimationCurve attenuationCurve;
 		public int nbSynchroGeoSound = 0;
 
+		// The geosound shown in the geosound panel (CGuiFlatGeoSound).
 		private CDataMonoGeoSound currentMonoGeoSound;
-		public CDataMonoGeoSound CurrentMonoGeoSound { get { return currentMonoGeoSound; } }
+		public CDataMonoGeoSound CurrentMonoGeoSound { get { return currentMonoGeoSound; } set { currentMonoGeoSound = value; } }
 
 		// The first listing waits for MarkerDirty (the channel is in), then one every MarkerRefreshPeriod.
 		private float nextRefreshTime = float.MaxValue;
@@ -196,8 +197,14 @@ namespace IXNOTOR
 		}
 
 		public void OpenGeoSoundPanel(dfControl control, GeoSoundPanelDelegate callBack) {
-			currentMonoGeoSound = control.Parent.GetComponent<CDataMonoGeoSound>();
-			CGuiFlatGeoSound.Instance.OpenGeoSoundPanel(currentMonoGeoSound);
+			CGuiFlatGeoSound.Instance.OpenGeoSoundPanel(control.Parent.GetComponent<CDataMonoGeoSound>());
+			StartCoroutine(CallBackOnClose(callBack));
+		}
+
+		// The caller gets the geosound's data when the geosound panel closes.
+		private IEnumerator CallBackOnClose(GeoSoundPanelDelegate callBack) {
+			while (CGuiFlatGeoSound.Instance.goPanel.activeSelf)
+				yield return null;
 			callBack(new CDataGeoSound().Init<CDataMonoGeoSound, CDataGeoSound>(currentMonoGeoSound));
 		}
 	}

@@ -1,3 +1,4 @@
+using EVENTS;
 using UnityEngine;
 
 namespace IXNOTOR
@@ -15,6 +16,31 @@ namespace IXNOTOR
 
 		public override void Init()
 		{
+		}
+
+		public override void DispatchEvent(GameEvent e)
+		{
+			if (e.target != GetType().Name)
+				return;
+			switch (e.gameEvent) {
+			case GameEventType.Open:
+				// The course is the current sound-course channel; its markers are the course's.
+				if (CChannel.Instance.isSoundCourse) {
+					CurrentMonoSoundCourse = new CDataSoundCourse() { doi = CChannel.Instance.CurrentChannel.doi, title = CChannel.Instance.CurrentChannel.title };
+					foreach (MarkerInfo info in CDisplaySoundCourseMarker.GeoMarkers.Values)
+						info.marker.MarkerLinkedToSoundCourse = true;
+					OpenSoundCoursePanel(true);
+				}
+				break;
+			case GameEventType.SelectGeoSoundFromMap:
+				// The map shows the course's markers to pick from; the navigation bar brings the panel back.
+				IxnoTor.Instance.SelectGeoSoundFromMapMode = true;
+				ClosePanel();
+				break;
+			case GameEventType.Close:
+				ClosePanel();
+				break;
+			}
 		}
 
 		public void OpenSoundCoursePanel(bool editing)

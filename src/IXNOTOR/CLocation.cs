@@ -8,6 +8,9 @@ namespace IXNOTOR
 		// false: the listener follows the device (GPS, in situ); true: it is moved on the map (from home).
 		public bool Manual = false;
 
+		// When the device's position last followed was reported: a jump stays until the device reports a new one.
+		private double followedTimestamp = -1;
+
 		private LocationMarker _locationMarker;
 		private LocationMarker locationMarker {
 			get {
@@ -20,8 +23,10 @@ namespace IXNOTOR
 		void Update() {
 			if (!Manual) {
 				LocationInfo device = Input.location.lastData;
-				if (device.latitude != 0 || device.longitude != 0)
+				if ((device.latitude != 0 || device.longitude != 0) && device.timestamp != followedTimestamp) {
+					followedTimestamp = device.timestamp;
 					MoveTo(device.longitude, device.latitude);
+				}
 			}
 		}
 
@@ -35,6 +40,8 @@ namespace IXNOTOR
 
 		public void ToggleGPS() {
 			Manual = !Manual;
+			// Back in GPS mode, the listener goes to where the device is.
+			followedTimestamp = -1;
 			Debug.Log("CLocation: " + (Manual ? "map mode" : "GPS mode"));
 		}
 

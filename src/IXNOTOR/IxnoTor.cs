@@ -55,8 +55,6 @@ namespace IXNOTOR
 				gameObject.AddComponent<CGuiGeoSoundInfoMarker>(),
 				this
 			};
-			foreach (Component component in components)
-				FillFields(component);
 
 			// The map, its camera, and the listener on the location marker.
 			Map map = Map.Instance;
@@ -85,6 +83,9 @@ namespace IXNOTOR
 				}
 				GlobalMask = uiRoot.FindChild("GlobalMask").GetComponent<dfControl>();
 			}
+			// After the scene, which their controls may name.
+			foreach (Component component in components)
+				FillFields(component);
 		}
 
 		void Start() {

@@ -1,4 +1,5 @@
-// Stand-in of the Daikon Forge GUI library: dfControl, the base of every control (tree, lookup, visibility, geometry, host entry points for mouse and drag).
+// Stand-in of the Daikon Forge GUI library: dfControl, the base of every control (tree, lookup, visibility, geometry, host entry points for mouse and drag,
+// which a hidden or disabled control ignores).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -107,18 +108,31 @@ public class dfControl : MonoBehaviour {
 	// event bound by a dfEventBinding whose DataSource.MemberName is empty
 	internal virtual string DefaultEvent { get { return "Click"; } }
 
+	// a tap reaches only a control that is shown and enabled, and whose parents are
+	protected bool Pressable {
+		get {
+			for (dfControl c = this; c != null; c = c.Parent)
+				if (!c.enabled || !c.IsVisible)
+					return false;
+			return gameObject.activeInHierarchy;
+		}
+	}
+
 	public virtual void DoClick() {
-		dfSignal.Deliver(this, "Click", new dfMouseEventArgs(this), null);
+		if (Pressable)
+			dfSignal.Deliver(this, "Click", new dfMouseEventArgs(this), null);
 	}
 
 	public void DoMouseUp() {
-		dfSignal.Deliver(this, "MouseUp", new dfMouseEventArgs(this), null);
+		if (Pressable)
+			dfSignal.Deliver(this, "MouseUp", new dfMouseEventArgs(this), null);
 	}
 
 	// Dragging delivers DragStart, any other state DragEnd
 	public dfDragEventArgs DoDrag(dfDragDropState state, Vector2 position) {
 		dfDragEventArgs args = new dfDragEventArgs(this) { State = state, Position = position };
-		dfSignal.Deliver(this, state == dfDragDropState.Dragging ? "DragStart" : "DragEnd", args, null);
+		if (Pressable)
+			dfSignal.Deliver(this, state == dfDragDropState.Dragging ? "DragStart" : "DragEnd", args, null);
 		return args;
 	}
 

@@ -39,6 +39,8 @@ public class dfCheckbox : dfControl {
 	internal override string DefaultEvent { get { return "CheckChanged"; } }
 
 	public override void DoClick() {
+		if (!Pressable)
+			return;
 		base.DoClick();
 		IsChecked = !IsChecked;
 	}

@@ -1,4 +1,5 @@
-// Stand-in of the Daikon Forge GUI library: dfTweenComponentBase (a named tween that runs for Length seconds on the engine clock; nothing is animated).
+// Stand-in of the Daikon Forge GUI library: dfTweenComponentBase (a named tween that runs for Length seconds on the engine clock; nothing is animated,
+// a "Show" tween puts its panel back at its place when it ends).
 using UnityEngine;
 
 public class dfTweenComponentBase : MonoBehaviour {
@@ -12,8 +13,13 @@ public class dfTweenComponentBase : MonoBehaviour {
 		IsPlaying = true;
 	}
 
+	// a panel's "Show" tween ends with the panel at its place
 	void Update() {
-		if (IsPlaying && Time.time >= endTime)
+		if (IsPlaying && Time.time >= endTime) {
 			IsPlaying = false;
+			dfControl control = GetComponent<dfControl>();
+			if (TweenName == "Show" && control != null)
+				control.RelativePosition = new Vector3(0, control.RelativePosition.y, control.RelativePosition.z);
+		}
 	}
 }

@@ -67,7 +67,9 @@ namespace UnityEngine {
 		}
 
 		public static void SetDeviceLocation(float latitude, float longitude) {
-			Input.location.lastData = new LocationInfo { latitude = latitude, longitude = longitude };
+			// each position given is a new one (a later timestamp), as the device reports it
+			double timestamp = Math.Max((DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds, Input.location.lastData.timestamp + 0.001);
+			Input.location.lastData = new LocationInfo { latitude = latitude, longitude = longitude, timestamp = timestamp };
 		}
 		public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
 		public static void SetMouse(Vector3 position, bool pressed) { Input.SetMouse(position, pressed); }

@@ -67,6 +67,7 @@ namespace UnityEngine {
 
 	public struct LocationInfo {
 		public float latitude, longitude;
+		public double timestamp;
 	}
 
 	public class LocationService {

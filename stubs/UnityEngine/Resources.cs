@@ -1,5 +1,5 @@
 // Stand-in of the Unity engine (host): Resources.Load of the plain text placeholders (one GameObject per line, tab-indented tree;
-// a reference names an object of the tree, else another resource).
+// a reference names an object of the tree, else another resource, else an object of the scene).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -151,7 +151,9 @@ namespace UnityEngine {
 			int colon = name.IndexOf(':');
 			if (colon > 0) { type = FindType(name.Substring(colon + 1)); name = name.Substring(0, colon); }
 			var go = root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
-			if (go == null) return type.IsInstanceOfType(Load(name)) ? Load(name) : null;
+			if (go == null && type.IsInstanceOfType(Load(name))) return Load(name);
+			if (go == null) go = GameObject.Find(name);
+			if (go == null) return null;
 			return type == typeof(GameObject) || type == typeof(Object) ? go : (object)go.GetComponent(type);
 		}
 
