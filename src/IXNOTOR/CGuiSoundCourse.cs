@@ -37,8 +37,9 @@ namespace IXNOTOR
 				IxnoTor.Instance.SelectGeoSoundFromMapMode = true;
 				ClosePanel();
 				break;
-			case GameEventType.Close:
-				ClosePanel();
+			default:
+				// Close, as every dialog.
+				base.DispatchEvent(e);
 				break;
 			}
 		}

@@ -151,8 +151,11 @@ namespace UnityEngine {
 			int colon = name.IndexOf(':');
 			if (colon > 0) { type = FindType(name.Substring(colon + 1)); name = name.Substring(0, colon); }
 			var go = root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
-			if (go == null && type.IsInstanceOfType(Load(name))) return Load(name);
-			if (go == null) go = GameObject.Find(name);
+			if (go == null) {
+				Object resource = Load(name);
+				if (type.IsInstanceOfType(resource)) return resource;
+				go = GameObject.Find(name);
+			}
 			if (go == null) return null;
 			return type == typeof(GameObject) || type == typeof(Object) ? go : (object)go.GetComponent(type);
 		}
