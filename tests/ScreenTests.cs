@@ -272,6 +272,24 @@ public class ScreenTests
 	}
 
 	[Fact]
+	public void TheMapsZoomButtonsStepTheZoomUpToItsMaximum() {
+		GameObject zoom = Screen("Zoom");
+		Assert.Equal(16, Map.Instance.RoundedZoom);
+		Click(zoom, "ZoomIn");
+		Assert.Equal(17, Map.Instance.RoundedZoom);
+		Click(zoom, "ZoomOut");
+		Click(zoom, "ZoomOut");
+		Assert.Equal(15, Map.Instance.RoundedZoom);
+		// Map_MaxZoom is 19.
+		for (int i = 0; i < 5; i++)
+			Click(zoom, "ZoomIn");
+		Assert.Equal(19, Map.Instance.RoundedZoom);
+		for (int i = 0; i < 3; i++)
+			Click(zoom, "ZoomOut");
+		Assert.Equal(16, Map.Instance.RoundedZoom);
+	}
+
+	[Fact]
 	public void TheFooterListsTheNearbySoundsAndMutesOne() {
 		GameObject footer = Screen("Footer");
 		dfScrollPanel rows = Find<dfScrollPanel>(footer, "SoundScrollPanel");
