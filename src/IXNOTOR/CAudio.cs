@@ -267,6 +267,7 @@ namespace IXNOTOR
 					SetVolume(0f);
 					updateObjectPlayingStatus(false);
                     BASS_ChannelStop(streamId);
+                    BASS_StreamFree(streamId);
                     streamId = 0;
 
                     isStreamPlaying = false;	

@@ -444,6 +444,8 @@ namespace IXNOTOR {
 		public void UpdateDisplayedMarker() {
 			if (invalidate) {
 				invalidate = false;
+				// No radius is negative, so the change check below recomputes the scale.
+				lastRadius = -1;
 			}
 
 			// While the appearance animation runs it owns the scale; updating here too would jump
@@ -453,8 +455,8 @@ namespace IXNOTOR {
 				// A dirty map has tiles and zoom values that are not settled, so scaling against
 				// them would use stale sizes.
 				if (Map.Instance.IsDirty == false) {
-					// Recompute only when camera height or radius changed, so RefreshMesh is not
-					// called every frame.
+					// Recompute only when camera height or radius changed, or after Invalidate, so
+					// RefreshMesh is not called every frame.
 					if (lastRender != render || lastRadius != marker.RadiusInMeters) {
 						lastRender = render;
 						lastRadius = marker.RadiusInMeters;
@@ -565,8 +567,8 @@ namespace IXNOTOR {
 
 		/// <summary>
 		/// The scale is computed once at start, so a zoom change during the half-second animation
-		/// is not reflected until the next display update. With a zero scale the zone is never
-		/// marked displayed and showing stays true, so ShowMarker will not retry.
+		/// is not reflected until the next display update. With a zero scale the zone is not
+		/// marked displayed and showing is cleared, so ShowMarker tries again on its next call.
 		/// </summary>
 		IEnumerator playShowMarker(Marker marker) {
 			float delta = Time.time - apparitionStartTime;
@@ -616,6 +618,7 @@ namespace IXNOTOR {
 				markerDisplayed = true;
 				showing = false;
 			} else {
+				showing = false;
 				yield return null;
 			}
 		}

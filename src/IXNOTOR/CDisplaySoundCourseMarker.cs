@@ -69,7 +69,8 @@ namespace IXNOTOR
 					yield return new WaitForSeconds(0.2f);
 				}
 
-				// Set before drawing so a second coroutine started meanwhile skips the whole path.
+				// Set before drawing so a second coroutine started meanwhile skips the whole path;
+				// cleared again if drawing fails, so a later call draws it.
 				soundCourseDisplayed = true;
 				
 				Marker	m1 = null;
@@ -77,7 +78,7 @@ namespace IXNOTOR
 				
 				// Keys are marker ranks; sorting them walks the stops in course order even when
 				// markers started out of order.
-				var tempList = geoMarkers.Keys.ToList();
+				var tempList = GeoMarkers.Keys.ToList();
 				tempList.Sort();
 				int rank = 1;
 
@@ -169,7 +170,10 @@ namespace IXNOTOR
 						markerPoint.Add(v2);
 					}
 				}
-				catch {}
+				catch
+				{
+					soundCourseDisplayed = false;
+				}
 			}
 		}		
 

@@ -60,12 +60,13 @@ namespace IXNOTOR
             WWW www = new WWW(_soundFile);
             yield return www;
             // UnLoadSound sets stopSoundLoading while the download is running; in that case the
-            // data is thrown away and both counters are given back.
+            // data is thrown away, both counters are given back and no retry is left.
             if (stopSoundLoading)
             {
                 nbSourcesLoaded--;
                 www.Dispose();
                 isDownloading = false;
+                maxAttempts = 0;
                 nbSourceLoading--;
                 yield break;
             }
@@ -138,6 +139,10 @@ namespace IXNOTOR
                             // A sound already read from the cache is never written to it again.
                             isCached = true;
                         }
+                    }
+                    else
+                    {
+                        isDownloading = false;
                     }
                 }
                 else

@@ -473,15 +473,15 @@ namespace UnitySlippyMap
             SphereCollider sphere;
             BoxCollider box;
             // Circles use the sphere radius. Other shapes use half the x-z diagonal of the box: a
-            // 6 by 8 box gives 10 / 2 = 5. Collider radius and size are local values, not
-            // multiplied by the transform scale.
+            // 6 by 8 box gives 10 / 2 = 5. Collider radius and size are local values, so they are
+            // multiplied by the marker's world scale to compare with world distances.
             if (ShapeType == GeoSoundShapeType.circle) {
                 sphere = GetComponent<SphereCollider>();
-                return sphere.radius;
+                return sphere.radius * transform.lossyScale.x;
             } else {
                 box = GetComponent<BoxCollider>();
-                Vector3 boundsSize = box.size;
-                return (float)Math.Sqrt(Math.Pow(boundsSize.x, 2) + Math.Pow(box.size.z, 2)) / 2;
+                Vector3 boundsSize = Vector3.Scale(box.size, transform.lossyScale);
+                return (float)Math.Sqrt(Math.Pow(boundsSize.x, 2) + Math.Pow(boundsSize.z, 2)) / 2;
 
             }
         }
@@ -809,10 +809,10 @@ namespace UnitySlippyMap
             if (absCenterX < 0) {
                 absCenterX = -absCenterX;
             }
-            // An offset larger than half the Earth's circumference C is shifted by one C. For
-            // example, -0.75C becomes 0.25C.
+            // An offset larger than half the Earth's circumference C is shifted by one C towards
+            // zero. For example, -0.75C becomes 0.25C and 0.75C becomes -0.25C.
             if (absCenterX > GeoHelpers.HalfEarthCircumference) {
-                xy[0] += GeoHelpers.EarthCircumference;
+                xy[0] += xy[0] < 0 ? GeoHelpers.EarthCircumference : -GeoHelpers.EarthCircumference;
             }
 
             // Height is fixed at 0.001. A zero offset stays exactly 0 instead of being multiplied.
