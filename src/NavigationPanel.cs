@@ -59,9 +59,9 @@ public class NavigationPanel : MonoBehaviour
 		// waiting for the timer.
 		if (Time.time > panelNextActionTime || isDirty) {
 			isDirty = false;
-			// Adds the period to the last due time instead of the current time, so refreshes stay
-			// on a fixed one-second grid.
-			panelNextActionTime += panelRefreshPeriod;
+			// The next timed refresh comes one period after this one, whether it was timed or
+			// asked for.
+			panelNextActionTime = Time.time + panelRefreshPeriod;
 
 			CUser user = CUser.Instance;
 			if(user != null) {

@@ -402,4 +402,71 @@ public class ScreenTests
 		EngineHost.SetMouse(new Vector3(100, 800), false);
 		Assert.True(Until(() => !legal.activeSelf, 1f));
 	}
+
+	// Job: the channel list (CGuiChannelSelector): closed and opened again within a second, it keeps the rows and the description
+	// it lists anew.
+	[Fact]
+	public void TheChannelListOpenedAgainWithinASecondKeepsItsRows() {
+		GameObject panel = IxnoTor.Instance.GetComponent<CGuiChannelSelector>().goPanel;
+		dfScrollPanel rows = Find<dfScrollPanel>(panel, "ChannelScrollPanel");
+		Click(Screen("NavigationPanel"), "Channels");
+		Assert.True(Until(() => Row(rows, "CH001") != null));
+		Click(panel, "CloseButton");
+		Assert.True(Until(() => !panel.activeSelf));
+		Click(Screen("NavigationPanel"), "Channels");
+		Assert.True(Until(() => Row(rows, "CH001") != null));
+		EngineHost.Run(1.1f);
+		Assert.NotNull(Row(rows, "CH001"));
+		Assert.Equal("Sounds placed along the park's paths.", Find<dfLabel>(panel, "Description").Text);
+		Click(panel, "CloseButton");
+		Assert.True(Until(() => !panel.activeSelf));
+		EngineHost.Run(1.1f);
+	}
+
+	// Job: the dialogs' panel stack (CGuiDialog): the back key closes the topmost panel, one a press; a close for a panel that
+	// is not open leaves the open ones, and the input level, as they are.
+	[Fact]
+	public void TheBackKeyClosesOnePanelAPressAndACloseForAClosedPanelLeavesTheOthers() {
+		GameObject channels = IxnoTor.Instance.GetComponent<CGuiChannelSelector>().goPanel;
+		GameObject testCode = Screen("TestCodePanel");
+		Click(Screen("NavigationPanel"), "Channels");
+		Click(channels, "TestCodeButton");
+		Assert.True(testCode.activeSelf);
+		EngineHost.PressKey(KeyCode.Escape);
+		Assert.True(Until(() => !testCode.activeSelf));
+		Assert.True(channels.activeSelf);
+		// The legal page is not open.
+		int level = IxnoTor.MapInputLevel;
+		Raise(GameEventType.Close, "CGuiLegalInfo");
+		Assert.Equal(level, IxnoTor.MapInputLevel);
+		Assert.True(IxnoTor.Instance.EditMode);
+		EngineHost.PressKey(KeyCode.Escape);
+		Assert.True(Until(() => !channels.activeSelf));
+		Assert.Equal(level - 1, IxnoTor.MapInputLevel);
+		EngineHost.Run(1.1f);
+	}
+
+	// Job: the footer's sound list (CLayoutFooter): with a hide slower than half a second it still closes and opens again.
+	[Fact]
+	public void TheFootersSoundListClosesAfterASlowHideAndOpensAgain() {
+		GameObject footer = Screen("Footer");
+		dfScrollPanel rows = Find<dfScrollPanel>(footer, "SoundScrollPanel");
+		dfTweenComponentBase hide = Find<dfPanel>(footer, "SoundListPanel").GetComponents<dfTweenComponentBase>().First(t => t.TweenName == "Hide");
+		float length = hide.Length;
+		try {
+			hide.Length = 0.8f;
+			Click(footer, "CountPlaying");
+			Assert.True(Until(() => rows.Controls.Count == 3));
+			EngineHost.Run(1f);
+			Click(footer, "CountPlaying");
+			Assert.True(Until(() => !rows.gameObject.activeInHierarchy, 3f));
+			Click(footer, "CountPlaying");
+			Assert.True(Until(() => rows.gameObject.activeInHierarchy && rows.Controls.Count == 3));
+			EngineHost.Run(1f);
+			Click(footer, "CountPlaying");
+			Assert.True(Until(() => !rows.gameObject.activeInHierarchy, 3f));
+		} finally {
+			hide.Length = length;
+		}
+	}
 }

@@ -411,4 +411,26 @@ public class UserTests
 		Assert.Equal(CLabel.getLabel(LabelID.INFORMATIONSTITLE), Find<dfLabel>(information.goPanel, "Title").Text);
 		Close(information);
 	}
+
+	// Job: the geosound picker (CGuiGeoSoundSelector): a caller's close callback runs for its own opening only, not for the
+	// pending shares opened later from the account.
+	[Fact]
+	public void TheGeoSoundPickersCloseCallbackRunsForItsOwnOpeningOnly() {
+		SignIn("pro@ixnotor.test", "pro");
+		CGuiGeoSoundSelector selector = SceneDialog<CGuiGeoSoundSelector>("GeoSoundSelectorPanel");
+		int closed = 0;
+		selector.OpenGeoSoundSelectorPanel(null, null, () => closed++);
+		Assert.True(selector.goPanel.activeSelf);
+		EngineHost.Run(0.5f);
+		Close(selector);
+		Assert.Equal(1, closed);
+		Click(GameObject.Find("NavigationPanel"), "Account");
+		Click(IxnoTor.Instance.GetComponent<CGuiUserAccount>().goPanel, "PendingButton");
+		Assert.True(selector.goPanel.activeSelf);
+		EngineHost.Run(0.5f);
+		Close(selector);
+		Assert.Equal(1, closed);
+		Close(IxnoTor.Instance.GetComponent<CGuiUserAccount>());
+		SignOut();
+	}
 }

@@ -521,6 +521,9 @@ public class CGuiChannelSelector : CGuiDialog {
 	private void ShowChannelInfo(dfControl control) {
 		CDataMonoChannel monoBounceObject = control.Parent.GetComponent<CDataMonoChannel>();
 		if (monoBounceObject != null) {
+			// The row shown before gets back the colour of the tapped area.
+			if (lastDisplayedChannelControl != null)
+				lastDisplayedChannelControl.Find<dfButton>("ShowInfoArea").Color = control.Color;
 			lastDisplayedChannelControl = control.Parent.GetComponent<dfPanel>();
 			dfButton infoArea = lastDisplayedChannelControl.Find<dfButton>("ShowInfoArea");
 			infoArea.Color = new Color32(255, 255, 255, 39);
@@ -546,7 +549,8 @@ public class CGuiChannelSelector : CGuiDialog {
 		
 		
 		// Cleared before listing so rows from a previous opening are not kept alongside the new
-		// ones.
+		// ones; a clean-up still pending from a close within the last second is dropped.
+		CancelInvoke("doPanelCleanUp");
 		doPanelCleanUp();
 		
 		channel.listChannel(bindListChannel);
@@ -567,7 +571,8 @@ public class CGuiChannelSelector : CGuiDialog {
 			channelCloseDelegate();
 		}
 		
-		// Cleanup waits one second, presumably so the list stays visible while the panel closes.
+		// Cleanup waits one second, presumably so the list stays visible while the panel closes;
+		// reopening before then cancels it.
 		Invoke("doPanelCleanUp", 1);
 
 		ClosePanel(null);		

@@ -26,8 +26,8 @@ namespace IXNOTOR
 	public abstract class CGuiDialog : CGui {
 		public GameObject goPanel;
 		/// <summary>
-		/// Shared by every dialog and recreated by each dialog's Start, so dialogs must all start
-		/// before any panel is opened.
+		/// Shared by every dialog and created by the first dialog's Start, so a dialog that starts
+		/// later keeps the panels already open.
 		/// </summary>
 		private static List<GameObject> goStack;
 		/// <summary>
@@ -49,6 +49,7 @@ namespace IXNOTOR
 		private CTouchGesture touch;
 		private float startPositionX;
 		private static CTouchGesture.GestureSettings  GestureSetting = new CTouchGesture.GestureSettings();
+		private static int backKeyFrame = -1;
 		
 		//pagination
 		private int currentpage	= 1;
@@ -124,7 +125,8 @@ namespace IXNOTOR
 		}
 
 		void Start(){
-			goStack = new List<GameObject>();
+			if(goStack == null)
+				goStack = new List<GameObject>();
 			if(this.goPanel!=null){
 				// A panel already in the scene, or the one named UserResourcesPanel, is used as
 				// is; any other is treated as a prefab and instantiated under the UI root.
@@ -173,9 +175,10 @@ namespace IXNOTOR
 		}
 
 		void Update () {
-			// The back key always closes the topmost stacked panel, whichever dialog receives the
-			// Update.
-			if (Input.GetKeyDown (KeyCode.Escape)) {
+			// The back key closes the topmost stacked panel once a press, whichever dialog receives
+			// the Update first.
+			if (Input.GetKeyDown (KeyCode.Escape) && backKeyFrame != Time.frameCount) {
+				backKeyFrame = Time.frameCount;
 				var size = goStack.Count();
 				if(size>0)
 					ClosePanel(goStack[size-1]);
@@ -230,16 +233,16 @@ namespace IXNOTOR
 		}
 
 		/// <summary>
-		/// The top of the stack is popped whatever goOther is, so callers should close the topmost
-		/// panel.
+		/// Takes goOther off the stack; a panel that is not open leaves the stack and the input
+		/// level as they are, and the panel underneath is revealed only when goOther was topmost.
 		/// </summary>
 		public void ClosePanel(GameObject goOther=null){
 			var goPanel = (goOther!=null) ? goOther : this.goPanel;
-			var iter = goStack.Count();
+			var iter = goStack.LastIndexOf(goPanel) + 1;
 			if(iter>0){
 				goStack.RemoveAt(iter-1);
 				iter--;
-				if(iter > 0){
+				if(iter > 0 && iter == goStack.Count){
 					dfPanel currentpanel = goStack [iter - 1].GetComponent<dfPanel>();
 					if(!playTweenShow(goStack[iter-1])){
 						currentpanel.RelativePosition = new Vector3 (0, 0, 0);
@@ -248,14 +251,14 @@ namespace IXNOTOR
 					currentpanel.enabled = false;
 					currentpanel.enabled = true;
 				}
+				if(IxnoTor.MapInputLevel>0)
+					IxnoTor.MapInputLevel--;
+				// Edit mode stays on while any panel is open and is switched off when the count
+				// reaches zero.
+				CGui.ixnoTor.EditMode = (IxnoTor.MapInputLevel==0) ? false : true;
 			}
 			if(goPanel.activeSelf)
 				StartCoroutine (Hide (goPanel));
-			if(IxnoTor.MapInputLevel>0)
-				IxnoTor.MapInputLevel--;
-			// Edit mode stays on while any panel is open and is switched off when the count
-			// reaches zero.
-			CGui.ixnoTor.EditMode = (IxnoTor.MapInputLevel==0) ? false : true;
 		}
 
 		public static dfControl SearchGeoSoundControl(dfScrollPanel scrollPanel, string doi)

@@ -214,10 +214,10 @@ namespace IXNOTOR
 
         public void OpenPendingSharedGeoSoundSelectorPanel()
         {
-            // The close delegate is not cleared here, so one left by an earlier open will still
-            // fire on close.
+            // The callbacks of an earlier open are cleared, so they don't fire for this one.
             parentScrollPanel = null;
             geoSoundSelectDelegate = null;
+            geoSoundCloseDelegate = null;
 
             CGuiDialog.clearScrollPanel(geoSoundScrollPanel);
             uniqueMode = ownerMode = false;

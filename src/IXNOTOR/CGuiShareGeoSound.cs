@@ -113,8 +113,8 @@ namespace IXNOTOR
             // The selector gets this dialog's contact list as its parent panel, so contacts
             // already added are hidden there.
             IxnoTor.Instance.GetComponent<CGuiUserContactSelector>().OpenContactSelectorPanel(contactsScrollPanel, ContactSelectorSelectDelegate, ContactSelectorCloseDelegate);
-            // Opening the selector clears any e-mails typed so far.
-            tempEditedEmails = string.Empty;
+            // The e-mails typed so far are kept while the selector is open.
+            tempEditedEmails = mainPanel.Find<dfTextbox>("UserEmailTextbox").Text;
         }
 
         public void ContactSelectorSelectDelegate(CDataMonoUser userContact)

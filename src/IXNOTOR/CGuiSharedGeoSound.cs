@@ -46,8 +46,8 @@ namespace IXNOTOR
 
         public void PreviousPage()
         {
-            // Pages start at 1, but this check still lets page go down to 0.
-            if (navigControl.page > 0)
+            // Pages start at 1; on page 1 the previous arrow is turned off.
+            if (navigControl.page > 1)
             {
                 navigControl.page--;
                 CGuiDialog.clearScrollPanel(geoSoundScrollPanel);

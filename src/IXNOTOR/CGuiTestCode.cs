@@ -51,8 +51,8 @@ namespace IXNOTOR
 			InitLocalization ();
 			_instance = this;
 			panel = this.goPanel.GetComponent<dfPanel> ();
-			// Start has registered DispatchEvent already, so this adds it a second time and each
-			// event is handled twice.
+			// Start registers DispatchEvent again after Init; CEvents keeps a handler once, so each
+			// event is handled once.
 			CEvents.instance.AddListener<GameEvent>(this.DispatchEvent);
 		}
 		

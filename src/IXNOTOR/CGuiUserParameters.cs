@@ -178,6 +178,9 @@ namespace IXNOTOR {
             // The lookup is by the checkbox name set in createItemCheckBox, which exists only
             // after bindPanelData has run.
             dfCheckbox checkBoxHistoryOnOff = mainPanel.Find<dfCheckbox>("historyOnOff");
+            // Before the rows are in there is nothing to save.
+            if (checkBoxHistoryOnOff == null)
+                return;
 
             userParameters.historyOnOff = checkBoxHistoryOnOff.IsChecked;
             dfCheckbox checkBoxLocationOnOff = mainPanel.Find<dfCheckbox>("locationOnOff");
@@ -207,12 +210,11 @@ namespace IXNOTOR {
         #region open/close user parameters
         public void OpenUserParametersPanel()
         {
-            // The old rows are removed before the panel opens, so reopening does not add duplicate
-            // rows.
-            clearScrollPanel(scrollPanel);
-
             if (OpenPanel())
             {
+               // The old rows are removed when the panel opens, so reopening does not add duplicate
+               // rows; a panel already showing keeps its rows.
+               clearScrollPanel(scrollPanel);
                // This reply binds rows without going through LoadCurrentUserParametersDelegate, so
                // CurrentUserParameters is not updated here.
                CUserParameters.Instance.getUserParameters(bindPanelData);

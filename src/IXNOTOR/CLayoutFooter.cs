@@ -186,6 +186,7 @@ namespace IXNOTOR
                 // loadChannelGeoSoundDelegate.
                 navigControl.itemperpage = 30;
                 navigControl.page = 1;
+                navigControl.direction = "DESC";
                 navigControl.orderby = "geosound_creationdate";
                 navigControl.searchfor = String.Empty;
                 // Empties rows left from an earlier opening before new ones are added.
@@ -195,9 +196,7 @@ namespace IXNOTOR
             soundListPanelDisplayed = !soundListPanelDisplayed;
             if (tweenToPlay != null)
             {
-                // Scheduled after cleanScrollPanel has already run in the open branch, so that
-                // clean's CancelInvoke does not drop it. The extra 0.5 s lets the tween finish
-                // before _tweening is cleared.
+                // The extra 0.5 s lets the tween finish before _tweening is cleared.
                 Invoke("endTweening", tweenToPlay.Length + 0.5f);
                 tweenToPlay.Play();
             }
@@ -244,10 +243,10 @@ namespace IXNOTOR
 
         private void cleanScrollPanel()
         {
-            // CancelInvoke with no argument cancels every pending Invoke on this component,
-            // including a queued next-page loadChannelGeoSound and endTweening. Anything that must
-            // survive a clean has to be scheduled after this call.
-            CancelInvoke();
+            // Cancels a clean still pending from an earlier close and a queued next-page
+            // loadChannelGeoSound; a pending endTweening is kept.
+            CancelInvoke("cleanScrollPanel");
+            CancelInvoke("loadChannelGeoSound");
             scrollPanel.Reset();
             CGuiDialog.clearScrollPanel(scrollPanel);
             displayedGeoSounds.Clear();
@@ -323,6 +322,7 @@ namespace IXNOTOR
             }
             else
             {
+                navigControl.direction = "DESC";
                 navigControl.orderby = "geosound_creationdate";
             }
             navigControl.searchfor = String.Empty;
@@ -795,12 +795,12 @@ namespace IXNOTOR
                 if (CGeoSound.Instance.CurrentPlayingMarker != null)
                 {
                     geoSoundTime.Text = Math.Floor(CGeoSound.Instance.CurrentPlayingMarker.AudioManager.time).ToString();
-                    // Here the rate divides the whole duration before the current time is
-                    // subtracted. Example: duration 120 and rate 2 give 60, then minus time.
+                    // As on the first display, the time left in the sound is divided by the rate.
+                    // Example: duration 120, time 20 and rate 2 give 50.
                     var remainTime = CGeoSound.Instance.CurrentPlayingGeosound.duration / CGeoSound.Instance.CurrentPlayingGeosound.playbackrate;
                     if (geoSoundRemainingTime != null && !CGeoSound.Instance.CurrentPlayingGeosound.streamlive && remainTime > 0)
 					{						
-						float d = (float)(remainTime - CGeoSound.Instance.CurrentPlayingMarker.AudioManager.time);
+						float d = (float)((CGeoSound.Instance.CurrentPlayingGeosound.duration - CGeoSound.Instance.CurrentPlayingMarker.AudioManager.time) / CGeoSound.Instance.CurrentPlayingGeosound.playbackrate);
                         geoSoundRemainingTime.Text = String.Format("{0}:{1:00}", (int)(d / 60), (int)(d % 60));
                     }
                     else if (geoSoundRemainingTime != null)
@@ -868,8 +868,12 @@ namespace IXNOTOR
             // test if picture is corrupt.
             if (www.error == null)
             {
+                // The picture shown before is freed, unless it is the default one.
+                if (this.geoSoundPicture.Texture != defaultPicture)
+                    Destroy(this.geoSoundPicture.Texture);
                 this.geoSoundPicture.Texture = www.texture;
             }
+            www.Dispose();
             // Cleared when the load ends so that updateGeoSoundInfo does not try to stop a
             // finished coroutine.
             coroutine = null;

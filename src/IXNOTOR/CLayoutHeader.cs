@@ -97,8 +97,8 @@ namespace IXNOTOR
 							app_picture.URL = appPicAddrUrl;
 					}
 					// Height is 40 px of spacing plus title and subtitle plus the taller of
-					// picture and description; for example 20 + 16 + max(64, 50) + 40 = 140.
-					item.Height = (40.0f + app_title.Height + app_subtitle.Height + Math.Max(app_picture.Height, app_description.Height));
+					// picture (none counts 0) and description; for example 20 + 16 + max(64, 50) + 40 = 140.
+					item.Height = (40.0f + app_title.Height + app_subtitle.Height + Math.Max(app_picture != null ? app_picture.Height : 0, app_description.Height));
 				}
 
 				foreach (CDataChannel channel in channels) {

@@ -73,6 +73,7 @@ namespace UnityEngine {
 		}
 		public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
 		public static void SetMouse(Vector3 position, bool pressed) { Input.SetMouse(position, pressed); }
+		public static void PressKey(KeyCode key) { Input.PressKey(key); }
 
 		static bool Live(Behaviour b) { return !b.destroyed && b.enabledField && b.gameObject.activeInHierarchy; }
 

@@ -49,10 +49,11 @@ namespace UnityEngine {
 
 	public static class Input {
 		static bool held, down, up;
+		static KeyCode keyDown;
 		public static LocationService location { get; } = new LocationService();
 		public static Vector3 mousePosition { get; private set; }
-		// the device has no keyboard the host presses
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		// the key the host pressed (the device's back key), down for one frame
+		public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == keyDown; }
 		public static bool GetMouseButton(int button) { return button == 0 && held; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
@@ -62,7 +63,8 @@ namespace UnityEngine {
 			if (!pressed && held) up = true;
 			held = pressed;
 		}
-		internal static void EndFrame() { down = up = false; }
+		internal static void PressKey(KeyCode key) { keyDown = key; }
+		internal static void EndFrame() { down = up = false; keyDown = KeyCode.None; }
 	}
 
 	public struct LocationInfo {
