@@ -67,6 +67,17 @@ public class StartTests
 		Assert.True(EngineHost.RunUntil(() => !source.isPlaying, 10f));
 	}
 
+	// Job: a second camera helper, placed as a scene would and cleaned up while the app runs: the helper in place goes on serving.
+	[Fact]
+	public void ADuplicateSingletonDestroyedLeavesTheInstanceInPlace() {
+		CGuiCameraHelper helper = CGuiCameraHelper.Instance;
+		GameObject duplicate = new GameObject("Duplicate");
+		duplicate.AddComponent<CGuiCameraHelper>();
+		UnityEngine.Object.Destroy(duplicate);
+		EngineHost.Step();
+		Assert.Same(helper, CGuiCameraHelper.Instance);
+	}
+
 	[Fact]
 	public void AGeoSoundCreatedByCreateGeoSoundAppearsAsAMarker() {
 		CGuiGeoSound guiGeoSound = IxnoTor.Instance.GetComponent<CGuiGeoSound>();

@@ -124,6 +124,78 @@ public class WebTests
 		}
 	}
 
+	// Job: the channel's groups asked again while one group's items are still coming: the load in progress ends first.
+	[Fact]
+	public void LoadGroupAskedAgainWhileItemsAreComingLetsTheLoadInProgressEnd() {
+		Assert.True(EngineHost.RunUntil(() => Map.Instance.GeoMarkers.ContainsKey("GS002"), 30f));
+		HoldMarkerRefresh(true);
+		try {
+			Dictionary<string, CDataGroup> park = null;
+			// The two groups' items often come in the same frame: load until one comes before the other.
+			for (int i = 0; i < 200 && (park == null || park.Values.Count(g => g.items != null) != 1); i++) {
+				Assert.True(EngineHost.RunUntil(() => CGroup.Instance.GroupLoaded, 10f));
+				park = Call<Dictionary<string, CDataGroup>>(cb => CGroup.Instance.loadGroup("CH001", (a, groups) => cb(groups)));
+				for (int frame = 0; frame < 10000 && park.Values.All(g => g.items == null); frame++)
+					EngineHost.Step();
+			}
+			Assert.Single(park.Values, g => g.items != null);
+			bool again = false;
+			CGroup.Instance.loadGroup("CH001", (a, groups) => again = true);
+			Assert.True(EngineHost.RunUntil(() => park.Values.All(g => g.items != null) && CGroup.Instance.GroupLoaded, 10f));
+			Assert.False(again);
+		} finally {
+			HoldMarkerRefresh(false);
+		}
+	}
+
+	// Job: a geosound's own picture deleted by its owner.
+	[Fact]
+	public void AGeoSoundsPictureIsDeleted() {
+		SignIn();
+		HoldMarkerRefresh(true);
+		try {
+			CDataGeoSound geo = CGeoSound.Instance.CreateDefaultGeoSoundData(48.8900, 2.3900, 25);
+			string doi = (string)Call<Reply>(cb => CGeoSound.Instance.createGeoSound(geo, (a, j) => cb(j)))["geosound_doi"];
+			Assert.Equal("ok", Call<Reply>(cb => CGeoSound.Instance.updateGeoSoundPicture(doi, new byte[] { 1, 2, 3 }, (a, j) => cb(j)))["error"]);
+			Assert.NotEqual("", Assert.Single(Call<List<CDataGeoSound>>(cb => CGeoSound.Instance.getGeoSound(doi, (a, list, info) => cb(list)))).picture);
+			Assert.Equal("ok", Call<Reply>(cb => CGeoSound.Instance.deleteGeoSoundPicture(doi, (a, j) => cb(j)))["error"]);
+			Assert.Equal("", Assert.Single(Call<List<CDataGeoSound>>(cb => CGeoSound.Instance.getGeoSound(doi, (a, list, info) => cb(list)))).picture);
+			Assert.Equal("ok", Call<Reply>(cb => CGeoSound.Instance.deleteGeoSound(doi, (a, j) => cb(j)))["error"]);
+		} finally {
+			HoldMarkerRefresh(false);
+			SignOut();
+		}
+	}
+
+	// Job: a geosound listed with more views than a short number holds.
+	[Fact]
+	public void AMuchViewedGeoSoundIsGotWithItsViews() {
+		// The street band (GS007): 40000 views.
+		Assert.Equal(40000, Assert.Single(Call<List<CDataGeoSound>>(cb => CGeoSound.Instance.getGeoSound("GS007", (a, list, info) => cb(list)))).nbviews);
+	}
+
+	// Job: an edit form bound to a data object: a field still null shows blank, and an enum field is edited by its name.
+	[Fact]
+	public void AnEditFormShowsANullFieldBlankAndTakesAnEnumByName() {
+		GameObject form = new GameObject("GroupForm");
+		try {
+			dfPanel panel = form.AddComponent<dfPanel>();
+			foreach (string name in new[] { "BindEdit_doi", "BindEdit_type" })
+				panel.AddControl(new GameObject(name).AddComponent<dfTextbox>());
+			CData.BindEditData(new CDataGroup { type = GroupType.trigger_show }, ref panel);
+			Assert.Equal("", panel.Find<dfTextbox>("BindEdit_doi").Text);
+			Assert.Equal("trigger_show", panel.Find<dfTextbox>("BindEdit_type").Text);
+			panel.Find<dfTextbox>("BindEdit_doi").Text = "GRP003";
+			panel.Find<dfTextbox>("BindEdit_type").Text = "trigger_hide";
+			CDataGroup edited = new CDataGroup();
+			CData.BindEditData(ref panel, edited);
+			Assert.Equal("GRP003", edited.doi);
+			Assert.Equal(GroupType.trigger_hide, edited.type);
+		} finally {
+			UnityEngine.Object.Destroy(form);
+		}
+	}
+
 	[Fact]
 	public void AGeoSoundsPlayListIsGotAndOneWithoutHasNoItems() {
 		CDataGeoSoundPlayList list = Call<CDataGeoSoundPlayList>(cb => CGeoSoundPlayList.Instance.getGeoSoundPlayList("GS006", cb.Invoke));

@@ -221,11 +221,12 @@ public class CApplication : CWebInterface {
 			CError.Instance.PushJSonError(returnedString, webRequest.actionName);
 		}			
 
-		// The callback fires whether or not the status check passed. It is then removed, so each
+		// The callback fires whether or not the status check passed. It is removed first, so each
 		// registration fires at most once.
 		if (this.callBacksAction.ContainsKey(webRequest.actionName)) {
-			this.callBacksAction[webRequest.actionName].Invoke(j);
+			ApplicationActionDelegate callBack = this.callBacksAction[webRequest.actionName];
 			this.callBacksAction.Remove(webRequest.actionName);
+			callBack.Invoke(j);
 		}
 		
 
@@ -294,8 +295,9 @@ public class CApplication : CWebInterface {
 		// On an error status the callback still gets an empty list. The caller tells success from
 		// failure through the error check.
 		if (this.callBacksResult.ContainsKey(webRequest.actionName)) {
-			this.callBacksResult[webRequest.actionName].Invoke(webRequest.actionName, applications);
+			ApplicationResultDelegate callBack = this.callBacksResult[webRequest.actionName];
 			this.callBacksResult.Remove(webRequest.actionName);
+			callBack.Invoke(webRequest.actionName, applications);
 		} else
 			Debug.Log(webRequest.actionName + " - Not found");
 	}

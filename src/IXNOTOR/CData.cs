@@ -33,7 +33,7 @@ namespace IXNOTOR
 				prop.SetValue(this, fi.GetValue(classdata, null), null);
 			}
 			// Returns this object cast to T, so T must be this type or a type it can be cast to.
-			return (T) Convert.ChangeType(this, typeof(T));
+			return (T) (object) this;
 		}
 
 		public static void BindData<TP>(TP classdata, ref dfPanel panel)
@@ -85,29 +85,29 @@ namespace IXNOTOR
 
 			foreach (FieldInfo fi in type.GetFields()) {
 				dfTextbox textbox = panel.Find<dfTextbox>(prefix + fi.Name);
-				// Here a null value throws, unlike BindData, which shows "".
+				// A null value shows as "", as in BindData.
 				if (textbox != null)
-					textbox.Text = fi.GetValue(classdata).ToString();
+					textbox.Text = Convert.ToString(fi.GetValue(classdata));
 			}
 
 			foreach (PropertyInfo pi in type.GetProperties()) {
 				dfTextbox textbox = panel.Find<dfTextbox>(prefix + pi.Name);
 				if (textbox != null)
-					textbox.Text = pi.GetValue(classdata, null).ToString();
+					textbox.Text = Convert.ToString(pi.GetValue(classdata, null));
 			}
 		}
 
 		public static void SetFieldValue(FieldInfo field, object targetObj, object value)
 		{
 			object converted;
-			// DBNull is treated as null. Enum fields are converted through Enum.ToObject, so a
-			// textbox string passed in has to be something that call accepts.
+			// DBNull is treated as null. Enum fields take a member name (or its number) as the
+			// textbox shows it.
 			if (value == null || value == DBNull.Value) {
 				converted = null;
 			} else {
 				Type fieldType = field.FieldType;
 				if (fieldType.IsEnum)
-					converted = Enum.ToObject(fieldType, value);
+					converted = Enum.Parse(fieldType, value.ToString());
 				else
 					converted = Convert.ChangeType(value, fieldType);
 			}

@@ -35,7 +35,7 @@ namespace IXNOTOR
 				catch{}
 			}
 			// Returns this component cast to T.
-			return (T) Convert.ChangeType(this, typeof(T));
+			return (T) (object) this;
 		}
 
 		public static void BindData<TP>(TP classdata, ref dfPanel panel)
@@ -77,13 +77,13 @@ namespace IXNOTOR
 			foreach (FieldInfo fi in type.GetFields()) {
 				dfTextbox textbox = panel.Find<dfTextbox>(prefix + fi.Name);
 				if (textbox != null)
-					textbox.Text = fi.GetValue(classdata).ToString();
+					textbox.Text = Convert.ToString(fi.GetValue(classdata));
 			}
 
 			foreach (PropertyInfo pi in type.GetProperties()) {
 				dfTextbox textbox = panel.Find<dfTextbox>(prefix + pi.Name);
 				if (textbox != null)
-					textbox.Text = pi.GetValue(classdata, null).ToString();
+					textbox.Text = Convert.ToString(pi.GetValue(classdata, null));
 			}
 		}
     }

@@ -154,8 +154,9 @@ namespace IXNOTOR
 
             if (callBacksResult.ContainsKey(webRequest.actionName))
             {
-                callBacksResult[webRequest.actionName](dictEntryResult);
+                DictionaryResultDelegate callBack = callBacksResult[webRequest.actionName];
                 callBacksResult.Remove(webRequest.actionName);
+                callBack(dictEntryResult);
             }
         }
     }

@@ -298,7 +298,7 @@ namespace IXNOTOR
             geoSound.information_minipanel = (j.ContainsKey("geosound_information_minipanel")) && (string)(j["geosound_information_minipanel"]) == "1";
             geoSound.playercontrol = (j.ContainsKey("geosound_playercontrol")) && (string)(j["geosound_playercontrol"]) == "1";
 
-            geoSound.nbviews = Convert.ToInt16(j["geosound_nbview"]);
+            geoSound.nbviews = Convert.ToInt32(j["geosound_nbview"]);
 
             geoSound.userdoi = (string)j["userdoi"];
             geoSound.firstname = (string)j["firstname"];
@@ -347,13 +347,14 @@ namespace IXNOTOR
                 CError.Instance.PushJSonError(returnedString, webRequest.actionName);
             }
 
-            // Runs the callback once and then removes it, so a late duplicate reply for the same
-            // action finds nothing to call.
+            // Removes the callback and then runs it once, so a late duplicate reply for the same
+            // action finds nothing to call, and a request the callback makes keeps its own.
             if (callBacksAction.ContainsKey(webRequest.actionName))
             {                
-                callBacksAction[webRequest.actionName](webRequest.actionName, j);
+                GeoSoundActionDelegate callBack = callBacksAction[webRequest.actionName];
                     
                 callBacksAction.Remove(webRequest.actionName);
+                callBack(webRequest.actionName, j);
             }           
         }
         
@@ -470,13 +471,12 @@ namespace IXNOTOR
             webController.geosoundRequest(webRequest);
         }
 
-        public void deleteGeoSoundPicture(GeoSoundActionDelegate callBack)
+        public void deleteGeoSoundPicture(string geosounddoi, GeoSoundActionDelegate callBack)
         {
-            // The callback key and request name are "deleteUserProfileAvatar", and no geosound doi
-            // is sent. The callback is found under that key, not under this method's name.
-            callBacksAction["deleteUserProfileAvatar"] = callBack;
+            callBacksAction["deleteGeoSoundPicture"] = callBack;
 
-            WebRequest webRequest = new WebRequest("deleteUserProfileAvatar", this);
+            WebRequest webRequest = new WebRequest("deleteGeoSoundPicture", this);
+            webRequest.addParameter("geosounddoi", geosounddoi);
             webRequest.delegateFunction = new WebRequestDelegate(this.genericActionDelegate);
             webController.geosoundRequest(webRequest);
         }
@@ -1013,12 +1013,13 @@ namespace IXNOTOR
                 CError.Instance.PushJSonError(returnedString, webRequest.actionName);
             }
 
-            // Invoke once, then remove, so only one delivery happens per pending call.
+            // Remove, then invoke once, so only one delivery happens per pending call.
             if (callBacksResult.ContainsKey(webRequest.actionName))
             {
-                callBacksResult[webRequest.actionName](webRequest.actionName, listGeoSound, controlInfo);
+                GeoSoundResultDelegate callBack = callBacksResult[webRequest.actionName];
                 
                 callBacksResult.Remove(webRequest.actionName);
+                callBack(webRequest.actionName, listGeoSound, controlInfo);
             }       
         }
     }

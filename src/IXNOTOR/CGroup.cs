@@ -151,13 +151,21 @@ namespace IXNOTOR
 				}
 				// Set once every group's items are in, so no member of a group shows before it is hidden.
 				groupLoaded = groupItemsPending <= 0;
-                loadInProgress = false;
+                loadInProgress = !groupLoaded;
 			}
 			else
 			{
 				groupLoaded = true;
                 loadInProgress = false;
 				CError.Instance.PushJSonError(returnedString, webRequest.actionName);
+			}
+
+			if (callBacksGroupResult.ContainsKey(webRequest.actionName))
+			{
+				GroupResultDelegate callBack = callBacksGroupResult[webRequest.actionName];
+				callBacksGroupResult.Remove(webRequest.actionName);
+				if (callBack != null)
+					callBack(webRequest.actionName, currentChannelGroups);
 			}
 		}
 
@@ -198,8 +206,9 @@ namespace IXNOTOR
 			
 			if (callBacksGroupResult.ContainsKey(webRequest.actionName))
 			{
-				callBacksGroupResult[webRequest.actionName](webRequest.actionName, currentChannelGroups);
+				GroupResultDelegate callBack = callBacksGroupResult[webRequest.actionName];
 				callBacksGroupResult.Remove(webRequest.actionName);
+				callBack(webRequest.actionName, currentChannelGroups);
 			}
 		}
 		

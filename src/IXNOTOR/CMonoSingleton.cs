@@ -52,9 +52,9 @@ namespace IXNOTOR
 		}
 
 		public void OnDestroy() {
-			// Once any instance is destroyed, Instance returns null from then on.
-			_applicationQuitting = true;
-			_instance = null;
+			// Only the held instance is forgotten; the next Instance finds or creates another.
+			if (_instance == this)
+				_instance = null;
 		}
 		private void OnApplicationQuit() {
 			_applicationQuitting = true;

@@ -262,7 +262,7 @@ namespace IXNOTOR
 		/// <summary>
 		/// Shared reply handler for all action requests. The callback runs even on error status,
 		/// with the parsed dictionary, which is null when the reply is not a JSON object. It is
-		/// removed after use, so a reply with no pending callback is ignored.
+		/// removed before it runs, so a reply with no pending callback is ignored.
 		/// </summary>
 		public void genericActionDelegate(WebRequest webRequest, string returnedString)
 		{
@@ -276,8 +276,9 @@ namespace IXNOTOR
 
 			if (callBacksAction.ContainsKey(webRequest.actionName))
 			{
-				callBacksAction[webRequest.actionName](j);
+				ChannelActionDelegate callBack = callBacksAction[webRequest.actionName];
 				callBacksAction.Remove(webRequest.actionName);
+				callBack(j);
 			}
 		}
 		
@@ -569,8 +570,9 @@ namespace IXNOTOR
 			}
 			if (callBacksResult.ContainsKey(webRequest.actionName))
 			{
-				callBacksResult[webRequest.actionName](res);
+				ChannelResultDelegate callBack = callBacksResult[webRequest.actionName];
 				callBacksResult.Remove(webRequest.actionName);
+				callBack(res);
 			} else {
 				Debug.Log (webRequest.actionName + " - Not found");
 			}

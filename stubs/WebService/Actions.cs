@@ -112,16 +112,10 @@ namespace WebService {
 				g["geosound_thumbpicture"] = PictureUrl("geosound_picture", doi) + "&w=128&h=128";
 				return Ok();
 			});
-			// sent by CGeoSound.deleteGeoSoundPicture without a geosound: the signed-in user's avatar goes; with geosounddoi, that sound's picture
-			on("geosound/deleteUserProfileAvatar", q => {
-				Rec me = q.Me, g = q.Has("geosounddoi") ? MyGeo(q) : null;
-				if (g != null) {
-					PictureFiles.Remove("geosound_picture/" + S(g, "geosound_doi"));
-					g["geosound_picture"] = g["geosound_thumbpicture"] = "";
-				} else {
-					PictureFiles.Remove("avatar/" + Doi(me));
-					me["avatarfilename"] = "";
-				}
+			on("geosound/deleteGeoSoundPicture", q => {
+				Rec g = MyGeo(q);
+				PictureFiles.Remove("geosound_picture/" + S(g, "geosound_doi"));
+				g["geosound_picture"] = g["geosound_thumbpicture"] = "";
 				return Ok();
 			});
 			on("geosound/shareGeoSound", q => {
