@@ -118,8 +118,9 @@ namespace IXNOTOR
 
             if (callBacksAction.ContainsKey(webRequest.actionName))
             {
-                callBacksAction[webRequest.actionName](json);
+                PlayListActionDelegate callBack = callBacksAction[webRequest.actionName];
                 callBacksAction.Remove(webRequest.actionName);
+                callBack(json);
             }
         }
 
@@ -188,8 +189,9 @@ namespace IXNOTOR
 
             if (callBacksResult.ContainsKey(webRequest.actionName))
             {
-                callBacksResult[webRequest.actionName](playListResult);
+                PlayListResultDelegate callBack = callBacksResult[webRequest.actionName];
                 callBacksResult.Remove(webRequest.actionName);
+                callBack(playListResult);
             }else
             {
                 // A reply with no registered callback is only logged.

@@ -159,10 +159,11 @@ namespace IXNOTOR
 
             if (callBacksAction.ContainsKey(webRequest.actionName))
             {
-                callBacksAction[webRequest.actionName](json);
-                // The callback is removed after it is invoked, so each request fires its callback
+                UserParametersActionDelegate callBack = callBacksAction[webRequest.actionName];
+                // The callback is removed before it is invoked, so each request fires its callback
                 // at most once.
                 callBacksAction.Remove(webRequest.actionName);
+                callBack(json);
             }
         }
 
@@ -195,8 +196,9 @@ namespace IXNOTOR
 
             if (callBacksResult.ContainsKey(webRequest.actionName))
             {
-                callBacksResult[webRequest.actionName](parameters);
+                UserParametersResultDelegate callBack = callBacksResult[webRequest.actionName];
                 callBacksResult.Remove(webRequest.actionName);
+                callBack(parameters);
             }
 
         }
