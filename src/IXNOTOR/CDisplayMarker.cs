@@ -551,7 +551,9 @@ namespace IXNOTOR {
 						// will start animation
 						lastRender = 100f * (Camera.main.transform.position.y / (float)marker.RadiusInMeters);
 						updateSpline();
-						marker.StartCoroutine(playShowMarker(marker));
+						// Runs on the IxnoTor instance, as the blink does: a marker hidden by its
+						// group meanwhile is deactivated, which would leave showing set for good.
+						IxnoTor.Instance.StartCoroutine(playShowMarker(marker));
 					}
 					last_coordinatesWGS84 = marker.CoordinatesWGS84;
 				} else {

@@ -236,7 +236,9 @@ namespace IXNOTOR
                 // A cached file is read through its WWW cache path, so no network request is made.
                 string soundFile = isCached ? fileCache.GetWWWFileCachePath(geo.soundFile) : geo.soundFile;
                 nbSourcesLoaded++;
-                StartCoroutine(WaitForSound(soundFile, geo.soundFileName));
+                // Runs on the IxnoTor instance: a marker hidden by its group is deactivated, which
+                // would stop the download halfway and leave isDownloading set for good.
+                IxnoTor.Instance.StartCoroutine(WaitForSound(soundFile, geo.soundFileName));
             }
         }
 
