@@ -110,7 +110,7 @@ public class CApplication : CWebInterface {
 		
 		
 		// Error?
-		CGuiError errorController = (CGuiError) IxnoTor.Instance.GetComponent<CGuiError>();
+		CGuiError errorController = IxnoTor.Instance.GetComponent<CGuiError>();
 		// On error, return before touching CurrentApplication so the previous application and
 		// marker period stay in place.
 		if (errorController.CheckAndDisplayError(action))

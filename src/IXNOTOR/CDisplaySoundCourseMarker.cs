@@ -153,7 +153,7 @@ namespace IXNOTOR
 
 							// Unity's cylinder mesh is two units tall, so half the distance as Y
 							// scale makes it span exactly from one stop to the next.
-							newScale.y = (float)orientation.magnitude/2;
+							newScale.y = orientation.magnitude/2;
 							newScale.x = newScale.z = 0.007415346f;
 							trans1.transform.localScale = newScale;
 							// Pointing the cylinder's up axis along the segment lays it from m1 to
@@ -260,7 +260,7 @@ namespace IXNOTOR
 			{
 				MarkerInfo m;
 
-				m.marker = currentMarker as Marker;
+				m.marker = currentMarker;
 
 				if(currentMarker.CheckMarkerStatus(MarkerStatusFlag.Borne))
 				{

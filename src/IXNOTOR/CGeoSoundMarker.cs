@@ -340,7 +340,7 @@ namespace IXNOTOR
 			// marker.
 			if(attenuationCurve == null)
 			{
-				CGuiGeoSound comp = IxnoTor.Instance.GetComponent<CGuiGeoSound>() as CGuiGeoSound;
+				CGuiGeoSound comp = IxnoTor.Instance.GetComponent<CGuiGeoSound>();
 				attenuationCurve = comp.attenuationCurve;
 			}
 

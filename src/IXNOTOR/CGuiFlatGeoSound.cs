@@ -491,7 +491,7 @@ namespace IXNOTOR
 				{
 					if (audio.clip != null)
 					{
-						float time = Mathf.Clamp((float)value, 0, audio.clip.length-0.01f);
+						float time = Mathf.Clamp(value, 0, audio.clip.length-0.01f);
 						audio.time = time;
 						currentTime.Text = string.Format("{0}:{1:00}", (int)(time / 60), (int)(time % 60));
 					}

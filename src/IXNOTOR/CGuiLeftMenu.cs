@@ -154,7 +154,7 @@ namespace IXNOTOR {
 			_infoPanel = infoPanel;
 			CApplication.Instance.getApplication (
 					IxnoTor.Instance.application_doi, 
-					new ApplicationResultDelegate (initInfoPanelDelegate)
+					initInfoPanelDelegate
 			);
 		}
 
@@ -171,7 +171,7 @@ namespace IXNOTOR {
 				 * WEBSPRITE IMAGE
 				 */
 				dfWebSprite image = _infoPanel.Find<dfWebSprite> ("IconMenu");
-				if(image != null && image != default(dfWebSprite)) {
+				if(image != null) {
 					image.enabled = true;
 					string origin = WebController.GetApplicationIconMenuURL(application.doi, (int)image.Width, (int)image.Height);
 					if(image.URL != origin)
@@ -179,7 +179,7 @@ namespace IXNOTOR {
 
 					// redirect to test code page
 					dfEventBinding eventBinding = image.GetComponent<dfEventBinding>();
-					if(eventBinding != null && eventBinding != default(dfEventBinding)) {
+					if(eventBinding != null) {
 						eventBinding.enabled = true;
 						eventBinding.Unbind();
 						eventBinding.DataTarget.Component = this;

@@ -58,7 +58,7 @@ namespace IXNOTOR
 		{
 			dfScrollPanel scrollPanel = this.ChannelListPanel.Find<dfScrollPanel>("ChannelScrollPanel");
 			CGuiDialog.clearScrollPanel(scrollPanel);
-			CChannel.Instance.listChannel(new ChannelResultDelegate(this.populateChannelListDelegate));
+			CChannel.Instance.listChannel(this.populateChannelListDelegate);
 		}
 		/// <summary>
 		/// Runs when listChannel answers. It does nothing if the list panel was closed and
@@ -213,7 +213,7 @@ namespace IXNOTOR
 		}
 		private void playTweening(string name)
 		{
-			dfTweenComponentBase tw = ((dfTweenComponentBase[])this.ChannelListPanel.GetComponents<dfTweenComponentBase>()).FirstOrDefault<dfTweenComponentBase>((dfTweenComponentBase i) => i.TweenName == name);
+			dfTweenComponentBase tw = this.ChannelListPanel.GetComponents<dfTweenComponentBase>().FirstOrDefault(i => i.TweenName == name);
 			if (tw != null) {
 				// Clears the tween lock half a second after the tween length. Without a matching
 				// tween, the lock clears at once and the panel stays active.

@@ -285,7 +285,7 @@ namespace IXNOTOR
 		public void createChannel(CDataChannel channel, ChannelActionDelegate callBack)
 		{
 			callBacksAction["createChannel"]		= callBack;
-			WebRequest wr = new WebRequest("createChannel", (object)this);
+			WebRequest wr = new WebRequest("createChannel", this);
 			wr.addParameter("data[title]", 			channel.title);
 			wr.addParameter("data[subtitle]", 		channel.subtitle);
 			wr.addParameter("data[description]", 		channel.description);
@@ -300,7 +300,7 @@ namespace IXNOTOR
 		public void updateChannel(CDataChannel channel, ChannelActionDelegate callBack)
 		{
 			callBacksAction["updateChannel"]		= callBack;
-			WebRequest wr = new WebRequest("updateChannel", (object)this);
+			WebRequest wr = new WebRequest("updateChannel", this);
 			wr.addParameter("control[channeldoi]", 		channel.doi);
 			wr.addParameter("control[lang]", 			IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("data[title]", 				channel.title);
@@ -316,7 +316,7 @@ namespace IXNOTOR
 		public void deleteChannel(string channeldoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["deleteChannel"]		= callBack;
-			WebRequest wr = new WebRequest("deleteChannel", (object)this);
+			WebRequest wr = new WebRequest("deleteChannel", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
 			webController.channelRequest(wr);
@@ -325,7 +325,7 @@ namespace IXNOTOR
 		public void updateChannelCoordinates(string channeldoi, double latitude, double longitude, ChannelActionDelegate callBack)
 		{
 			callBacksAction["updateChannelCoordinates"]		= callBack;
-			WebRequest wr = new WebRequest("updateChannelCoordinates", (object)this);
+			WebRequest wr = new WebRequest("updateChannelCoordinates", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.addParameter("data[latitude]", 			latitude);
 			wr.addParameter("data[longitude]", 	  		longitude);
@@ -342,7 +342,7 @@ namespace IXNOTOR
 		public void setChannelPublished(string channeldoi, int published, ChannelActionDelegate callBack)
 		{
 			callBacksAction["setChannelPublished"]		= callBack;
-			WebRequest wr = new WebRequest("setChannelPublished", (object)this);
+			WebRequest wr = new WebRequest("setChannelPublished", this);
 			wr.addParameter("control[channeldoi]", 		channeldoi);
 			wr.addParameter("control[published]", 	  	published);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
@@ -352,7 +352,7 @@ namespace IXNOTOR
 		public void setChannelTimeline(string channeldoi, int timeline, ChannelActionDelegate callBack)
 		{
 			callBacksAction["setChannelTimeline"]		= callBack;
-			WebRequest wr = new WebRequest("setChannelTimeline", (object)this);
+			WebRequest wr = new WebRequest("setChannelTimeline", this);
 			wr.addParameter("control[channeldoi]", 		channeldoi);
 			wr.addParameter("control[timeline]", 	  	timeline);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
@@ -362,7 +362,7 @@ namespace IXNOTOR
 		public void linkGeoSound(string channeldoi, string geosounddoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["linkGeoSound"]		= callBack;
-			WebRequest wr = new WebRequest("linkGeoSound", (object)this);
+			WebRequest wr = new WebRequest("linkGeoSound", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.addParameter("geosounddoi", 	  	geosounddoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
@@ -372,7 +372,7 @@ namespace IXNOTOR
 		public void linkUserGeoSound(string channeldoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["linkUserGeoSound"]		= callBack;
-			WebRequest wr = new WebRequest("linkUserGeoSound", (object)this);
+			WebRequest wr = new WebRequest("linkUserGeoSound", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
 			webController.channelRequest(wr);
@@ -381,7 +381,7 @@ namespace IXNOTOR
 		public void unlinkGeoSound(string channeldoi, string geosounddoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["unlinkGeoSound"]		= callBack;
-			WebRequest wr = new WebRequest("unlinkGeoSound", (object)this);
+			WebRequest wr = new WebRequest("unlinkGeoSound", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.addParameter("geosounddoi", 	  	geosounddoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
@@ -391,7 +391,7 @@ namespace IXNOTOR
 		public void linkSoundCourse(string channeldoi, string soundcoursedoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["linkSoundCourse"]		= callBack;
-			WebRequest wr = new WebRequest("linkSoundCourse", (object)this);
+			WebRequest wr = new WebRequest("linkSoundCourse", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.addParameter("soundcoursedoi", 	soundcoursedoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
@@ -401,7 +401,7 @@ namespace IXNOTOR
 		public void unlinkSoundCourse(string channeldoi, string soundcoursedoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["unlinkSoundCourse"]		= callBack;
-			WebRequest wr = new WebRequest("unlinkSoundCourse", (object)this);
+			WebRequest wr = new WebRequest("unlinkSoundCourse", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.addParameter("soundcoursedoi", 	soundcoursedoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
@@ -411,7 +411,7 @@ namespace IXNOTOR
 		public void clearGeoSoundChannelLink(string geosounddoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["clearGeoSoundChannelLink"]		= callBack;
-			WebRequest wr = new WebRequest("clearGeoSoundChannelLink", (object)this);
+			WebRequest wr = new WebRequest("clearGeoSoundChannelLink", this);
 			wr.addParameter("geosounddoi", geosounddoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
 			webController.channelRequest(wr);
@@ -420,7 +420,7 @@ namespace IXNOTOR
 		public void clearSoundCourseChannelLink(string soundcoursedoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["clearSoundCourseChannelLink"]		= callBack;
-			WebRequest wr = new WebRequest("clearSoundCourseChannelLink", (object)this);
+			WebRequest wr = new WebRequest("clearSoundCourseChannelLink", this);
 			wr.addParameter("soundcoursedoi", soundcoursedoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
 			webController.channelRequest(wr);
@@ -429,7 +429,7 @@ namespace IXNOTOR
 		public void hasRights(string channeldoi, ChannelActionDelegate callBack)
 		{
 			callBacksAction["hasRights"]		= callBack;
-			WebRequest wr = new WebRequest("hasRights", (object)this);
+			WebRequest wr = new WebRequest("hasRights", this);
 			wr.addParameter("channeldoi", channeldoi);
 			wr.delegateFunction = new WebRequestDelegate(genericActionDelegate);
 			webController.channelRequest(wr);
@@ -443,7 +443,7 @@ namespace IXNOTOR
 		public void listChannel(ChannelResultDelegate callBack)
 		{
 			callBacksResult["listChannel"]		= callBack;
-			WebRequest wr = new WebRequest("listChannel", (object)this);
+			WebRequest wr = new WebRequest("listChannel", this);
 			wr.addParameter("control[lang]", IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("control[wlDoi]", IxnoTor.Instance.application_doi);
 			wr.addParameter("control[ownermode]",		CUser.Instance.OwnerMode	? 1 : 0);
@@ -456,7 +456,7 @@ namespace IXNOTOR
 		public void listApplicationChannel(ChannelResultDelegate callBack)
 		{
 			callBacksResult["listApplicationChannel"]		= callBack;
-			WebRequest wr = new WebRequest("listApplicationChannel", (object)this);
+			WebRequest wr = new WebRequest("listApplicationChannel", this);
 			wr.addParameter("control[lang]", IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("control[ownermode]",		CUser.Instance.OwnerMode	? 1 : 0);
 			wr.addParameter("control[dataversion]", dataversion);
@@ -470,7 +470,7 @@ namespace IXNOTOR
 		public void listLocalChannel(double latitude, double longitude, double radius, ChannelResultDelegate callBack)
 		{
 			callBacksResult["listChannel"]		= callBack;
-			WebRequest wr = new WebRequest("listChannel", (object)this);
+			WebRequest wr = new WebRequest("listChannel", this);
 			wr.addParameter("control[lang]", IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("control[wlDoi]", 			IxnoTor.Instance.application_doi);
 			wr.addParameter("control[ownermode]",		CUser.Instance.OwnerMode	? 1 : 0);
@@ -487,7 +487,7 @@ namespace IXNOTOR
 		public void getChannel(string channeldoi, ChannelResultDelegate callBack)
 		{
 			callBacksResult["getChannel"]		= callBack;
-			WebRequest wr = new WebRequest("getChannel", (object)this);
+			WebRequest wr = new WebRequest("getChannel", this);
 			wr.addParameter("control[lang]", IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("channeldoi", channeldoi);
 			wr.addParameter("control[dataversion]", dataversion);
@@ -498,7 +498,7 @@ namespace IXNOTOR
 		public void getHighlightChannel(ChannelResultDelegate callBack)
 		{
 			callBacksResult["getHighlightChannel"]		= callBack;
-			WebRequest wr = new WebRequest("getHighlightChannel", (object)this);
+			WebRequest wr = new WebRequest("getHighlightChannel", this);
 			wr.addParameter("control[lang]", IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("control[wlDoi]", IxnoTor.Instance.application_doi);
 			wr.addParameter("control[dataversion]", dataversion);
@@ -509,7 +509,7 @@ namespace IXNOTOR
 		public void getApplicationHighlightChannel(ChannelResultDelegate callBack)
 		{
 			callBacksResult["getApplicationHighlightChannel"]		= callBack;
-			WebRequest wr = new WebRequest("getApplicationHighlightChannel", (object)this);
+			WebRequest wr = new WebRequest("getApplicationHighlightChannel", this);
 			wr.addParameter("control[lang]", IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("control[wlDoi]", IxnoTor.Instance.application_doi);
 			wr.addParameter("control[dataversion]", dataversion);
@@ -520,7 +520,7 @@ namespace IXNOTOR
 		public void listHighlightChannel(ChannelResultDelegate callBack)
 		{
 			callBacksResult["listHighlightChannel"]		= callBack;
-			WebRequest wr = new WebRequest("listHighlightChannel", (object)this);
+			WebRequest wr = new WebRequest("listHighlightChannel", this);
 			wr.addParameter("control[lang]", IxnoTor.Instance.currentLanguage.ToString());
 			wr.addParameter("control[wlDoi]", IxnoTor.Instance.application_doi);
 			wr.addParameter("control[dataversion]", dataversion);
@@ -532,7 +532,7 @@ namespace IXNOTOR
 		public void listGeoSoundChannel(string geosounddoi, ChannelResultDelegate callBack)
 		{
 			callBacksResult["listChannel"]		= callBack;
-			WebRequest wr = new WebRequest("listChannel", (object)this);
+			WebRequest wr = new WebRequest("listChannel", this);
 			wr.addParameter("geosounddoi", geosounddoi);
 			wr.delegateFunction = new WebRequestDelegate(listChannelDelegate);
 			webController.channelRequest(wr);
@@ -541,7 +541,7 @@ namespace IXNOTOR
 		public void listSoundCourseChannel(string soundcoursedoi, ChannelResultDelegate callBack)
 		{
 			callBacksResult["listChannel"]		= callBack;
-			WebRequest wr = new WebRequest("listChannel", (object)this);
+			WebRequest wr = new WebRequest("listChannel", this);
 			wr.addParameter("soundcoursedoi", soundcoursedoi);
 			wr.delegateFunction = new WebRequestDelegate(listChannelDelegate);
 			webController.channelRequest(wr);

@@ -585,7 +585,7 @@ namespace UnitySlippyMap
                 // In-situ-only or hidden markers ignore triggers while the location is set
                 // manually.
                 if (inSituOnly || CheckMarkerStatus(MarkerStatusFlag.Hidden)) {
-                    if (((IxnoTor)IxnoTor.Instance).GetComponent<CLocation>().Manual) {
+                    if (IxnoTor.Instance.GetComponent<CLocation>().Manual) {
                         return;
                     }
                 }
