@@ -126,8 +126,7 @@ namespace IXNOTOR
 							MeshRenderer mr =  trans1.GetComponent<MeshRenderer>();
 
 							Material mat = new Material(Shader.Find("Transparent/Diffuse"));
-							string rgbcolor = CChannel.Instance.CurrentChannel.color;
-							Color col = CGraphic.CreateRGBAColor(rgbcolor, 80);
+							Color col = CGraphic.CreateRGBAColor(CChannel.Instance.CurrentChannel.color, 80);
 							if(mat != null)
 							{
 								mat.color = col;

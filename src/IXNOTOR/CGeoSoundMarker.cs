@@ -215,9 +215,7 @@ namespace IXNOTOR
 				InitMarkerStatus(ref marker, ref geoSound);
 
 				//init marker
-				CMarkerSoundLoader islands = marker.GetComponent<CMarkerSoundLoader>();
-
-				islands.Init();
+				marker.GetComponent<CMarkerSoundLoader>().Init();
 
 				marker.MarkerReady = true;
 			}
@@ -252,8 +250,7 @@ namespace IXNOTOR
 				source.playOnAwake = false;
 				source.SetSpatializerFloat(0, IxnoTor.Instance.hrtfIndex);
 				
-				CMarkerSoundLoader info = marker.gameObject.AddComponent<CMarkerSoundLoader>();
-				info.Init(source);
+				marker.gameObject.AddComponent<CMarkerSoundLoader>().Init(source);
 
 				// Binaural sources loop unless the sound plays once.
 				if(marker.CheckMarkerStatus(MarkerStatusFlag.Once))
@@ -294,8 +291,7 @@ namespace IXNOTOR
 					source.spatialBlend = 0f;
 				}
 
-				CMarkerSoundLoader info = marker.gameObject.AddComponent<CMarkerSoundLoader>();
-				info.Init(source);
+				marker.gameObject.AddComponent<CMarkerSoundLoader>().Init(source);
 			}
 
 			// add GEOSound course sign if gesound is Sound Course
@@ -340,8 +336,7 @@ namespace IXNOTOR
 			// marker.
 			if(attenuationCurve == null)
 			{
-				CGuiGeoSound comp = IxnoTor.Instance.GetComponent<CGuiGeoSound>();
-				attenuationCurve = comp.attenuationCurve;
+				attenuationCurve = IxnoTor.Instance.GetComponent<CGuiGeoSound>().attenuationCurve;
 			}
 
 			marker.attenuationCurve = attenuationCurve;

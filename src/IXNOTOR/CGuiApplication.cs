@@ -168,8 +168,7 @@ namespace IXNOTOR
                 dfWebSprite background = newPanel.Find<dfWebSprite>("IconBackground");
                 background.Opacity = (float)application.iconbackground_opacity;
                 background.Width = itemSize;
-                string urlBackground = WebController.GetApplicationIconBackgroundURL(application.doi, (int)background.Width, (int)background.Height);
-                background.URL = urlBackground;
+                background.URL = WebController.GetApplicationIconBackgroundURL(application.doi, (int)background.Width, (int)background.Height);
             }
 
             // store the application in the panel
@@ -190,8 +189,7 @@ namespace IXNOTOR
 
             // update the web sprite and request for the picture
             dfWebSprite webSprite = newPanel.Find<dfWebSprite>("Picture");
-            string url = WebController.GetApplicationIconURL(application.doi, (int)webSprite.Width, (int)webSprite.Height);
-            webSprite.URL = url;
+            webSprite.URL = WebController.GetApplicationIconURL(application.doi, (int)webSprite.Width, (int)webSprite.Height);
 
             // The prefab's binding is aimed at this instance's SelectApplication, because a clone
             // would still point at the prefab's target; it is unbound first so the old handler is
@@ -506,11 +504,9 @@ namespace IXNOTOR
         {
             CGui.ixnoTor.SelectApplicationMode = true;
 
-            CGuiGeoSound guiGeolocation = IxnoTor.Instance.GetComponent<CGuiGeoSound>();
-            guiGeolocation.FreeMarkers();
+            IxnoTor.Instance.GetComponent<CGuiGeoSound>().FreeMarkers();
 
-            CDataApplication dataApp = new CDataApplication();
-            CApplication.CurrentApplication = dataApp.Init<CDataMonoApplication, CDataApplication>(control.GetComponent<CDataMonoApplication>());
+            CApplication.CurrentApplication = new CDataApplication().Init<CDataMonoApplication, CDataApplication>(control.GetComponent<CDataMonoApplication>());
 
             CGui.ixnoTor.application_doi = CApplication.CurrentApplication.doi;
             CGui.ixnoTor.GetComponent<CGuiChannelSelector>().GoToHighlightChannel();

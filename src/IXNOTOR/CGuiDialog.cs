@@ -304,8 +304,7 @@ namespace IXNOTOR
 			var goPanel = (goOther!=null) ? goOther : this.goPanel;
 			// Includes the panel itself as well as its descendants; returns null when no name
 			// matches.
-			dfControl result = goPanel.GetComponents<dfControl>().Concat(goPanel.GetComponentsInChildren<dfControl>()).Where (component => component.name == name).FirstOrDefault ();
-			return result;
+			return goPanel.GetComponents<dfControl>().Concat(goPanel.GetComponentsInChildren<dfControl>()).Where (component => component.name == name).FirstOrDefault ();
 		}
 
 		public void updateLocalizedData(GameObject go){

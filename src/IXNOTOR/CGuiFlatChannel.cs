@@ -128,11 +128,9 @@ namespace IXNOTOR
 			// The picture URL is requested at the sprite's pixel size; without a picture the
 			// loading image stays.
 			if (channel.hasPicture) {
-				string pictureURL = WebController.GetChannelPictureURL(channel.doi, 
+				picture.URL = WebController.GetChannelPictureURL(channel.doi, 
                      (int)picture.Width, 
                      (int)picture.Height);
-
-				picture.URL = pictureURL;
 			}
 			else {
 				picture.Texture = picture.LoadingImage;
@@ -146,8 +144,7 @@ namespace IXNOTOR
 
 		#region Open-close functions
 		public void OpenChannelPanel(dfControl control) {
-			CDataMonoChannel monoBounceObject = control.Parent.GetComponent<CDataMonoChannel>();
-			OpenChannelPanel(monoBounceObject);
+			OpenChannelPanel(control.Parent.GetComponent<CDataMonoChannel>());
 		}
 		
 		/// <summary>

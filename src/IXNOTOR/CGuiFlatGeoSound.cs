@@ -568,9 +568,7 @@ namespace IXNOTOR
 
         public void OpenGeoSoundPanel(dfControl control)
         {
-            CDataMonoGeoSound geo = control.Parent.GetComponent<CDataMonoGeoSound>();
-
-            OpenGeoSoundPanel(geo);
+            OpenGeoSoundPanel(control.Parent.GetComponent<CDataMonoGeoSound>());
         }
 
         /// <summary>

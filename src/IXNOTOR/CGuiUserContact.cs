@@ -76,8 +76,7 @@ namespace IXNOTOR
 		public void OpenUserContactPanel(dfControl control) {
 			CDataMonoUser monoBounceObject = control.Parent.GetComponent<CDataMonoUser>();
 			if (monoBounceObject != null) {
-				CDataUser objUser = new CDataUser();
-				CDataUser userData = objUser.Init<CDataMonoUser, CDataUser>(monoBounceObject);
+				CDataUser userData = new CDataUser().Init<CDataMonoUser, CDataUser>(monoBounceObject);
 				// The company field is hidden for UserType.Part and shown for other types; opening
 				// without a row leaves it as it was.
 				if (userData.userType == UserType.Part) {

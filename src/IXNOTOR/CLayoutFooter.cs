@@ -161,8 +161,7 @@ namespace IXNOTOR
             if (soundListPanelDisplayed)
             {
                 dfTweenComponentBase[] SoundListComponents = SoundListPanel.GetComponents<dfTweenComponentBase>();
-                var hide = SoundListComponents.FirstOrDefault(i => i.TweenName == "Hide");
-                tweenToPlay = hide;
+                tweenToPlay = SoundListComponents.FirstOrDefault(i => i.TweenName == "Hide");
                 // Rows are removed after 1 s, once the hide tween has had time to play.
                 Invoke("cleanScrollPanel", 1f);
             }
@@ -173,8 +172,7 @@ namespace IXNOTOR
 
                 SoundListPanel.gameObject.SetActive(true);
                 dfTweenComponentBase[] SoundListComponents = SoundListPanel.GetComponents<dfTweenComponentBase>();
-                var show = SoundListComponents.FirstOrDefault(i => i.TweenName == "Show");
-                tweenToPlay = show;
+                tweenToPlay = SoundListComponents.FirstOrDefault(i => i.TweenName == "Show");
 
                 if (navigControl == null)
                 {
@@ -213,8 +211,7 @@ namespace IXNOTOR
             if (soundListPanelDisplayed)
             {
                 dfTweenComponentBase[] SoundListComponents = SoundListPanel.GetComponents<dfTweenComponentBase>();
-                var hide = SoundListComponents.FirstOrDefault(i => i.TweenName == "Hide");
-                dfTweenComponentBase tweenToPlay = hide;
+                dfTweenComponentBase tweenToPlay = SoundListComponents.FirstOrDefault(i => i.TweenName == "Hide");
                 Invoke("cleanScrollPanel", 1f);
 
                 soundListPanelDisplayed = false;
@@ -443,8 +440,7 @@ namespace IXNOTOR
             var picture = item.Find<dfWebSprite>("Picture");
             if(geo.hasPicture)
             {
-                string url = WebController.GetGeoSoundPictureURL(geo.doi, (int)picture.Width, (int)picture.Height);
-                picture.URL = url;
+                picture.URL = WebController.GetGeoSoundPictureURL(geo.doi, (int)picture.Width, (int)picture.Height);
             }
             else if (CChannel.Instance.CurrentChannel.hasPicture)
             {

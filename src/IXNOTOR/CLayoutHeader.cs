@@ -150,8 +150,7 @@ namespace IXNOTOR
 					dfWebSprite web_sprite = item.Find<dfWebSprite>("Picture");
 					if (channel.hasPicture) {
 						
-						string pic_url = WebController.GetChannelPictureURL(channel.doi, (int)(web_sprite.Width), (int)(web_sprite.Height));
-						web_sprite.URL = pic_url;
+						web_sprite.URL = WebController.GetChannelPictureURL(channel.doi, (int)(web_sprite.Width), (int)(web_sprite.Height));
 						
 					} else {
 						// With no picture, the sprite keeps its loading image instead of fetching

@@ -133,9 +133,7 @@ namespace IXNOTOR
                         isDownloading = false;
                         if (www != null)
                         {
-                            byte[] sounddata = www.bytes;
-                            CFileCacheManager fileCache = CFileCacheManager.Instance;
-                            fileCache.CreateCacheFile(_soundFile, sounddata);
+                            CFileCacheManager.Instance.CreateCacheFile(_soundFile, www.bytes);
                             // A sound already read from the cache is never written to it again.
                             isCached = true;
                         }

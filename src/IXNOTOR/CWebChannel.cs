@@ -195,9 +195,7 @@ namespace IXNOTOR
 		/// edits to dataMono do not change the current channel.
 		/// </summary>
 		public void SetCurrentChannel(CDataMonoChannel dataMono, bool stopGPS = true) {
-			CDataChannel data = new CDataChannel();
-			CDataChannel result = data.Init<CDataMonoChannel,CDataChannel> (dataMono);
-			SetCurrentChannel(result, stopGPS);
+			SetCurrentChannel(new CDataChannel().Init<CDataMonoChannel,CDataChannel> (dataMono), stopGPS);
 
 			if (CApplication.isAutoOpenChannelPanel) {
 				CGuiFlatChannel.Instance.OpenChannelPanel(dataMono);

@@ -596,8 +596,7 @@ namespace UnitySlippyMap
                     triggerEnter = true;
                     triggerCollider = collider;
                     if (downloadProgress < 1f) {
-                        CMarkerSoundLoader soundLoader = GetComponent<CMarkerSoundLoader>();
-                        soundLoader.LoadSound();
+                        GetComponent<CMarkerSoundLoader>().LoadSound();
                     }
                     return;
                 } else {
