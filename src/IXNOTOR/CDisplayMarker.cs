@@ -480,8 +480,8 @@ namespace IXNOTOR {
 
 						// World units per metre at this zoom, used to move the source point by its
 						// metre offset from the zone centre.
-						float randMultiplicator = (float)(radiusScale / marker.RadiusInMeters);
-						SoundSourceTransform.localPosition = new Vector3((float)(delta[0] * randMultiplicator), 0f, (float)(delta[1] * randMultiplicator));
+						float unitsPerMeter = (float)(radiusScale / marker.RadiusInMeters);
+						SoundSourceTransform.localPosition = new Vector3((float)(delta[0] * unitsPerMeter), 0f, (float)(delta[1] * unitsPerMeter));
 
 						// A zero scale means the tile width for this zoom was not found yet;
 						// scaling to zero would make the zone vanish, so nothing is touched and

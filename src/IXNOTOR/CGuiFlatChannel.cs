@@ -94,8 +94,8 @@ namespace IXNOTOR
 			String spriteName;
 			// Each code has a sprite named "Sprite_" plus the code; only the one matching the
 			// application's category code is shown.
-			string[] spriteNameTab = { "docu", "stories", "music" };
-			foreach (String codecategory in spriteNameTab) {
+			string[] categoryCodes = { "docu", "stories", "music" };
+			foreach (String codecategory in categoryCodes) {
 				spriteName = "Sprite_" + codecategory;
 			
 				dfSprite activeButton = categoryLabel.Find<dfSprite>(spriteName);

@@ -113,9 +113,9 @@ namespace IXNOTOR {
 			// its padding.
 			panel.Width = _MenuScrollPanel.Width - _MenuScrollPanel.ScrollPadding.horizontal;
 
-			dfLabel label2 = panel.Find<dfLabel>("Item");
-			if(label2 != null) {
-				label2.Text = CTextResources.Instance.getLabel(label);
+			dfLabel itemLabel = panel.Find<dfLabel>("Item");
+			if(itemLabel != null) {
+				itemLabel.Text = CTextResources.Instance.getLabel(label);
 			}
 
 			return panel;
@@ -278,9 +278,9 @@ namespace IXNOTOR {
 				_MenuScrollPanel = _LeftMenuPanel.Find<dfScrollPanel>("MenuPanel");
 				_BackGround = _LeftMenuPanel.Find<dfPanel>("BackGround");
 
-				Vector3 vector = _LeftMenuPanel.RelativePosition;
+				Vector3 menuPanelPosition = _LeftMenuPanel.RelativePosition;
 				// Places the menu one full width left of the panel so it starts hidden off-screen.
-				_MenuScrollPanel.RelativePosition = new Vector3(- _MenuScrollPanel.Width, vector.y, vector.z);
+				_MenuScrollPanel.RelativePosition = new Vector3(- _MenuScrollPanel.Width, menuPanelPosition.y, menuPanelPosition.z);
 
 				_BackGround.Opacity = 0f;
 				_BackGround.IsInteractive = false;

@@ -485,44 +485,44 @@ namespace IXNOTOR
                 // back to true only for rows whose marker is audible. The ordering pass then uses
                 // it to tell playing rows from silent ones.
                 displayedGeoSounds[soundKey].CanFocus = false;
-                var dataDialog = displayedGeoSounds[soundKey].GetComponent<CDataMonoGeoSound>();
+                var rowData = displayedGeoSounds[soundKey].GetComponent<CDataMonoGeoSound>();
 
                 // Distance to the zone edge, not the centre: the radius is subtracted, so the
                 // value is negative when the user stands inside the zone. Example: 80 m away with
                 // a 100 m radius gives -20, which sorts ahead of a sound 10 m away with no radius.
-                order.Add(soundKey, UnitySlippyMap.GeoHelpers.ComputeDistance(currentPos[1], currentPos[0], dataDialog.latitude, dataDialog.longitude) - dataDialog.radius);
+                order.Add(soundKey, UnitySlippyMap.GeoHelpers.ComputeDistance(currentPos[1], currentPos[0], rowData.latitude, rowData.longitude) - rowData.radius);
             }
 
             soundOnMapAndInList = 0;
 
-            foreach (var marker in map.GeoMarkers.Keys)
+            foreach (var markerDoi in map.GeoMarkers.Keys)
             {
-                if (map.GeoMarkers[marker].PlayingSoundVolume != 0)
+                if (map.GeoMarkers[markerDoi].PlayingSoundVolume != 0)
                 {
                     // Audible markers that have no row in the list are skipped.
-                    if(!displayedGeoSounds.ContainsKey(marker)) {
+                    if(!displayedGeoSounds.ContainsKey(markerDoi)) {
                         continue;
                     }
 
-                    CGui.SetdfLabelText(displayedGeoSounds[marker], "Time", Math.Floor(map.GeoMarkers[marker].AudioManager.time).ToString() + " / ");
-                    displayedGeoSounds[marker].Find<dfLabel>("Title").Color = CGraphic.CreateRGBAColor(CChannel.Instance.CurrentChannel.color, 255);
-                    displayedGeoSounds[marker].Find<dfPanel>("Overlay").Opacity = 1f;
+                    CGui.SetdfLabelText(displayedGeoSounds[markerDoi], "Time", Math.Floor(map.GeoMarkers[markerDoi].AudioManager.time).ToString() + " / ");
+                    displayedGeoSounds[markerDoi].Find<dfLabel>("Title").Color = CGraphic.CreateRGBAColor(CChannel.Instance.CurrentChannel.color, 255);
+                    displayedGeoSounds[markerDoi].Find<dfPanel>("Overlay").Opacity = 1f;
 
-                    var checkBox = displayedGeoSounds[marker].Find<dfCheckbox>("SoundCheckBox");
+                    var checkBox = displayedGeoSounds[markerDoi].Find<dfCheckbox>("SoundCheckBox");
                     if (checkBox != null)
                     {
                         checkBox.IsVisible = true;
-                        checkBox.IsChecked = map.GeoMarkers[marker].CheckMarkerStatus(UnitySlippyMap.MarkerStatusFlag.Mute);
+                        checkBox.IsChecked = map.GeoMarkers[markerDoi].CheckMarkerStatus(UnitySlippyMap.MarkerStatusFlag.Mute);
                     }
 
-                    var remainTime = displayedGeoSounds[marker].Find<dfLabel>("RemainingTime");
-                    if (remainTime != null && !map.GeoMarkers[marker].DataMonoGeoSound.streamlive &&
-                        map.GeoMarkers[marker].DataMonoGeoSound.duration > 0)
+                    var remainTime = displayedGeoSounds[markerDoi].Find<dfLabel>("RemainingTime");
+                    if (remainTime != null && !map.GeoMarkers[markerDoi].DataMonoGeoSound.streamlive &&
+                        map.GeoMarkers[markerDoi].DataMonoGeoSound.duration > 0)
                     {
                         // Remaining wall-clock time: the unplayed part of the track divided by the
                         // playback rate. Example: duration 120, time 30, rate 1.5 gives 60 s,
                         // shown as "1:00".
-                        var remain = ((float)map.GeoMarkers[marker].DataMonoGeoSound.duration - map.GeoMarkers[marker].AudioManager.time) / map.GeoMarkers[marker].DataMonoGeoSound.playbackrate;
+                        var remain = ((float)map.GeoMarkers[markerDoi].DataMonoGeoSound.duration - map.GeoMarkers[markerDoi].AudioManager.time) / map.GeoMarkers[markerDoi].DataMonoGeoSound.playbackrate;
                         // Minutes, then whole seconds padded to two digits. Example: 125.7 s gives
                         // "2:05".
                         remainTime.Text = String.Format("{0}:{1:00}", (int)(remain / 60), (int)(remain % 60));
@@ -534,8 +534,8 @@ namespace IXNOTOR
                     // Audible rows take the lowest ZOrder values in GeoMarkers iteration order.
                     // The silent rows are numbered after them, continuing from this counter, by
                     // ascending distance.
-                    displayedGeoSounds[marker].ZOrder = soundOnMapAndInList++;
-                    displayedGeoSounds[marker].CanFocus = true;
+                    displayedGeoSounds[markerDoi].ZOrder = soundOnMapAndInList++;
+                    displayedGeoSounds[markerDoi].CanFocus = true;
                 }
             }
 
@@ -793,8 +793,8 @@ namespace IXNOTOR
                     geoSoundTime.Text = Math.Floor(CGeoSound.Instance.CurrentPlayingMarker.AudioManager.time).ToString();
                     // As on the first display, the time left in the sound is divided by the rate.
                     // Example: duration 120, time 20 and rate 2 give 50.
-                    var remainTime = CGeoSound.Instance.CurrentPlayingGeosound.duration / CGeoSound.Instance.CurrentPlayingGeosound.playbackrate;
-                    if (geoSoundRemainingTime != null && !CGeoSound.Instance.CurrentPlayingGeosound.streamlive && remainTime > 0)
+                    var playDuration = CGeoSound.Instance.CurrentPlayingGeosound.duration / CGeoSound.Instance.CurrentPlayingGeosound.playbackrate;
+                    if (geoSoundRemainingTime != null && !CGeoSound.Instance.CurrentPlayingGeosound.streamlive && playDuration > 0)
 					{						
 						float d = (float)((CGeoSound.Instance.CurrentPlayingGeosound.duration - CGeoSound.Instance.CurrentPlayingMarker.AudioManager.time) / CGeoSound.Instance.CurrentPlayingGeosound.playbackrate);
                         geoSoundRemainingTime.Text = String.Format("{0}:{1:00}", (int)(d / 60), (int)(d % 60));

@@ -64,11 +64,11 @@ namespace IXNOTOR
 			/*  polylat = polylat + k*l*cos(theta)
 				polylong = polylon + k*l*sin(theta) */
             
-			float latDegrees = distance * (k / (float)UnitySlippyMap.Map.Instance.RoundedZoom);
+			float stepDegrees = distance * (k / (float)UnitySlippyMap.Map.Instance.RoundedZoom);
 			
 			this.locationMarker.transform.localEulerAngles = new Vector3(0, angle, 0);
-			double longit = UnitySlippyMap.Map.Instance.GetLocationMarkerLongitude() + latDegrees*Mathf.Sin(this.locationMarker.transform.localEulerAngles.y*Mathf.Deg2Rad);
-			double latit = UnitySlippyMap.Map.Instance.GetLocationMarkerLatitude() + latDegrees*Mathf.Cos(this.locationMarker.transform.localEulerAngles.y*Mathf.Deg2Rad);
+			double longit = UnitySlippyMap.Map.Instance.GetLocationMarkerLongitude() + stepDegrees*Mathf.Sin(this.locationMarker.transform.localEulerAngles.y*Mathf.Deg2Rad);
+			double latit = UnitySlippyMap.Map.Instance.GetLocationMarkerLatitude() + stepDegrees*Mathf.Cos(this.locationMarker.transform.localEulerAngles.y*Mathf.Deg2Rad);
 			// The map centre follows the marker, so the marker stays centred as it moves.
 			UnitySlippyMap.Map.Instance.CenterWGS84 = new double[] { longit, latit };
 			this.loc.JumpToPosition(longit, latit);
