@@ -789,10 +789,10 @@ namespace IXNOTOR
             // value is passed on as a channel doi, including null.
             switch (channeldoi)
             {
-                case "Public":
+                case CChannel.PUBLIC:
                     webRequest.addParameter("control[onlypro]", 1);
                     break;
-                case "Private": //do nothing
+                case CChannel.PRIVATE: //do nothing
                     break;
                 default:
                     webRequest.addParameter("control[channeldoi]", channeldoi);
@@ -908,7 +908,7 @@ namespace IXNOTOR
             // "Public" sends onlypro.
             switch (navigControl.channeldoi)
             {
-                case "Public":
+                case CChannel.PUBLIC:
                     break;
                 default:
                     webRequest.addParameter("control[channeldoi]", navigControl.channeldoi);

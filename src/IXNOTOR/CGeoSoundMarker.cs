@@ -240,7 +240,7 @@ namespace IXNOTOR
 			soundSource.name = "soundSource";
 			
 			soundSource.transform.parent = marker.transform;
-			soundSource.transform.localPosition = new Vector3(0f, 0f, 0f);
+			soundSource.transform.localPosition = Vector3.zero;
 			AudioSource source;
 			if(geoSound.geoSoundType == GeoSoundType.binaural)
 			{
@@ -346,7 +346,7 @@ namespace IXNOTOR
 			// create container / target for rank
 			GameObject goCubeRank = (GameObject)UnityEngine.Object.Instantiate(IxnoTor.Instance.goCubeRenderer);
 			goCubeRank.transform.parent = newMarker.transform;
-			goCubeRank.transform.localPosition = new Vector3(0f, 0f, 0f);
+			goCubeRank.transform.localPosition = Vector3.zero;
 			goCubeRank.transform.localScale = new Vector3(0.02f, 0.02f, 0.01f);
 			goCubeRank.name = "CubeRank";
 			goCubeRank.SetActive(false);
@@ -355,7 +355,7 @@ namespace IXNOTOR
 			goCylinderRank.transform.parent = newMarker.transform;
 			// Zero Y scale keeps the cylinder flat until a segment length is set.
 			goCylinderRank.transform.localScale = new Vector3(0.01f, 0f, 0.01f);
-			goCylinderRank.transform.localPosition = new Vector3(0f, 0f, 0f);
+			goCylinderRank.transform.localPosition = Vector3.zero;
 			goCylinderRank.transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, -90));
 			goCylinderRank.SetActive(false);
 			marker.MarkerReady = true;

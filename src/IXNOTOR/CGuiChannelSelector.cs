@@ -78,11 +78,11 @@ public class CGuiChannelSelector : CGuiDialog {
 		
 		switch (channelDoi) {
 			
-			case "Public":
+			case CChannel.PUBLIC:
 				CChannel.Instance.SetCurrentChannelToPublic();
 				return;
 				
-			case "Private":
+			case CChannel.PRIVATE:
 				CChannel.Instance.SetCurrentChannelToPrivate();
 				return;
 		}
@@ -307,10 +307,10 @@ public class CGuiChannelSelector : CGuiDialog {
 		if (scrollPanel != null) {
 			//Select Channel Panel
 			if (channelSelectDelegate == null) {
-				createChannelEntry("Public", CLabel.getLabel(LabelID.PublicChannel), CLabel.getLabel(LabelID.PublicChannelInfo), ref scrollPanel, prefab, 1);
+				createChannelEntry(CChannel.PUBLIC, CLabel.getLabel(LabelID.PublicChannel), CLabel.getLabel(LabelID.PublicChannelInfo), ref scrollPanel, prefab, 1);
 
 				if (CUser.Instance.IsConnected) {
-					createChannelEntry("Private", CLabel.getLabel(LabelID.PrivateChannel), CLabel.getLabel(LabelID.PrivateChannelInfo), ref scrollPanel, prefab, 2);
+					createChannelEntry(CChannel.PRIVATE, CLabel.getLabel(LabelID.PrivateChannel), CLabel.getLabel(LabelID.PrivateChannelInfo), ref scrollPanel, prefab, 2);
 				}
 			}
 			

@@ -187,7 +187,7 @@ namespace IXNOTOR
 		
 		private void updateSize(GameObject go){
 			var panel = go.GetComponent<dfPanel>();
-			panel.RelativePosition = new Vector3(0,0,0);
+			panel.RelativePosition = Vector3.zero;
 		}
 		public bool OpenPanel(){
 			return OpenPanel (this.goPanel);
@@ -245,7 +245,7 @@ namespace IXNOTOR
 				if(iter > 0 && iter == goStack.Count){
 					dfPanel currentpanel = goStack [iter - 1].GetComponent<dfPanel>();
 					if(!playTweenShow(goStack[iter-1])){
-						currentpanel.RelativePosition = new Vector3 (0, 0, 0);
+						currentpanel.RelativePosition = Vector3.zero;
 					}
 					// Toggling enabled off and on makes the revealed panel refresh itself.
 					currentpanel.enabled = false;
@@ -381,7 +381,7 @@ namespace IXNOTOR
 				tween.Play ();
 			}
 			else
-				panel.RelativePosition = new Vector3 (0, 0, 0);
+				panel.RelativePosition = Vector3.zero;
 		}
 		protected bool playTweenShow(GameObject go){
 

@@ -174,7 +174,7 @@ namespace IXNOTOR
         {
             // The channel is switched to Private first, so the marker for the shared sound is in
             // view.
-            IxnoTor.Instance.GetComponent<CGuiChannelSelector>().SetCurrentChanel("Private");
+            IxnoTor.Instance.GetComponent<CGuiChannelSelector>().SetCurrentChanel(CChannel.PRIVATE);
             CDataMonoGeoSound geoSound = (control.Parent).GetComponent<CDataMonoGeoSound>();
             UnityEngine.GameObject.Find("IxnoTor").GetComponent<CLocation>().JumpToPosition( geoSound.longitude, geoSound.latitude);
             ClosePanel();

@@ -548,7 +548,7 @@ namespace IXNOTOR
                 {
                     displayedGeoSounds[soundKey].ZOrder = soundOnMapAndInList++;
                     CGui.SetdfLabelText(displayedGeoSounds[soundKey], "Time", String.Empty);
-                    displayedGeoSounds[soundKey].Find<dfLabel>("Title").Color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+                    displayedGeoSounds[soundKey].Find<dfLabel>("Title").Color = Color.white;
                     displayedGeoSounds[soundKey].Find<dfPanel>("Overlay").Opacity = 0f;
 
                     var checkBox = displayedGeoSounds[soundKey].Find<dfCheckbox>("SoundCheckBox");

@@ -38,7 +38,7 @@ namespace IXNOTOR
 		public static bool checkJsonErrorStatus(ref Dictionary<string, object> j)
 		{
 			// The reply counts as good only when the "error" field holds "ok".
-			return (j.ContainsKey ("error") && (string)j ["error"] == "ok");
+			return (j.ContainsKey (ERROR_KEY) && (string)j [ERROR_KEY] == STATUS_OK);
 		}
 
 		public static string getJsonString(ref Dictionary<string,object> j, string field, string defaultvalue="")

@@ -57,7 +57,7 @@ namespace UnitySlippyMap
 
         private void BringCollider()
         {
-            gameObject.GetComponent<SphereCollider>().center = new Vector3(0,0,0);
+            gameObject.GetComponent<SphereCollider>().center = Vector3.zero;
         }
 
         private void Update()
